@@ -362,6 +362,77 @@ namespace Augusta_KB_device
             transferComm.firmwareUpdate = false;
         }
 
+        /// <summary>UDP port of the reader's TFTP server, from the setting TFTPPort; an address may give its own.</summary>
+        private static readonly int TFTPClientDefaultPort = Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["TFTPPort"] ?? "6969");
+        private const int TFTPClientDefaultBlockSize = 512;
+
+        /// <summary>
+        /// Reads the RT1050 firmware version. The reply has the firmware version reply's layout: a
+        /// reply longer than 10 bytes is the version text.
+        /// </summary>
+        private RETURN_CODE device_getRT1050FirmwareVersion(ref String version, string ip, IDTechComm comm)
+        {
+            byte[] r = new byte[256];
+            byte[] s = Common.getByteArray("5230000006001D000000");
+
+            RETURN_CODE rc = comm.executeCommand(s, ref r, false, 500);
+            if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rc;
+            if (r.Length <= 10)
+                return RETURN_CODE.RETURN_CODE_ANSWER_ERROR;
+            version = System.Text.Encoding.ASCII.GetString(r);
+            return rc;
+        }
+
+        private RETURN_CODE _device_updateDeviceFirmware(byte[] file, string ip, IDTechComm comm)
+        {
+            return _device_updateFirmwareType2(FIRMWARE_TYPE.FW_DEVICE, file, ip, comm);
+        }
+
+        /// <summary>
+        /// Sends a firmware image over the device link in blocks of TFTPClientDefaultBlockSize:
+        /// 52 46, type, block number (2), block length (2), data. Each block must be accepted
+        /// (reply byte 0 is 00) before the next. Progress and the end are reported through the
+        /// firmware update callback as in the TFTP upload.
+        /// </summary>
+        private RETURN_CODE _device_updateFirmwareType2(FIRMWARE_TYPE type, byte[] file, string ip, IDTechComm comm)
+        {
+            IDT_DEVICE_Types devType = IDT_Device.getDeviceType();
+            int total = (file.Length + TFTPClientDefaultBlockSize - 1) / TFTPClientDefaultBlockSize;
+            comm.firmwareUpdate = true;
+            for (int block = 0; block < total; block++)
+            {
+                int len = Math.Min(TFTPClientDefaultBlockSize, file.Length - block * TFTPClientDefaultBlockSize);
+                byte[] cmd = new byte[7 + len];
+                cmd[0] = 0x52;
+                cmd[1] = 0x46;
+                cmd[2] = (byte)type;
+                cmd[3] = (byte)(block >> 8);
+                cmd[4] = (byte)block;
+                cmd[5] = (byte)(len >> 8);
+                cmd[6] = (byte)len;
+                Array.Copy(file, block * TFTPClientDefaultBlockSize, cmd, 7, len);
+                byte[] r = null;
+                RETURN_CODE rc = comm.executeCommand(cmd, ref r, false, 3000);
+                if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS && r.Length > 0 && r[0] != 0)
+                    rc = r.Length > 2 ? Common.getIDGError(r[1], r[2]) : RETURN_CODE.RETURN_CODE_DO_FAIL;
+                if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    comm.firmwareUpdate = false;
+                    IDT_Device.sendFirmwareUpdateCallback(devType, null, RETURN_CODE.RETURN_CODE_DO_ERROR, ip);
+                    return rc;
+                }
+                byte[] progress = new byte[10];
+                progress[1] = (byte)((block + 1) >> 8);
+                progress[2] = (byte)(block + 1);
+                progress[3] = (byte)(total >> 8);
+                progress[4] = (byte)total;
+                IDT_Device.sendFirmwareUpdateCallback(devType, progress, RETURN_CODE.RETURN_CODE_DO_PROGRESS, ip);
+            }
+            comm.firmwareUpdate = false;
+            IDT_Device.sendFirmwareUpdateCallback(devType, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+        }
         #endregion
 
         #region JSON parse, SHA256

@@ -1,0 +1,10 @@
+namespace IDTechSDK
+{
+    public static class errorCode
+    {
+        public static string getErrorString(RETURN_CODE code)
+        {
+            return code.ToString();
+        }
+    }
+}
