@@ -87,10 +87,11 @@ namespace Augusta_KB_config
             if ((slot < 1) || (slot > 255))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            byte[] cmd = new byte[5] { 0x00, 0x00, 0x00, 0x00, (byte)slot };
+            byte[] cmd = new byte[5] { 0x00, 0x01, 0x00, 0x20, (byte)slot };
             if (response.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            response = cmd;
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -117,7 +118,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getPINKeySlot(ref int slot)
         {
             byte[] response = new byte[6];
-            byte[] cmd = new byte[5];
+            byte[] cmd = new byte[5] { 0x00, 0x01, 0x00, 0x21, 0x00 };
             if (cmd.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -146,10 +147,11 @@ namespace Augusta_KB_config
             if ((slot < 1) || (slot > 255))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            byte[] cmd = new byte[5] { 0x00, 0x00, 0x00, 0x00, (byte)slot };
+            byte[] cmd = new byte[5] { 0x00, 0x01, 0x00, 0x22, (byte)slot };
             if (response.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            response = cmd;
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -171,7 +173,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getDataKeySlot(ref int slot)
         {
             byte[] response = new byte[6];
-            byte[] cmd = new byte[5];
+            byte[] cmd = new byte[5] { 0x00, 0x01, 0x00, 0x23, 0x00 };
             if (cmd.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -196,7 +198,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getStatusKeySlots(ref byte[] keyslots)
         {
             byte[] response = new byte[512];
-            byte[] cmd = new byte[5];
+            byte[] cmd = new byte[5] { 0x00, 0x01, 0x00, 0x24, 0x00 };
             if (cmd.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -243,11 +245,12 @@ namespace Augusta_KB_config
             else if (slot != 0x00)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            byte[] cmd1 = new byte[6] { 0x00, 0x00, 0x00, 0x00, (byte)index, (byte)slot };
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x25, (byte)index, (byte)slot };
             byte[] response = new byte[512];
             if (response.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            response = cmd1;
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd1, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -286,6 +289,7 @@ namespace Augusta_KB_config
             if (response.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            response = new byte[] { 0x00, 0x06, 0x00, 0x30 }.Concat(address).ToArray();
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -349,11 +353,12 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_getMACAddress(ref byte[] address, byte option, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[6] { 0x00, 0x00, 0x00, 0x00, 0x00, option };
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x31, 0x00, option };
             byte[] response = new byte[512];
             if (response.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            response = cmd1;
             RETURN_CODE rt = comm.executeCommand(response, ref cmd1, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -398,7 +403,7 @@ namespace Augusta_KB_config
                     disable = true;
 
             byte[] response = new byte[512];
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[5] { 0x00, 0x01, 0x00, 0x32, 0x00 };
             byte[] passArgs = null;
             RETURN_CODE rt;
 
@@ -438,6 +443,7 @@ namespace Augusta_KB_config
                 temp = Encoding.ASCII.GetBytes(newPW);
                 Array.Copy(temp, 0, passArgs, len, temp.Length);
                 len += temp.Length;
+                cmd1 = new byte[] { 0x00, (byte)passArgs.Length, 0x00, 0x32 }.Concat(passArgs).ToArray();
             }
 
             if (cmd1.Length < 5)
@@ -463,7 +469,7 @@ namespace Augusta_KB_config
 
         public static RETURN_CODE config_setNetworkConfiguration(bool isStatic, string address, string subnet, string gateway, string dns)
         {
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[5] { 0x00, 0x01, 0x00, 0x33, 0x00 };
             byte[] response = new byte[512];
             RETURN_CODE rt;
 
@@ -482,6 +488,7 @@ namespace Augusta_KB_config
                     dns = "";
 
                 String cmd2 = "01;" + address + ";" + subnet + ";" + gateway + ";" + dns + ";";
+                cmd1 = new byte[] { (byte)(cmd2.Length >> 8), (byte)cmd2.Length, 0x00, 0x33 }.Concat(Encoding.ASCII.GetBytes(cmd2)).ToArray();
             }
 
             if (cmd1.Length < 5)
@@ -517,6 +524,7 @@ namespace Augusta_KB_config
             byte[] response = new byte[512];
             RETURN_CODE rt;
             String data = mode + ";" + ssid + ";" + password + ";" + address + ";" + subnet + ";" + gateway + ";";
+            cmd = new byte[] { (byte)(data.Length >> 8), (byte)data.Length, 0x00, 0x35 }.Concat(Encoding.ASCII.GetBytes(data)).ToArray();
 
             if (cmd.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
@@ -541,7 +549,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getWifiConfig(ref byte mode, ref string ssid, ref string password, ref string address, ref string subnet, ref string gateway)
         {
             byte[] response = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x36, 0x00, 0x00 };
             if (cmd1.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -620,7 +628,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setWirelessWorkMode(string mode)
         {
             byte[] response = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[] { 0x00, (byte)(mode.Length + 1), 0x00, 0x37, 0x00 }.Concat(Encoding.ASCII.GetBytes(mode)).ToArray();
             if (cmd1.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -644,7 +652,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getWirelessWorkMode(ref byte mode)
         {
             byte[] response = new byte[512];
-            byte[] cmd = new byte[6];
+            byte[] cmd = new byte[6] { 0x00, 0x02, 0x00, 0x38, 0x00, 0x00 };
             if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -671,7 +679,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getNetworkConfiguration(ref bool isStatic, ref string address, ref string subnet, ref string gateway, ref string dns)
         {
             byte[] response = new byte[512];
-            byte[] cmd = new byte[6];
+            byte[] cmd = new byte[6] { 0x00, 0x02, 0x00, 0x34, 0x00, 0x00 };
             if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
@@ -701,15 +709,15 @@ namespace Augusta_KB_config
             // the pay offset.
             isStatic = response[9] == (byte)0x01;
 
-            // The info length is the big-endian field at 6+pay minus 3. For example, 0x00 0x20
-            // gives 29 bytes. A negative result or one longer than the buffer is rejected before
-            // the copy.
+            // The info length is the big-endian field at 6+pay minus the 3 bytes 8 to 10 that
+            // hold the flag, and the info follows them from 11+pay. For example, 0x00 0x20 gives
+            // 29 bytes. A negative result or one longer than the buffer is rejected before the copy.
             int infoLen = (response[6 + pay] * 256 + response[7 + pay]) - 3;
-            if (infoLen < 0 || infoLen > response.Length - 8 - pay)
+            if (infoLen < 0 || infoLen > response.Length - 11 - pay)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
             byte[] info = new byte[infoLen];
-            Array.Copy(response, 8 + pay, info, 0, info.Length);
+            Array.Copy(response, 11 + pay, info, 0, info.Length);
 
             // Every third byte that is zero is rewritten to 0x05 before UTF-8 decoding, so those
             // positions never decode as NUL. Positions 0, 3, 6 and so on are affected.
@@ -779,6 +787,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = cmd1;
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -809,7 +818,7 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_getMasking(ref byte prePAN, ref byte postPAN, ref byte asciiMask, ref byte hexMask, ref bool maskExp, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[7];
+            byte[] cmd1 = new byte[7] { 0x00, 0x03, 0x00, 0x13, 0x00, 0x01, 0xCF };
             byte[] recvBuffer = new byte[512];
             bool bDisableTimeout = false;
 
@@ -817,6 +826,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = cmd1;
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -897,6 +907,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = cmd1;
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -925,7 +936,7 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_getTrackFormat(ref byte option, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[7];
+            byte[] cmd1 = new byte[7] { 0x00, 0x03, 0x00, 0x16, 0x01, 0xDF, 0x15 };
             byte[] recvBuffer = new byte[512];
             bool bDisableTimeout = false;
 
@@ -933,6 +944,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = cmd1;
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -953,10 +965,10 @@ namespace Augusta_KB_config
             byte[] data = new byte[len];
             Array.Copy(cmd1, 6, data, 0, len);
             Dictionary<string, string> dict = Common.processTLVUnencrypted(data, false);
-            if (dict.ContainsKey("DF"))
+            if (dict.ContainsKey("DF15"))
             {
-                string values = dict["DF"];
-                // Tag DF must be a single byte (2 hex chars). When DF is absent, 0 is returned.
+                string values = dict["DF15"];
+                // The DF15 value must be a single byte (2 hex chars). When DF15 is absent, 0 is returned.
                 if (values.Length == 2)
                 {
                     byte[] bytes = Common.getByteArray(values);
@@ -995,6 +1007,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = Common.grsiP2Command(0x20, 0x18, new byte[] { 0x00 });
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -1076,6 +1089,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
+            recvBuffer = Common.grsiP2Command(0x40, 0x18, new byte[] { 0x00 });
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -1107,7 +1121,7 @@ namespace Augusta_KB_config
                     respLen = cmd1[index++];
                 }
 
-                if (respLen == (byte)0x02)
+                else if (respLen == (byte)0x02)
                 {
                     if (index + 1 >= cmd1.Length)
                         return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1172,10 +1186,10 @@ namespace Augusta_KB_config
                             blob.Add(s_mask, "");
                     }
 
-                    // The step uses only the byte after the tag, whatever the entry type. For tag
-                    // 0x07 that is the masked length, not the full entry size, so the next index
-                    // depends on this exact layout.
-                    index = index + resp[index + 1] + 2;
+                    // The step skips the tag byte, the length byte and the length. For tag 0x07 the
+                    // byte after the tag is only the masked length, so the entry's length is taken
+                    // from its third byte.
+                    index = index + (resp[index] == (byte)0x07 ? resp[index + 2] : resp[index + 1]) + 2;
                 }
             }
 
@@ -1195,12 +1209,15 @@ namespace Augusta_KB_config
             if ((day < 1) || (day > 31))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            byte[] cmd1 = new byte[10];
+            byte[] cmd1 = new byte[10] { 0x00, 0x06, 0x00, 0x40, 0x00, 0x04, 0x20, (byte)((year / 10 << 4) | (year % 10)),
+                (byte)((month / 10 << 4) | (month % 10)), (byte)((day / 10 << 4) | (day % 10)) };
             byte[] response = null;
             if (cmd1.Length < 10)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1220,12 +1237,14 @@ namespace Augusta_KB_config
 
         public static RETURN_CODE config_getDate(ref int year, ref int month, ref int day)
         {
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x41, 0x00, 0x00 };
             byte[] response = null;
             if (cmd1.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1)
             {
@@ -1270,12 +1289,15 @@ namespace Augusta_KB_config
             if ((minute < 0) || (minute > 59))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            byte[] cmd1 = new byte[9];
+            byte[] cmd1 = new byte[9] { 0x00, 0x05, 0x00, 0x42, 0x00, 0x03, (byte)((hour / 10 << 4) | (hour % 10)),
+                (byte)((minute / 10 << 4) | (minute % 10)), 0x00 };
             byte[] response = null;
             if (cmd1.Length < 9)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1295,12 +1317,14 @@ namespace Augusta_KB_config
 
         public static RETURN_CODE config_getTime(ref int hour, ref int minute)
         {
-            byte[] cmd = new byte[6];
+            byte[] cmd = new byte[6] { 0x00, 0x02, 0x00, 0x43, 0x00, 0x00 };
             byte[] response = null;
             if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1435,7 +1459,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setLEDController(bool firmwareControlMSRLED, bool firmwareControlICCLED = true)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x50, (byte)(firmwareControlMSRLED ? 0 : 1), (byte)(firmwareControlICCLED ? 0 : 1) };
             bool bDisableTimeout = false;
 
             if (cmd1.Length < 5)
@@ -1466,7 +1490,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getLEDController(ref bool firmwareControlMSRLED, ref bool firmwareControlICCLED)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[5] { 0x00, 0x01, 0x00, 0x51, 0x00 };
             bool bDisableTimeout = false;
 
             if (cmd1.Length < 5)
@@ -1512,7 +1536,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setBeeperController(bool firmwareControlBeeper)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x52, 0x00, (byte)(firmwareControlBeeper ? 0 : 1) };
             bool bDisableTimeout = false;
 
             if (cmd1.Length < 5)
@@ -1543,7 +1567,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getBeeperController(ref bool firmwareControlBeeper)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x53, 0x00, 0x00 };
             bool bDisableTimeout = false;
 
             if (cmd1.Length < 5)
@@ -1581,7 +1605,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setEncryptionControl(bool msr, bool icc)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[5] { 0x00, 0x01, 0x00, 0x54, (byte)((msr ? 1 : 0) | (icc ? 2 : 0)) };
 
             if (cmd1.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
@@ -1609,7 +1633,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getEncryptionControl(ref bool msr, ref bool icc)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[5];
+            byte[] cmd1 = new byte[5] { 0x00, 0x01, 0x00, 0x55, 0x00 };
 
             if (cmd1.Length < 5)
                 return RETURN_CODE.DLL_ARG_ERROR;
@@ -1659,7 +1683,8 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setBaudRate(int baud)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x56, 0x00, 0x00 };
+            cmd1[4] = (byte)(9 + Array.IndexOf(new int[] { 1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200, 256000 }, baud));
 
             IDT_DEVICE_Types dType = IDT_Device.getDeviceType();
             DEVICE_PROTOCOL_Types dProtocol = IDT_Device.getProtocolType();
@@ -1733,7 +1758,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getBaudRate(ref int baud)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x57, 0x00, 0x00 };
 
             if (cmd1.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
@@ -1764,7 +1789,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_setSwipeandDone(byte swipeVal, byte doneVal, byte delay)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[7] { 0x00, 0x03, 0x00, 0x58, swipeVal, doneVal, delay };
 
             // Swipe and done values must each be 0 or the swipe-success code, and delay must be 0
             // to 6.
@@ -1788,7 +1813,7 @@ namespace Augusta_KB_config
         public static RETURN_CODE config_getSwipeandDone(ref byte swipeVal, ref byte doneVal, ref byte delay)
         {
             byte[] recvBuffer = new byte[512];
-            byte[] cmd1 = new byte[6];
+            byte[] cmd1 = new byte[6] { 0x00, 0x02, 0x00, 0x59, 0x00, 0x00 };
 
             if (cmd1.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
