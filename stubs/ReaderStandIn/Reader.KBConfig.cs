@@ -43,6 +43,7 @@ namespace ReaderStandIn
             Dictionary<byte, Func<byte[], byte[]>> ops = new Dictionary<byte, Func<byte[], byte[]>>
             {
                 { 0x05, p => Encoding.ASCII.GetBytes(Model) },
+                // 010 reads a serial of at most six characters: the last six are given.
                 { 0x04, p => r4(0x04, Encoding.ASCII.GetBytes(SerialNumber.Substring(Math.Max(0, SerialNumber.Length - 6)))) },
                 { 0x20, p => KeySlots.Contains(p[0]) ? r1(0, new byte[0], () => PinKeySlot = p[0]) : r1Refused },
                 { 0x21, p => r1(PinKeySlot, new byte[0]) },
