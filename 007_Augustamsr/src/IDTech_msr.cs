@@ -206,7 +206,7 @@ namespace Augusta_msr
 				command = Common.getByteArray("0x80 0x6C 0x08 0x02 0x00 0x00 0x00 0x00 0x00 0x00 0x00 0x00");
 				comm.c_waitForAdditionalData(false);
 
-				if (command.Length < 2 + 2 + 0xC)
+				if (command.Length < 2 + 2 + 0x08)
 				{
 					return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 				}
@@ -243,7 +243,7 @@ namespace Augusta_msr
 				Temp2 [0] = (byte) cardAction;
 				// Listeners are told about the swipe event only after the capability check
 				// succeeds.
-				IDT_Device.sendCallback(DeviceState.DEVICE_CARD_EVENT, Temp2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
+				IDT_Device.sendCallback(DeviceState.CardAction, Temp2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
 
 				if (comm != null)
 				{
@@ -286,7 +286,7 @@ namespace Augusta_msr
 			{
 				return RETURN_CODE.RETURN_CODE_NOT_SUPPORT;
 			}
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -326,7 +326,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x60");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -431,11 +431,13 @@ namespace Augusta_msr
 			byte[] temp = new byte [50];
 			byte[] command = new byte [50];
 
-			if (command.Length < 5)
+			command = Common.getByteArray("0x80 0x68");
+
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
-			// flush no comm
+			// the reader discards the track data it keeps
 			RETURN_CODE result = IDTechComm.sendCommand(command, ref temp, false, "");
 			return result;
 		}
@@ -457,9 +459,13 @@ namespace Augusta_msr
 			{
 				command = Common.getByteArray("0x80 0xEB 0x02");
 			}
+			else
+			{
+				command = Common.getByteArray("0x80 0xEB 0x01");
+			}
 
 			needConnect = false;
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -545,7 +551,7 @@ namespace Augusta_msr
 				command = Common.getByteArray("0x80 0x21");
 				sent = false;
 
-				if (command.Length < 5)
+				if (command.Length < 2)
 				{
 					return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 				}
@@ -622,7 +628,9 @@ namespace Augusta_msr
 			byte[] command = new byte [50];
 			bool sent = false;
 
-			if (command.Length < 5)
+			command = Common.getByteArray("0x80 0x79" + ((byte) val).ToString("X2"));
+
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -691,7 +699,9 @@ namespace Augusta_msr
 			byte[] command = new byte [50];
 			bool sent = false;
 
-			if (command.Length < 5)
+			command = Common.getByteArray("0x80 0x7A");
+
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -743,7 +753,7 @@ namespace Augusta_msr
 			bool sent = false;
 			command = Common.getByteArray("0x80 0x67");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -776,7 +786,7 @@ namespace Augusta_msr
 			if (temp [IDT_Device_GeneralInfo.Command_Response_Fail_Length] == (byte) STATUS_WL_Cmd.STATUS_WL_READ_SUCCESS && len > IDT_Device_GeneralInfo.Command_Response_Error_Length)
 			{
 				value = new byte [len];
-				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 0x03, value, IDT_Device_GeneralInfo.Command_Response_Min_Length, len);
+				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 0x03, value, IDT_Device_GeneralInfo.ReadingDataNumber_BinaryResults, len);
 			}
 			return ret;
 		}
@@ -852,7 +862,7 @@ namespace Augusta_msr
 			// 17".
 			command = Common.getByteArray("0x80 0x78" + setting.ToString("X2"));
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -899,7 +909,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78" + setting.ToString("X2"));
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -951,7 +961,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78 0x17");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -995,7 +1005,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78 0x18");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -1039,7 +1049,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78 0x24");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -1083,7 +1093,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78 0x2B");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -1128,7 +1138,7 @@ namespace Augusta_msr
 
 			command = Common.getByteArray("0x80 0x78 0x26");
 
-			if (command.Length < 5)
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -1497,7 +1507,9 @@ namespace Augusta_msr
 			byte[] command = new byte [50];
 			bool sent = false;
 
-			if (command.Length < 5)
+			command = Common.getByteArray("0x80 0x6D");
+
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
@@ -1563,7 +1575,9 @@ namespace Augusta_msr
 			byte[] command = new byte [50];
 			bool sent = false;
 
-			if (command.Length < 5)
+			command = Common.getByteArray("0x80 0x6E");
+
+			if (command.Length < 2)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
 			}
