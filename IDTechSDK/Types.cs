@@ -63,7 +63,7 @@ namespace IDTechSDK
         ToConnect, DefaultDeviceTypeChange, Connected, Disconnected, ConnectionFailed,
         TransactionData, Sending, Receiving, Timeout, CardAction, SwipeMSRDecodingError,
         SwipeTimeout, TransactionCancelled, DeviceTimeout, TransactionFailed, EMVCallback,
-        IDT_DEVICE_CARD_REMOVED, DEVICE_CARD_EVENT, CALLBACK_DEVICE_RESPONSE, ERROR,
+        IDT_DEVICE_CARD_REMOVED, CALLBACK_DEVICE_RESPONSE, ERROR,
     }
 
     public enum IDT_DEVICE_Types

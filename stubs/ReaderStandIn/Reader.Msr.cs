@@ -18,7 +18,7 @@ namespace ReaderStandIn
         /// <summary>Stripe settings by id, each the value bytes that the set sent.</summary>
         public readonly Dictionary<byte, byte[]> MsrSettings = new Dictionary<byte, byte[]>();
         /// <summary>The white list, or null when none was set.</summary>
-        public byte[] WhiteList;
+        public byte[] MsrWhiteList;
 
         private void register_msr()
         {
@@ -60,10 +60,10 @@ namespace ReaderStandIn
                 return new[] { MsrOk, (byte)v.Length }.Concat(v).Concat(new byte[] { 0x03 }).ToArray();
             });
             // 80 66 <length (2)> <list> <MAC (8)>: stores the list; 80 67: 06, 00, length (2), status 00, the list.
-            on("8066", cmd => { WhiteList = cmd.Skip(4).Take((cmd[2] << 8) | cmd[3]).ToArray(); return new[] { MsrOk }; });
+            on("8066", cmd => { MsrWhiteList = cmd.Skip(4).Take((cmd[2] << 8) | cmd[3]).ToArray(); return new[] { MsrOk }; });
             on("8067", cmd =>
             {
-                byte[] list = WhiteList ?? new byte[0];
+                byte[] list = MsrWhiteList ?? new byte[0];
                 return new byte[] { MsrOk, 0, (byte)(list.Length >> 8), (byte)list.Length, 0 }.Concat(list).ToArray();
             });
             // 80 EB 02 / 01: the reader restarts in KB / HID mode, dropping the connection after its reply.
