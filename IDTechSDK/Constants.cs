@@ -41,6 +41,13 @@ namespace IDTechSDK
         public const string IDTECH_COMMAND_ICC_ENABLE = "44340D0100";
         public const string IDTECH_COMMAND_ICC_DISABLE = "44340E0000";
         public const string IDTECH_COMMAND_GET_ICC_FUNCTION_STATUS = "44340F0000";
+        public const string IDTECH_COMMAND_GET_READING_CHARACTERISTICS = "4434100000";
+        /// <summary>Seven data bytes follow: six reserved (zero) and the mode.</summary>
+        public const string IDTECH_COMMAND_SET_READING_CHARACTERISTICS = "4434110700000000000000";
+        public const string IDTECH_COMMAND_GET_ICC_STATUS = "4434120000";
+        /// <summary>Three data bytes follow: one reserved (zero), the leading and the trailing clear PAN digits.</summary>
+        public const string IDTECH_COMMAND_SET_CLEAR_PANID = "443413030000";
+        public const string IDTECH_COMMAND_GET_CLEAR_PANID = "4434140000";
     }
 
     /// <summary>Markers of the KB reader's long reply header.</summary>

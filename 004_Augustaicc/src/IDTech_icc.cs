@@ -72,7 +72,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getReadingCharacteristics(ref string mode)
 		{
 			 byte[] buffer = new byte[255];
- 			 byte[] c = new byte[]{0x00};
+ 			 byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_READING_CHARACTERISTICS);
  			
  			 if(c.Length < 3)
  			 {
@@ -119,7 +119,7 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
 			}
 			byte[] buffer = new byte[255];
-			byte[] c = new byte[] { 0x00 };
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_SET_READING_CHARACTERISTICS + mode.ToString("X2"));
 			
 			if (c.Length < 12)
 			{
@@ -207,7 +207,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getICCStatus(ref byte[] status, ref byte[] atr)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_ICC_STATUS);
 			if (c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -270,7 +270,7 @@ namespace Augusta_icc
 				return v_Status;
 			}
 			
-			if(r[0] != 0x77 || r.Length < 11)
+			if(r[0] != 0x77 || r.Length < 21)
 			{
 				if(r.Length == 12 || r.Length == 14)
 				{
@@ -282,11 +282,11 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
 			}
 					
-			// The scratch array d is 8 bytes shorter than the reply. The loop starts at index 9
-			// and steps by 4, and the status byte returned is d[11].
+			// The scratch array d is 8 bytes shorter than the reply. The loop copies r[i+1] to d[i]
+			// from index 9, so the status byte returned, d[11], is reply byte 12.
 			byte[] d = new byte[r.Length-8];
 			
-			for(int i = 9; i < r.Length-9; i+=4)
+			for(int i = 9; i < r.Length-9; i++)
 			{
 				d[i] = r[i+1];
 			}
@@ -425,12 +425,10 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.SDKERR_DATA_CORRUPTED;
 			}
 			
-			// This copies every second byte, from index 8 up to the end, into ksn[i-8]. For a
-			// 16-byte reply that is bytes 8, 10, 12 and 14, written to ksn[0], ksn[2], ksn[4] and
-			// ksn[6].
-			for(int i = 8; i < len; i+=2)
+			// The KSN is the last ten bytes of the reply, bytes 6 to 15.
+			for(int i = 6; i < len; i++)
 			{
-				ksn[i-8] = d[i];
+				ksn[i-6] = d[i];
 			}
 				
  			return v_Status;
@@ -637,12 +635,12 @@ namespace Augusta_icc
 		}
 		
 		/// <summary>
-		/// prePan and postPan are not put into the command bytes.
+		/// prePan and postPan follow the command bytes, in that order.
 		/// </summary>
 		public static IDTechSDK.RETURN_CODE icc_setClearPANID(byte prePan, byte postPan)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_SET_CLEAR_PANID + prePan.ToString("X2") + postPan.ToString("X2"));
  			
 			if(c.Length < 8)
 			{
@@ -673,7 +671,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getClearPANID(ref byte prePan, ref byte postPan)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_CLEAR_PANID);
  			
 			if(c.Length < 5)
 			{
