@@ -102,9 +102,9 @@ namespace Augusta_config
             else
             {
                 byte[] iMachineType = new byte[(response.Length - 8)];
-                for (int i = 8; i < response.Length - 12; i += 10)
+                for (int i = 0; i < iMachineType.Length; i++)
                 {
-                    iMachineType[i] = response[i + 7];
+                    iMachineType[i] = response[i + 8];
                 }
                 mNumber = Encoding.ASCII.GetString(iMachineType);
             }
@@ -130,7 +130,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x01, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -163,7 +163,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getPINKeySlot(ref int slot)
         {
             byte[] response = new byte[12];
-            byte[] command = new byte[8];
+            byte[] command = Common.grsiP2Command(0x80, 0x02);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -217,7 +217,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x03, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -249,7 +249,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getDataKeySlot(ref int slot)
         {
             byte[] response = new byte[12];
-            byte[] command = new byte[8];
+            byte[] command = Common.grsiP2Command(0x80, 0x04);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -288,7 +288,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getStatusKeySlots(ref byte[] keyslots)
         {
             byte[] response = new byte[51];
-            byte[] command = new byte[8];
+            byte[] command = Common.grsiP2Command(0x80, 0x05);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -345,11 +345,7 @@ namespace Augusta_config
             }
             if (index == 0x03 || index == 0x04)
             {
-                if (slot < 10 || slot > 34)
-                {
-                    return RETURN_CODE.SDK_REQUEST_INVALID;
-                }
-                else if (slot != 0)
+                if (slot != 0)
                 {
                     // only slot 0 is valid for options 0x03 and 0x04
                     return RETURN_CODE.SDK_REQUEST_INVALID;
@@ -364,7 +360,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x06, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -415,7 +411,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref data, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x07, address), ref data, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -522,7 +518,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, true, 60000);
+            RETURN_CODE rt = comm.executeCommand(Common.grsiP2Command(0x80, 0x08, data), ref command, true, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -609,7 +605,7 @@ namespace Augusta_config
                 }
 
                 //form command
-                data = new Byte[130 + name.Length];
+                data = new Byte[13 + name.Length];
                 int i = 0;
 
                 byte[] nameArray = Encoding.ASCII.GetBytes(name);
@@ -626,6 +622,8 @@ namespace Augusta_config
                 Array.Copy(newPWArray, 0, data, i, newPWArray.Length);
                 i += newPWArray.Length;
             }
+
+            command = Common.grsiP2Command(0x80, 0x09, data);
 
             if (command.Length < 2)
             {
@@ -668,7 +666,7 @@ namespace Augusta_config
                                                                  string gateway, string dns)
         {
             byte[] response = new byte[10];
-            byte[] command = new byte[2];
+            byte[] command = Common.grsiP2Command(0x80, 0x0A, new byte[] { 0x00 });
 
             if (isStatic)
             {
@@ -693,10 +691,11 @@ namespace Augusta_config
                 }
 
                 //form command
-                string s = "00" + address + "\0" +
+                string s = "\u0001" + address + "\0" +
                            subnet + "\0" +
                            gateway + "\0" +
                            dns + "\0";
+                command = Common.grsiP2Command(0x80, 0x0A, Encoding.ASCII.GetBytes(s));
             }
 
             if (command.Length < 2)
@@ -743,7 +742,6 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_PARMS_INVALID;
             }
 
-            byte[] command = new byte[10];
             byte[] response = new byte[4];
             string cmd = mode + "\0" +
                          ssid + "\0" +
@@ -751,6 +749,7 @@ namespace Augusta_config
                          address + "\0" +
                          subnet + "\0" +
                          gateway + "\0";
+            byte[] command = Common.grsiP2Command(0x80, 0x0C, Encoding.ASCII.GetBytes(cmd));
 
             if (command.Length < 2)
             {
@@ -786,7 +785,7 @@ namespace Augusta_config
             ref string address, ref string subnet, ref string gateway)
         {
             byte[] response = new byte[117]; // strings may be up to 30
-            byte[] command = new byte[2];
+            byte[] command = Common.grsiP2Command(0x80, 0x0D);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -827,7 +826,7 @@ namespace Augusta_config
 
             mode = response[13];
 
-            int s = 15, i = 19;
+            int s = 11 + rPos, i = s;
 
             string[] results = new string[5];
             int strLen = 0;
@@ -877,7 +876,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_setWirelessWorkMode(string mode)
         {
-            byte[] command = new byte[2];
+            byte[] command = Common.grsiP2Command(0x80, 0x0E, Common.getByteArray(mode));
             byte[] response = new byte[4];
 
             if (command.Length < 2)
@@ -913,7 +912,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getWirelessWorkMode(ref byte mode)
         {
             byte[] response = new byte[6];
-            byte[] command = new byte[2];
+            byte[] command = Common.grsiP2Command(0x80, 0x0F);
 
             if (command.Length < 2)
             {
@@ -957,7 +956,7 @@ namespace Augusta_config
             ref string address, ref string subnet, ref string gateway, ref string dns)
         {
             byte[] response = new byte[64];
-            byte[] command = new byte[2];
+            byte[] command = Common.grsiP2Command(0x80, 0x0B);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -1021,14 +1020,6 @@ namespace Augusta_config
 
             Array.Copy(response, 15 + rPos, result, 0, result.Length);
 
-            for (int i = 0; i < result.Length; i += 2)
-            {
-                if (result[i] == 0x00)
-                {
-                    result[i] = 0x20;
-                }
-            }
-            
             string sAddress = Encoding.UTF8.GetString(result);
 
             char[] delimiterChars = { (char)(0x00) };
@@ -1136,7 +1127,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(data, ref command, reportError, 60000);
     
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -1186,7 +1177,7 @@ namespace Augusta_config
                                       ref bool maskExp, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = new byte[40];
+            byte[] response = Common.getByteArray("0000000010000010");
             bool reportError = true;
 
             if (response.Length < 2)
@@ -1298,7 +1289,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(data, ref command, reportError, 60000);
     
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -1343,7 +1334,7 @@ namespace Augusta_config
         RETURN_CODE config_getTrackFormat(ref byte option, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = new byte[12];
+            byte[] response = Common.getByteArray("0000000017000017");
             bool reportError = true;
 
             if (response.Length < 2)
@@ -1358,11 +1349,6 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command == null || command.Length < 8)
-            {
-                return RETURN_CODE.SDK_REQUEST_INVALID;
-            }
-
             if (command.Length == 2 && command[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
@@ -1370,6 +1356,11 @@ namespace Augusta_config
             else if (command[0] != 0x00)
             {
                 return Common.getIDGError(command[1], command[2]);  
+            }
+
+            if (command == null || command.Length < 8)
+            {
+                return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
             int len = command[3] * 256 + command[4];
@@ -1429,7 +1420,7 @@ namespace Augusta_config
         RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = new byte[25];
+            byte[] response = Common.grsiP2Command(0x00, 0xF8, new byte[5]);
             bool reportError = true;
 
             //-------------------------------------------------------------------
@@ -1551,7 +1542,7 @@ namespace Augusta_config
         RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = new byte[1024];
+            byte[] response = Common.grsiP2Command(0x00, 0xF9);
             bool reportError = true;
 
             //-------------------------------------------------------------------
@@ -1598,8 +1589,7 @@ namespace Augusta_config
 
                     blobByte1 = command[i++];
                 }
-
-                if (blobByte1 == 0x82)
+                else if (blobByte1 == 0x82)
                 {
                     if (i + 1 >= command.Length)
                     {
@@ -1678,7 +1668,7 @@ namespace Augusta_config
                             blob.Add(s, "");
                         }
                     }
-                    iris += command1[iris + 1] + 2;
+                    iris += command1[iris] == 0xFF ? command1[iris + 2] + 3 : command1[iris + 1] + 2;
                 }
             }
 
@@ -1703,7 +1693,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_PARMS_INVALID;
             }
 
-            byte[] data = new byte[6];
+            byte[] data = Common.grsiP2Command(0x80, 0x10, Common.getByteArray(year.ToString("D2") + month.ToString("D2") + day.ToString("D2")));
             byte[] command = null;
 
             if (data.Length < 2)
@@ -1713,6 +1703,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1741,7 +1736,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getDate(ref int year, ref int month, ref int day)
         {
-            byte[] response = new byte[16];
+            byte[] response = Common.grsiP2Command(0x80, 0x11);
             byte[] command = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
@@ -1751,6 +1746,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1800,7 +1800,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_PARMS_INVALID;
             }
 
-            byte[] data = new byte[5];
+            byte[] data = Common.grsiP2Command(0x80, 0x12, Common.getByteArray(hour.ToString("D2") + minute.ToString("D2")));
             byte[] command = null;
 
             if (data.Length < 2)
@@ -1809,6 +1809,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1836,7 +1841,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getTime(ref int hour, ref int minute)
         {
-            byte[] response = new byte[11];
+            byte[] response = Common.grsiP2Command(0x80, 0x13);
             byte[] command = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
@@ -1846,6 +1851,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1939,9 +1949,9 @@ namespace Augusta_config
             }
 
             byte[] iSerialNumber = new byte[response.Length - 10];
-            for (int i = 8; i < response.Length - 12; i += 10)
+            for (int i = 0; i < iSerialNumber.Length; i++)
             {
-                iSerialNumber[i] = response[i + 7];
+                iSerialNumber[i] = response[i + 8];
             }
 
             byte[] iSerialOne = new byte[4];
@@ -2326,6 +2336,11 @@ namespace Augusta_config
                 msr = false;
                 icc = false;
             }
+            else if ((iGetByte & 0x03) == 0x03)
+            {
+                msr = true;
+                icc = true;
+            }
             else if ((iGetByte & 0xFE) == 0xFE)
             {
                 msr = false;
@@ -2345,7 +2360,7 @@ namespace Augusta_config
         public static RETURN_CODE config_setBaudRate(int baud)
         {
             byte[] response = new byte[4];
-            byte[] command = new byte[8];
+            byte[] command = Common.getByteArray("9503" + ((byte)baud).ToString("X2"));
             bool reportError = true;
 
             IDT_DEVICE_Types iDevType = IDT_Device.getDeviceType();
@@ -2379,7 +2394,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_UNKNOWN;
             }
 
-            if (iConType == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
+            if (iConType == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
                 bool bb = Profile.closeDevice(iDevType, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, "");
 
@@ -2423,7 +2438,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getBaudRate(ref int baud)
         {
             byte[] response = new byte[5];
-            byte[] command = new byte[8];
+            byte[] command = Common.getByteArray("9504");
             bool reportError = true;
 
             if (command.Length < 2)
@@ -2461,7 +2476,7 @@ namespace Augusta_config
         public static RETURN_CODE config_setSwipeandDone(byte swipeVal, byte doneVal, byte delay)
         {
             byte[] response = new byte[4];
-            byte[] command = new byte[8];
+            byte[] command = Common.getByteArray("9505" + swipeVal.ToString("X2") + doneVal.ToString("X2") + delay.ToString("X2"));
             bool reportError = true;
 
             if (swipeVal != 0x00 && swipeVal != 0x01)
@@ -2493,7 +2508,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getSwipeandDone(ref byte swipeVal, ref byte doneVal, ref byte delay)
         {
             byte[] response = new byte[9];
-            byte[] command = new byte[8];
+            byte[] command = Common.getByteArray("9506");
             bool reportError = true;
 
             if (command.Length < 2)
