@@ -35,7 +35,6 @@ namespace ReaderStandIn
             public byte[] Masking;
             public byte TrackFormat;
             public byte[] WhiteList;
-            public TimeSpan ClockOffset;
             public bool FirmwareMSRLED = true, FirmwareICCLED = true, FirmwareBeeper = true;
             public bool EncryptMSR = true, EncryptICC = true;
             /// <summary>Baud code 0x48 (1200) .. 0x50 (230400).</summary>
@@ -116,20 +115,20 @@ namespace ReaderStandIn
             // Clock: BCD, from the stand-in's own clock moved by what was set.
             onHidNew("50328010", cmd =>
             {
-                DateTime now = DateTime.Now + Hid.ClockOffset, date;
+                DateTime now = DateTime.Now + ClockOffset, date;
                 if (!DateTime.TryParseExact("20" + Hex.Text(cmd.Skip(6).ToArray()), "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out date))
                     return hidKError(cmd);
-                Hid.ClockOffset = date + now.TimeOfDay - DateTime.Now;
+                ClockOffset = date + now.TimeOfDay - DateTime.Now;
                 return hidK(cmd);
             });
-            onHidNew("50328011", cmd => hidK(cmd, Hex.Bytes((DateTime.Now + Hid.ClockOffset).ToString("yyyyMMdd"))));
+            onHidNew("50328011", cmd => hidK(cmd, Hex.Bytes((DateTime.Now + ClockOffset).ToString("yyyyMMdd"))));
             onHidNew("50328012", cmd =>
             {
-                DateTime now = DateTime.Now + Hid.ClockOffset;
-                Hid.ClockOffset = now.Date + new TimeSpan(hidBcd(cmd[6]), hidBcd(cmd[7]), 0) - DateTime.Now;
+                DateTime now = DateTime.Now + ClockOffset;
+                ClockOffset = now.Date + new TimeSpan(hidBcd(cmd[6]), hidBcd(cmd[7]), 0) - DateTime.Now;
                 return hidK(cmd);
             });
-            onHidNew("50328013", cmd => hidK(cmd, Hex.Bytes((DateTime.Now + Hid.ClockOffset).ToString("HHmm"))));
+            onHidNew("50328013", cmd => hidK(cmd, Hex.Bytes((DateTime.Now + ClockOffset).ToString("HHmm"))));
 
             // Masking and track format: the header alone reads, the header with values writes.
             onHidNew("0000000010000010", cmd =>

@@ -32,11 +32,8 @@ namespace ReaderStandIn
         public byte TrackFormat = 1;
         public byte[] WhiteList = new byte[0];
         private List<byte> whiteListPending;
-        public TimeSpan ClockOffset;
         /// <summary>The parameters of the last LED, beeper, encryption, baud and swipe-and-done sets.</summary>
         public byte[] Led = { 0, 0 }, Beeper = { 0, 0 }, Encryption = { 1 }, BaudCode = { 0x10, 0 }, SwipeAndDone = { 1, 1, 0 };
-
-        public DateTime Clock { get { return DateTime.Now + ClockOffset; } }
 
         private void register_kbconfig()
         {
