@@ -81,7 +81,8 @@ namespace IDTechSDK
                     exchange(udp, data, ref peer, false, block);
                     sent += n;
                     bool last = n < blockSize;
-                    if (settings.OnProgress != null && (last || DateTime.Now - lastReport >= settings.ProgressInterval))
+                    // The end (Transferred == TransferSize) is reported once, with the last block.
+                    if (settings.OnProgress != null && (last || (sent < file.Length && DateTime.Now - lastReport >= settings.ProgressInterval)))
                     {
                         lastReport = DateTime.Now;
                         settings.OnProgress(this, new ProgressEventArgs(sent, file.Length));

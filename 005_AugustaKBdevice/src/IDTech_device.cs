@@ -150,14 +150,19 @@ namespace Augusta_KB_device
                         transferComm = comm;
                         transferPath = path;
                         transferType = IDT_Device.getDeviceType();
-                        byte[] sendData = null;
-                        byte[] receiveData = new byte[132];
+                        byte[] sendData = new byte[132];
+                        byte[] receiveData = null;
+                        // TFTP mode command: 52 54, 00 80, then the image's file name in 128 bytes,
+                        // zero padded.
+                        Array.Copy(Common.getByteArray("52540080"), sendData, 4);
+                        byte[] name = Encoding.ASCII.GetBytes(Path.GetFileName(path));
+                        Array.Copy(name, 0, sendData, 4, Math.Min(name.Length, 128));
                         IDT_Device.sendFirmwareUpdateCallback(transferType, null, RETURN_CODE.RETURN_CODE_DO_PROMPTING, transferIP);
-                        if (receiveData.Length < 132)
+                        if (sendData.Length < 132)
                         {
                             return RETURN_CODE.RETURN_CODE_DO_FAIL;
                         }
-                        RETURN_CODE rc1 = IDTechComm.sendCommand(receiveData, ref sendData, false, "");
+                        RETURN_CODE rc1 = IDTechComm.sendCommand(sendData, ref receiveData, false, "");
                         if (rc1 != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             return rc1;
                         IDT_Device.sendFirmwareUpdateCallback(transferType, null, RETURN_CODE.RETURN_CODE_DO_PROGRESS, transferIP);
@@ -500,16 +505,16 @@ namespace Augusta_KB_device
         }
 
         /// <summary>
-        /// Supported over IP only. The first command buffer is all zeros; it is sent only when
-        /// captureMSR is set, and its result is overwritten. In the second command, byte 18 holds
-        /// the option and is forced to 0 when disabling. The local listener's flags are updated
-        /// only after the device accepts the command.
+        /// Supported over IP only. The first command (stripe capture on) is sent only when
+        /// captureMSR is set, and its result is overwritten. In the second command, the last byte
+        /// holds the option and is forced to 0 when disabling. The local listener's flags are
+        /// updated only after the device accepts the command.
         /// </summary>
         public static RETURN_CODE device_cardNotification(bool enable, byte option, bool captureMSR)
         {
             bool brc = true;
             byte[] r = new byte[512];
-            byte[] s = new byte[1024];
+            byte[] s = Common.getByteArray("529000000A020D283700080D28390101");
 
             if (IDT_Device.getConnectionType() != IDT_DEVICE_ConnectionType.conn_IP)
                 return RETURN_CODE.RETURN_CODE_UNSUPPORTED;
@@ -527,19 +532,19 @@ namespace Augusta_KB_device
             if (!enable)
                 option = 0;
 
-            s[18] = option;
+            s[s.Length - 1] = option;
             brc = true;
 
             rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rc;
 
-            // Device error frames are 13 or 15 bytes. A 0x1E at byte 12 carries a two-byte code in
-            // bytes 13–14, returned as a RETURN_CODE. Since r[10] is read before the length check,
-            // a reply shorter than 11 bytes throws.
+            // Device error frames are 13 or 15 bytes. In a 15-byte one, a 0x1E at byte 12 carries a
+            // two-byte code in bytes 13–14, returned as a RETURN_CODE. Since r[10] is read before the
+            // length check, a reply shorter than 11 bytes throws.
             if (r[10] != 0 || r.Length < 13)
             {
-                if (r.Length == 13 || r.Length == 15)
+                if (r.Length == 15)
                 {
                     if (r[12] == 0x1e)
                         return (RETURN_CODE)((r[13] << 8) + r[14]);
@@ -567,7 +572,7 @@ namespace Augusta_KB_device
         {
             bool brc = true;
             byte[] r = new byte[256];
-            byte[] s = new byte[1024];
+            byte[] s = Common.getByteArray("5231000006000F000000");
 
             if (s.Length < 9)
                 return RETURN_CODE.RETURN_CODE_ARG;
@@ -578,7 +583,7 @@ namespace Augusta_KB_device
 
             if (r[10] != 0 || r.Length < 13)
             {
-                if (r.Length == 13 || r.Length == 15)
+                if (r.Length == 15)
                 {
                     if (r[12] == 0x1e)
                         return (RETURN_CODE)((r[13] << 8) + r[14]);
@@ -614,13 +619,13 @@ namespace Augusta_KB_device
 
         /// <summary>
         /// Checks that min and max are each in 4–12, the timeout is in 1 000–240 000 ms and last12
-        /// has exactly 12 characters. The relation between min and max is not checked, and last12
-        /// is not placed in the command that is sent.
+        /// has exactly 12 characters. The relation between min and max is not checked. The command
+        /// is 52 50 00 00, min, max, the timeout (4 bytes) and last12 in ASCII.
         /// </summary>
         public static RETURN_CODE device_capturePINFromLast12(Int32 min, Int32 max, Int32 timeout, String last12)
         {
             byte[] response = new byte[256];
-            byte[] command = new byte[64];
+            byte[] command = null;
             bool checkResponse = true;
             if (min < 4 || min > 12)
                 return RETURN_CODE.RETURN_CODE_ARG;
@@ -632,6 +637,7 @@ namespace Augusta_KB_device
                 return RETURN_CODE.RETURN_CODE_ARG;
             if (last12.Length != 12)
                 return RETURN_CODE.RETURN_CODE_ARG;
+            command = Common.getByteArray("52500000" + min.ToString("X2") + max.ToString("X2") + timeout.ToString("X8") + Common.getHexStringFromBytes(Encoding.ASCII.GetBytes(last12)));
             if (command.Length < 12)
                 return RETURN_CODE.RETURN_CODE_ARG;
 
@@ -642,7 +648,7 @@ namespace Augusta_KB_device
 
             if (response[10] != 0)
             {
-                if ((response.Length == 13) || (response.Length == 15))
+                if (response.Length == 15)
                 {
                     if (response[12] == 0x1e)
                     {
@@ -665,7 +671,7 @@ namespace Augusta_KB_device
         {
             bool check_response = true;
             byte[] result = new byte[256];
-            byte[] command = new byte[64];
+            byte[] command = Common.grsiP2Command(0x10, 0x02);
 
             if (command.Length < 12)
             {
@@ -726,13 +732,12 @@ namespace Augusta_KB_device
             }
 
             // Any reply longer than 10 bytes is decoded whole as ASCII, header bytes included. The
-            // error branch is reached only for replies of 10 bytes or fewer, where reading r[10]
-            // throws.
+            // error branch is reached only for replies of 10 bytes or fewer.
             if (r.Length > 10)
             {
                 version = System.Text.Encoding.ASCII.GetString(r);
             }
-            else if ((r[10] != 0) || (r.Length < 13))
+            else if ((r.Length < 13) || (r[10] != 0))
             {
                 return RETURN_CODE.RETURN_CODE_ANSWER_ERROR;
             }

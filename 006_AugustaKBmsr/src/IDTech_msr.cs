@@ -133,9 +133,9 @@ namespace Augusta_KB_msr {
             // handling does not wait for extra data.
             comm.c_waitForAdditionalData(false);
 
-            // The string above always parses to more than 24 bytes, so this return only happens if
-            // that string is shortened.
-            if (sendData.Length < 24) {
+            // The string above always parses to 23 bytes, so this return only happens if that
+            // string is shortened.
+            if (sendData.Length < 23) {
                 return RETURN_CODE.BAD_DATA;     
             }
 
@@ -278,8 +278,8 @@ namespace Augusta_KB_msr {
         }
         public static RETURN_CODE msr_flushTrackData() {
             byte[] recData = new byte[50];
-            byte[] sendData = new byte[50];
-            // sendData always has 50 bytes here, so this check never returns BAD_DATA.
+            byte[] sendData = Common.getByteArray("23 23 40 00 03 17 0A 00");
+            // sendData always has 8 bytes here, so this check never returns BAD_DATA.
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;     
             }
@@ -437,8 +437,7 @@ namespace Augusta_KB_msr {
         }
 
         /// <summary>
-        /// An empty ip becomes the current device ip. val is passed to the instance method but
-        /// never placed in the command.
+        /// An empty ip becomes the current device ip. val is sent as one byte.
         /// </summary>
         public static RETURN_CODE msr_setMSRTrack(int val, string ip) {
             if (ip != null && ip.Length == 0)
@@ -453,7 +452,7 @@ namespace Augusta_KB_msr {
         RETURN_CODE msr_setMSRTrack(int val, string ip, IDTechComm comm) {
 
             byte[] recData = new byte[50];
-            byte[] sendData = new byte[50];
+            byte[] sendData = Common.getByteArray("23 23 40 00 03 16 0A " + ((byte)val).ToString("X2"));
             bool checksum = false;
 
             if (sendData.Length < 8) {
@@ -503,7 +502,7 @@ namespace Augusta_KB_msr {
         RETURN_CODE msr_getMSRTrack(ref int val, string ip, IDTechComm comm) {
 
             byte[] recData = new byte[50];
-            byte[] sendData = new byte[50];
+            byte[] sendData = Common.getByteArray("23 23 40 00 02 01 0D 01");
             bool checksum = false;
 
             if (sendData.Length < 8) {
@@ -1092,7 +1091,7 @@ namespace Augusta_KB_msr {
         /// </summary>
         public static RETURN_CODE msr_getMSRData(ref IDTTransactionData card) {
             byte[] recData = new byte[320];
-            byte[] sendData = new byte[50];
+            byte[] sendData = Common.getByteArray("23 23 40 00 02 01 0E 01");
             bool checksum = false;
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;
@@ -1107,7 +1106,7 @@ namespace Augusta_KB_msr {
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) {
                 return retCode;
             }
-            if (recData[5] == (byte)((int)retCode >> 8)) {
+            if (recData[5] != (byte)((int)retCode >> 8)) {
                 if (recData.Length == 10 || recData.Length == 11) {
                     if (recData[7] == 0)
                         return (RETURN_CODE)((recData[8] << 8) + recData[9]);
@@ -1135,7 +1134,7 @@ namespace Augusta_KB_msr {
         /// Sends the clear command and decodes the reply the same way as the setting writes.
         /// </summary>
         public static RETURN_CODE msr_clearMSRData() {
-            byte[] sendData = new byte[50];
+            byte[] sendData = Common.getByteArray("23 23 40 00 03 18 0A 00");
             byte[] recData = new byte[50];
             bool checksum = false;
             if (sendData.Length < 8) {
