@@ -93,12 +93,12 @@ namespace IDTechSDK
             return "DFEE3C02" + (timeout & 0xFFFF).ToString("X4");
         }
 
-        /// <summary>A P2 frame: 'P2', major, minor, two length bytes, data.</summary>
+        /// <summary>A P2 frame: 'P2', major, minor, two length bytes, data; zeros fill it to 12 bytes, the shortest command.</summary>
         public static byte[] grsiP2Command(byte major, byte minor, byte[] data = null)
         {
             if (data == null)
                 data = new byte[0];
-            byte[] frame = new byte[6 + data.Length];
+            byte[] frame = new byte[Math.Max(12, 6 + data.Length)];
             frame[0] = 0x50;
             frame[1] = 0x32;
             frame[2] = major;

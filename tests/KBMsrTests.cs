@@ -22,14 +22,14 @@ namespace IDTechSDK.Tests
         {
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_startMSRSwipe(10));
             Assert.True(reader.SwipeArmed);
-            Assert.Equal(3, reader.MsrMode);
+            Assert.Equal(3, reader.KbMsrMode);
             reader.Command("swipe");
             var e = next(DeviceState.TransactionData);
             Assert.NotNull(e);
             Assert.Equal(Reader.DefaultTrack2, decrypt(e.Item3.msr_encTrack2));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_cancelMSRSwipe(""));
             Assert.False(reader.SwipeArmed);
-            Assert.Equal(2, reader.MsrMode);
+            Assert.Equal(2, reader.KbMsrMode);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace ReaderStandIn
             on("5230000006000C000000", cmd => Encoding.ASCII.GetBytes(FirmwareVersion));
             on("5230000006001D000000", cmd => Encoding.ASCII.GetBytes(RT1050Version));
             // device_getVersions: the three version texts, separated by ';'.
-            on("5231000006000F000000", cmd => r1(cmd, Encoding.ASCII.GetBytes(FirmwareVersion + ";" + BootloaderVersion + ";" + RT1050Version)));
+            on("5231000006000F000000", cmd => kbDevR1(cmd, Encoding.ASCII.GetBytes(FirmwareVersion + ";" + BootloaderVersion + ";" + RT1050Version)));
             // device_cardNotification: one-byte items 0D 28 38 01 <option> and 0D 28 39 01 <capture stripe data>.
             on("5290", cmd =>
             {
@@ -39,7 +39,7 @@ namespace ReaderStandIn
                     else if (cmd[i + 2] == 0x39)
                         NotificationCaptureMSR = cmd[i + 4] != 0;
                 }
-                return r1(cmd, new byte[0]);
+                return kbDevR1(cmd, new byte[0]);
             });
             // device_capturePINFromLast12: 52 50 00 00, min, max, timeout (4), last 12 digits (ASCII).
             on("52500000", cmd =>
@@ -48,11 +48,11 @@ namespace ReaderStandIn
                 if (!last12.All(char.IsDigit))
                     return r1Error(cmd, 0x0A05);
                 PinRequest = Tuple.Create((int)cmd[4], (int)cmd[5], (cmd[6] << 24) | (cmd[7] << 16) | (cmd[8] << 8) | cmd[9], last12);
-                return r1(cmd, new byte[0]);
+                return kbDevR1(cmd, new byte[0]);
             });
             // P2 frames 10 02 (bootloader version) and 10 03 (clock: yyMMddHHmmss, UTC, as BCD).
-            on("50321002", cmd => r2(Encoding.ASCII.GetBytes(BootloaderVersion)));
-            on("50321003", cmd => r2(Hex.Bytes(DateTime.UtcNow.ToString("yyMMddHHmmss"))));
+            on("50321002", cmd => kbDevR2(Encoding.ASCII.GetBytes(BootloaderVersion)));
+            on("50321003", cmd => kbDevR2(Hex.Bytes(DateTime.UtcNow.ToString("yyMMddHHmmss"))));
             // device_sendPAE: ASCII text ending in F7; any other command no part knows gets 0xFF.
             on("", cmd =>
             {
@@ -71,7 +71,7 @@ namespace ReaderStandIn
         }
 
         /// <summary>005's reply: 10 header bytes (the command's first two, then zeros), status 00, data length (2), data.</summary>
-        private static byte[] r1(byte[] cmd, byte[] data)
+        private static byte[] kbDevR1(byte[] cmd, byte[] data)
         {
             byte[] r = new byte[13 + data.Length];
             r[0] = cmd[0];
@@ -96,7 +96,7 @@ namespace ReaderStandIn
         }
 
         /// <summary>A P2 reply: 'P2' and 8 header bytes, status 00 (byte 10), data length in bytes 15-16 (×16 + low), data.</summary>
-        private static byte[] r2(byte[] data)
+        private static byte[] kbDevR2(byte[] data)
         {
             byte[] r = new byte[17 + data.Length];
             r[0] = 0x50;

@@ -9,22 +9,22 @@ namespace ReaderStandIn
     public partial class Reader
     {
         /// <summary>Stripe mode as the status reply gives it: 1 off, 2 real time, 3 buffered.</summary>
-        public byte MsrMode = 2;
+        public byte KbMsrMode = 2;
         /// <summary>The track setting, or null before one is set.</summary>
-        public byte? MsrTrack;
+        public byte? KbMsrTrack;
         /// <summary>Stripe settings by id (one byte or more each).</summary>
-        public readonly Dictionary<byte, byte[]> MsrSettings = new Dictionary<byte, byte[]>();
-        public byte[] WhiteList = new byte[0];
+        public readonly Dictionary<byte, byte[]> KbMsrSettings = new Dictionary<byte, byte[]>();
+        public byte[] KbMsrWhiteList = new byte[0];
 
         private void register_kbmsr()
         {
             // Status: the mode at byte 8.
-            on("23234000 02010C01", cmd => new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0C, 0x01, MsrMode, 0x00 });
+            on("23234000 02010C01", cmd => new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0C, 0x01, KbMsrMode, 0x00 });
             // Mode: 8 bytes with the mode itself at byte 7, or 12 bytes with 00 buffered, 01 real time, 02 off at byte 9.
             on("23234000 03140A", cmd =>
             {
-                MsrMode = cmd.Length == 8 ? cmd[7] : new byte[] { 3, 2, 1 }[Math.Min((int)cmd[9], 2)];
-                SwipeBuffered = MsrMode == 3 || MsrMode == 5 || MsrMode == 10;
+                KbMsrMode = cmd.Length == 8 ? cmd[7] : new byte[] { 3, 2, 1 }[Math.Min((int)cmd[9], 2)];
+                SwipeBuffered = KbMsrMode == 3 || KbMsrMode == 5 || KbMsrMode == 10;
                 return kbOk(cmd);
             });
             // USB interface (byte 9: 01 keyboard, 02 the other); the host reconnects to see the new mode.
@@ -37,10 +37,10 @@ namespace ReaderStandIn
             {
                 if (cmd[7] > 7)
                     return new byte[] { 0x23, 0x23, 0x40, 0x00, 0x05, 0x01, 0x00, 0x00, 0x01, 0x01, 0x06, 0x00, 0x00 };
-                MsrTrack = cmd[7];
+                KbMsrTrack = cmd[7];
                 return trackReply();
             });
-            on("23234000 02010D01", cmd => MsrTrack == null ? new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0D, 0x01, 0x00, 0x00, 0x00 } : trackReply());
+            on("23234000 02010D01", cmd => KbMsrTrack == null ? new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0D, 0x01, 0x00, 0x00, 0x00 } : trackReply());
             // Stored swipe: flush and clear drop it, 02 01 0E 01 reads it (error 0C01 when there is none).
             on("23234000 03170A", cmd => { StoredSwipe = null; return kbOk(cmd); });
             on("23234000 03180A", cmd => { StoredSwipe = null; return kbOk(cmd); });
@@ -49,22 +49,22 @@ namespace ReaderStandIn
             on("23324000 055C0001", cmd =>
             {
                 if (cmd[8] == 0x00)
-                    return new byte[] { 0x23, 0x32, 0x40, 0x00, 0x05, 0x00, 0x00, 0x01, (byte)(WhiteList.Length >> 8), (byte)WhiteList.Length }.Concat(WhiteList).ToArray();
+                    return new byte[] { 0x23, 0x32, 0x40, 0x00, 0x05, 0x00, 0x00, 0x01, (byte)(KbMsrWhiteList.Length >> 8), (byte)KbMsrWhiteList.Length }.Concat(KbMsrWhiteList).ToArray();
                 byte[] value;
-                if (!MsrSettings.TryGetValue(cmd[8], out value))
+                if (!KbMsrSettings.TryGetValue(cmd[8], out value))
                     value = new byte[0];
                 byte n = (byte)value.Length;
                 return new byte[] { 0x23, 0x32, 0x40, 0x00, 0x05, 0x00, 0x00, 0x01, cmd[8], n > 0 ? value[0] : (byte)0, (byte)(n + 1), n, n }.Concat(value).ToArray();
             });
             on("23324000 065C0102", cmd =>
             {
-                MsrSettings[cmd[8]] = cmd.Length == 10 ? new[] { cmd[9] } : cmd.Skip(11).Take(cmd[10]).ToArray();
+                KbMsrSettings[cmd[8]] = cmd.Length == 10 ? new[] { cmd[9] } : cmd.Skip(11).Take(cmd[10]).ToArray();
                 return kbOk(cmd);
             });
             // White list: 23 32 40 00, its length (2), the list, then a trailer that is not kept.
             on("23324000", cmd =>
             {
-                WhiteList = cmd.Skip(6).Take((cmd[4] << 8) | cmd[5]).ToArray();
+                KbMsrWhiteList = cmd.Skip(6).Take((cmd[4] << 8) | cmd[5]).ToArray();
                 return kbOk(cmd);
             });
         }
@@ -83,7 +83,7 @@ namespace ReaderStandIn
 
         private byte[] trackReply()
         {
-            return new byte[] { 0x23, 0x23, 0x40, 0x00, 0x06, 0x00, 0x0D, 0x01, 0x01, MsrTrack.Value, 0x03, 0x00, 0x00, 0x00 };
+            return new byte[] { 0x23, 0x23, 0x40, 0x00, 0x06, 0x00, 0x0D, 0x01, 0x01, KbMsrTrack.Value, 0x03, 0x00, 0x00, 0x00 };
         }
     }
 }

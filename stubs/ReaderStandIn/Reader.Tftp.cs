@@ -40,7 +40,7 @@ namespace ReaderStandIn
                 {
                     return r1Error(cmd, 0x0B01);
                 }
-                return r1(cmd, new byte[0]);
+                return kbDevR1(cmd, new byte[0]);
             });
             // 52 46, type, block number (2), length (2), data: one block of an image over the link; 00 accepts it.
             on("5246", cmd =>

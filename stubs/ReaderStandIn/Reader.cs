@@ -141,6 +141,9 @@ namespace ReaderStandIn
 
         private byte[] dispatch(byte[] command)
         {
+            // A P2 frame ('P' '2' major minor length(2) data) is zero-filled to 12 bytes: only its own length counts.
+            if (command.Length > 6 && command[0] == 0x50 && command[1] == 0x32 && command.Length > 6 + ((command[4] << 8) | command[5]))
+                command = command.Take(6 + ((command[4] << 8) | command[5])).ToArray();
             Handler best = null;
             int bestLen = -1;
             foreach (KeyValuePair<byte[], Handler> h in handlers)
