@@ -12,7 +12,7 @@ namespace IDTechSDK
         public const int MSR_START_RESPONDLEN = 1;
 
         /// <summary>
-        /// Reads hex text into bytes. Spaces, "0x" prefixes and 'W' are skipped; ':' and '-' close a
+        /// Reads hex text into bytes. "0x" prefixes and 'W' are skipped; spaces, ':' and '-' close a
         /// pending nibble into a byte, and so does the end of the text. Text that holds
         /// &lt;STX&gt;-style tokens is a text command: each token becomes its control byte and
         /// every other character its ASCII byte.
@@ -42,7 +42,7 @@ namespace IDTechSDK
                         pending = -1;
                     }
                 }
-                else if ((c == ':' || c == '-') && pending >= 0)
+                else if ((c == ':' || c == '-' || c == ' ') && pending >= 0)
                 {
                     result.Add((byte)pending);
                     pending = -1;
@@ -227,12 +227,12 @@ namespace IDTechSDK
             return result.ToArray();
         }
 
-        /// <summary>Fills an EMV result from its TLV: the result code in DFEE25 (two bytes), the tags as unencrypted tags.</summary>
+        /// <summary>Fills an EMV result from its TLV: the result code in DFEE25 (two bytes), the tags (a copy) as unencrypted tags.</summary>
         public static void processTLVStream(byte[] tlv, ref IDTTransactionData data, bool isEMV)
         {
             Dictionary<string, string> tags = processTLVUnencrypted(tlv, true);
             data.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_EVENT_EMV_RESULTS;
-            data.emv_unencryptedTags = tlv;
+            data.emv_unencryptedTags = (byte[])tlv.Clone();
             if (tags.ContainsKey("DFEE25"))
             {
                 byte[] code = getByteArray(tags["DFEE25"]);

@@ -24,7 +24,7 @@ namespace Augusta_emv
         public static RETURN_CODE emv_getTerminalID(ref string response)
         {
             byte[] receiveBuffer = new byte[0];
-            byte[] buffer = new byte[8];
+            byte[] buffer = Common.getByteArray("DF918400");
             if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
@@ -34,19 +34,19 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE)((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE)((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            buffer = new byte[receiveBuffer[0x44]];
-            Array.Copy(receiveBuffer, 0x48, buffer, 0x4c, buffer.Length);
+            buffer = new byte[receiveBuffer[17]];
+            Array.Copy(receiveBuffer, 18, buffer, 0, buffer.Length);
             response = Encoding.UTF8.GetString(buffer);
             return rt;
         }
@@ -65,22 +65,22 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            int num = 0x34;
-            byte[] dst = new byte[(receiveBuffer.Length - 0x38) - num];
-            for (int i = 0x38; i < (receiveBuffer.Length - 0x30) - num; i += 4)
+            int num = 13;
+            byte[] dst = new byte[(receiveBuffer.Length - 14) - num];
+            for (int i = 0; i < dst.Length; i++)
             {
-                dst[i] = receiveBuffer[(i + num) + 0x30];
+                dst[i] = receiveBuffer[(i + num) + 12];
             }
             response = Common.getHexStringFromBytes(dst);
             return rt;
@@ -100,22 +100,22 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            int num = 0x34;
-            byte[] dst = new byte[(receiveBuffer.Length - 0x38) - num];
-            for (int i = 0x38; i < (receiveBuffer.Length - 0x30) - num; i += 4)
+            int num = 13;
+            byte[] dst = new byte[(receiveBuffer.Length - 14) - num];
+            for (int i = 0; i < dst.Length; i++)
             {
-                dst[i] = receiveBuffer[(i + num) + 0x30];
+                dst[i] = receiveBuffer[(i + num) + 12];
             }
             response = Common.getHexStringFromBytes(dst);
             return rt;
@@ -135,21 +135,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            byte[] dst = new byte[receiveBuffer.Length - 0x34];
-            for (int i = 0x38; i < (receiveBuffer.Length - 0x30); i += 4)
+            byte[] dst = new byte[receiveBuffer.Length - 13];
+            for (int i = 0; i < dst.Length; i++)
             {
-                dst[i] = receiveBuffer[i + 0x30];
+                dst[i] = receiveBuffer[i + 12];
             }
             response = Encoding.ASCII.GetString(dst);
             return rt;
@@ -208,7 +208,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF90770" + AID.Length.ToString("X") + ":" + Common.getHexStringFromBytes(AID));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -217,13 +217,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -242,8 +242,8 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF917E0C" + Common.getHexStringFromBytes(capk));
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -252,21 +252,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
             return rt;
         }
@@ -284,7 +284,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = null;
             buffer = Common.getByteArray("DF917F00" + Common.getHexStringFromBytes(capk));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -293,13 +293,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -319,8 +319,8 @@ namespace Augusta_emv
             }
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
-            buffer = Common.getByteArray("DF90780" + crlList.Length.ToString("X") + ":" + Common.getHexStringFromBytes(crlList));
-            if (buffer.Length < 0x10)
+            buffer = Common.getByteArray("DF9078" + crlList.Length.ToString("X2") + ":" + Common.getHexStringFromBytes(crlList));
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -329,13 +329,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -348,7 +348,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF907B00");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -357,13 +357,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -374,8 +374,8 @@ namespace Augusta_emv
         public static RETURN_CODE emv_removeTransactionAmountLog()
         {
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF8A1900");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -384,21 +384,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
             return rt;
         }
@@ -408,7 +408,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF8104E3");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -417,13 +417,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -468,7 +468,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9180");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -477,13 +477,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -496,7 +496,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9173");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -505,13 +505,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -604,7 +604,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9174");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -613,24 +613,24 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            response = new byte[receiveBuffer[0x38]][];
-            int num = 0x3c;
-            for (int i = 0x40; i < response.Length; i += 0x19)
+            response = new byte[receiveBuffer[14]][];
+            int num = 15;
+            for (int i = 0; i < response.Length; i++)
             {
                 response[i] = new byte[receiveBuffer[num]];
-                num += 4;
-                for (int j = 0x44; j < response[i].Length; j += 3)
+                num += 1;
+                for (int j = 0; j < response[i].Length; j++)
                 {
                     if (num < receiveBuffer.Length)
                     {
@@ -656,7 +656,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] outputBuffer = new byte[0x30];
             outputBuffer = Common.getByteArray("DF916B0" + tags.Length.ToString("X") + ":" + Common.getHexStringFromBytes(tags));
-            if (outputBuffer.Length < 0x10)
+            if (outputBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -666,20 +666,20 @@ namespace Augusta_emv
                 return rt;
             }
             byte[] buffer3 = null;
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            int length = 0x34;
-            buffer3 = new byte[(receiveBuffer.Length - 0x38) - length];
-            Array.Copy(receiveBuffer, 0x38 + length, buffer3, 0x3c, buffer3.Length);
+            int length = 13;
+            buffer3 = new byte[(receiveBuffer.Length - 14) - length];
+            Array.Copy(receiveBuffer, 14 + length, buffer3, 0, buffer3.Length);
             tlv = new IDTTransactionData(null);
             if (buffer3 == null)
             {
@@ -720,7 +720,7 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
             buffer = Common.getByteArray("DF9170" + name.Length.ToString("X") + ":" + Common.getHexStringFromBytes(name) + strs.Count.ToString("X") + ":" + Common.getHexStringFromBytes(tlv));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -729,13 +729,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -754,8 +754,8 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF918508" + Common.getHexStringFromBytes(Encoding.ASCII.GetBytes(terminalID)));
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -764,13 +764,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -783,7 +783,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x1c];
             byte[] buffer = null;
             buffer = Common.getByteArray("DF9182");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -792,18 +792,18 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            configuration = receiveBuffer[0x38] - 1;
+            configuration = receiveBuffer[14] - 1;
             return rt;
         }
 
@@ -816,7 +816,7 @@ namespace Augusta_emv
             byte[] buffer = new byte[] { (byte) configuration };
             byte[] buffer2 = new byte[0x30];
             buffer2 = Common.getByteArray("DF9183" + configuration.ToString());
-            if (buffer2.Length < 0x10)
+            if (buffer2.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -825,13 +825,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (buffer[0x18] != 0)
+            if (buffer[6] != 0)
             {
-                if ((buffer.Length == 0x20) || (buffer.Length == 0x24) || (buffer.Length == 40))
+                if ((buffer.Length == 8) || (buffer.Length == 9) || (buffer.Length == 10))
                 {
-                    if (buffer[0x2c] == 2)
+                    if (buffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((buffer[0x34] << 8) + buffer[60]);
+                        return (RETURN_CODE) ((buffer[13] << 8) + buffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -925,8 +925,8 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF907C0A" + Common.getHexStringFromBytes(exception));
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -935,21 +935,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
             return rt;
         }
@@ -965,8 +965,8 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF907D0A" + Common.getHexStringFromBytes(exception));
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -975,21 +975,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
             return rt;
         }
@@ -997,8 +997,8 @@ namespace Augusta_emv
         public static RETURN_CODE emv_removeAllExceptions()
         {
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF907E00");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1007,21 +1007,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
             return rt;
         }
@@ -1070,39 +1070,39 @@ namespace Augusta_emv
         {
             byte[] outputBuffer = new byte[] { 0x98 };
             byte[] receiveBuffer = new byte[0x30];
-            if (receiveBuffer.Length < 0x10)
+            if (receiveBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(outputBuffer, ref outputBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 0x30) && (outputBuffer[0x30] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
-            if (outputBuffer[0x30] != 0)
+            if (outputBuffer[12] != 0)
             {
-                return Common.getIDGError(outputBuffer[0x34], outputBuffer[0x38]);
+                return Common.getIDGError(outputBuffer[13], outputBuffer[14]);
             }
-            if (outputBuffer.Length > (0x3c + num))
+            if (outputBuffer.Length > (15 + num))
             {
-                list = new byte[(outputBuffer.Length - 60) - num];
-                Array.Copy(outputBuffer, 0x40 + num, list, 0x44, list.Length);
+                list = new byte[(outputBuffer.Length - 15) - num];
+                Array.Copy(outputBuffer, 15 + num, list, 0, list.Length);
             }
             return rt;
         }
@@ -1148,37 +1148,37 @@ namespace Augusta_emv
         {
             byte[] outputBuffer = new byte[] { 0xdf, 0x8a, 0x18 };
             byte[] receiveBuffer = new byte[0x30];
-            if (receiveBuffer.Length < 0x10)
+            if (receiveBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(outputBuffer, ref outputBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 0x30) && (outputBuffer[0x30] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
             remaining = 0;
-            if (outputBuffer.Length > (60 + num))
+            if (outputBuffer.Length > (15 + num))
             {
-                record = new byte[outputBuffer.Length - 60];
-                Array.Copy(outputBuffer, 0x40 + num, record, 0x44, record.Length);
-                remaining = ((outputBuffer[0x48 + num] + (outputBuffer[0x44 + num] * 0x100)) + (outputBuffer[0x40 + num] * 0x10000)) + (outputBuffer[0x3c + num] * 0x1000000);
+                record = new byte[(outputBuffer.Length - 15) - num];
+                Array.Copy(outputBuffer, 15 + num, record, 0, record.Length);
+                remaining = ((outputBuffer[18 + num] + (outputBuffer[17 + num] * 0x100)) + (outputBuffer[16 + num] * 0x10000)) + (outputBuffer[15 + num] * 0x1000000);
             }
             return rt;
         }
@@ -1186,8 +1186,8 @@ namespace Augusta_emv
         public static RETURN_CODE emv_getCRLStatus(ref byte[] status)
         {
             byte[] receiveBuffer = new byte[0x30];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF907A00");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1196,32 +1196,32 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
-            status = new byte[(receiveBuffer.Length - 60) - num];
-            Array.Copy(receiveBuffer, 0x40 + num, status, 0x44, status.Length);
+            status = new byte[(receiveBuffer.Length - 15) - num];
+            Array.Copy(receiveBuffer, 15 + num, status, 0, status.Length);
             return rt;
         }
 
         public static RETURN_CODE emv_getTransactionLogStatus(ref byte[] status)
         {
             byte[] receiveBuffer = new byte[0x30];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF8A1A00");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1230,32 +1230,32 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
-            status = new byte[(receiveBuffer.Length - 60) - num];
-            Array.Copy(receiveBuffer, 0x40 + num, status, 0x44, status.Length);
+            status = new byte[(receiveBuffer.Length - 15) - num];
+            Array.Copy(receiveBuffer, 15 + num, status, 0, status.Length);
             return rt;
         }
 
         public static RETURN_CODE emv_getExemptionLogStatus(ref byte[] status)
         {
             byte[] receiveBuffer = new byte[0x30];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF8A1B00");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1264,32 +1264,32 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (receiveBuffer.Length > 0x1c)
+            int num = 6;
+            if (receiveBuffer.Length > 7)
             {
-                if ((receiveBuffer[0x1c] == 0x11) || (receiveBuffer[0x20] == 9))
+                if ((receiveBuffer[7] == 0x11) || (receiveBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((receiveBuffer != null) && (receiveBuffer.Length > 0x2c)) && (receiveBuffer[0x38 + num] != 0))
+            if (((receiveBuffer != null) && (receiveBuffer.Length > 11)) && (receiveBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
+                return Common.getIDGError(receiveBuffer[11], receiveBuffer[11 + num]);
             }
-            status = new byte[(receiveBuffer.Length - 60) - num];
-            Array.Copy(receiveBuffer, 0x40 + num, status, 0x44, status.Length);
+            status = new byte[(receiveBuffer.Length - 15) - num];
+            Array.Copy(receiveBuffer, 15 + num, status, 0, status.Length);
             return rt;
         }
 
         public static RETURN_CODE emv_clearTransactionLog()
         {
             byte[] receiveBuffer = new byte[40];
-            byte[] buffer = new byte[0x30];
-            if (buffer.Length < 0x10)
+            byte[] buffer = Common.getByteArray("DF8A1C00");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1298,13 +1298,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -1334,7 +1334,7 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
             buffer = Common.getByteArray("DF8103" + strs.Count.ToString("X") + ":" + Common.getHexStringFromBytes(tlv));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1343,13 +1343,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -1410,7 +1410,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF917100" + Common.getHexStringFromBytes(key) + ":");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1419,13 +1419,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -1448,8 +1448,8 @@ namespace Augusta_emv
             int length = list.Length;
             int num2 = length & 0xff;
             int num3 = (length >> 8) & 0xff;
-            buffer = Common.getByteArray("DF907980" + num2.ToString("X") + num3.ToString("X") + Common.getHexStringFromBytes(list) + ":");
-            if (buffer.Length < 0x10)
+            buffer = Common.getByteArray("DF907980" + num2.ToString("X2") + num3.ToString("X2") + Common.getHexStringFromBytes(list) + ":");
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1458,13 +1458,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -1524,7 +1524,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9172" + AID.Length.ToString("X") + ":" + Common.getHexStringFromBytes(AID));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1533,21 +1533,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            tlv = new byte[receiveBuffer.Length - 0x38];
-            for (int i = 0x38; i < tlv.Length; i += 0x1c)
+            tlv = new byte[receiveBuffer.Length - 14];
+            for (int i = 0; i < tlv.Length; i++)
             {
-                tlv[i] = receiveBuffer[i + 0x30];
+                tlv[i] = receiveBuffer[i + 12];
             }
             return rt;
         }
@@ -1610,7 +1610,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF916F06" + Common.getHexStringFromBytes(capk));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1619,21 +1619,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            key = new byte[receiveBuffer.Length - 0x38];
-            for (int i = 0x38; i < key.Length; i += 28)
+            key = new byte[receiveBuffer.Length - 14];
+            for (int i = 0; i < key.Length; i++)
             {
-                key[i] = receiveBuffer[i + 0x30];
+                key[i] = receiveBuffer[i + 12];
             }
             return rt;
         }
@@ -1736,7 +1736,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9176");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1745,21 +1745,21 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            keys = new byte[receiveBuffer.Length - 0x38];
-            for (int i = 0x38; i < keys.Length; i += 28)
+            keys = new byte[receiveBuffer.Length - 14];
+            for (int i = 0; i < keys.Length; i++)
             {
-                keys[i] = receiveBuffer[i + 0x30];
+                keys[i] = receiveBuffer[i + 12];
             }
             return rt;
         }
@@ -1769,7 +1769,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF9179");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 3)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1778,20 +1778,20 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            int num = 0x38;
+            int num = 14;
             list = new byte[receiveBuffer.Length - num];
-            for (int i = 0x38; i < list.Length; i += 4)
+            for (int i = 0; i < list.Length; i++)
             {
                 list[i] = receiveBuffer[i + num];
             }
@@ -1803,7 +1803,7 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             buffer = Common.getByteArray("DF8104FF");
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1812,20 +1812,20 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer[0x18] != 0) || (receiveBuffer.Length < 0x1c))
+            if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((receiveBuffer[0x34] << 8) + receiveBuffer[60]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
-            int num = 0x38;
+            int num = 14;
             tlv = new byte[receiveBuffer.Length - num];
-            for (int i = 0x38; i < tlv.Length; i += 0x1c)
+            for (int i = 0; i < tlv.Length; i++)
             {
                 tlv[i] = receiveBuffer[i + num];
             }
@@ -1861,7 +1861,7 @@ namespace Augusta_emv
                 outputBuffer[7] = pinblock[6];
                 outputBuffer[8] = pinblock[7];
             }
-            if (receiveBuffer.Length < 0x10)
+            if (receiveBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -1870,7 +1870,7 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false, 3000, "");
+            rt = IDTechComm.sendCommand(Common.getByteArray("DFEE2B" + outputBuffer.Length.ToString("X2") + Common.getHexStringFromBytes(outputBuffer)), ref outputBuffer, false, 3000, "");
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (outputBuffer != null)
@@ -1885,23 +1885,23 @@ namespace Augusta_emv
                         Array.Clear(outputBuffer, 0, outputBuffer.Length);
                     }
                 }
-                return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
+                return rt;
             }
             if (rt == RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID)
             {
                 rt = RETURN_CODE.RETURN_CODE_DEVICE_NOTSTARTED_TRANSACTION;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -2099,7 +2099,7 @@ namespace Augusta_emv
             }
             string[] strArray3 = new string[] { "DFEE2201", str, timeout2, str3, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
-            if (outputBuffer.Length < 0x10)
+            if (outputBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2119,7 +2119,7 @@ namespace Augusta_emv
                 return rtr;
             }
             emvStart = DateTime.Now;
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
                 if (comm2 != null)
                 {
@@ -2135,16 +2135,16 @@ namespace Augusta_emv
                     RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
-                if ((receiveBuffer.Length == 0x30) || (receiveBuffer.Length == 0x34) || (receiveBuffer.Length == 60))
+                if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
                 {
-                    if (receiveBuffer[0x38] == 2)
+                    if (receiveBuffer[14] == 2)
                     {
-                        return (RETURN_CODE)((receiveBuffer[0x40] << 8) + receiveBuffer[0x44]);
+                        return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
-                if ((receiveBuffer.Length == 0x48) && (receiveBuffer[0x44] == 3))
+                if ((receiveBuffer.Length == 18) && (receiveBuffer[17] == 3))
                 {
-                    return (RETURN_CODE)(0x2924 + receiveBuffer[0x48]);
+                    return (RETURN_CODE)(0x2924 + receiveBuffer[18]);
                 }
                 if (comm != null)
                 {
@@ -2250,7 +2250,7 @@ namespace Augusta_emv
             }
             string[] strArray3 = new string[] { "DFEE2201", str, timeout2, str3, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
-            if (outputBuffer.Length < 0x10)
+            if (outputBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2270,7 +2270,7 @@ namespace Augusta_emv
                 return rtr;
             }
             emvStart = DateTime.Now;
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
                 if (comm2 != null)
                 {
@@ -2286,16 +2286,16 @@ namespace Augusta_emv
                     RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
-                if ((receiveBuffer.Length == 0x30) || (receiveBuffer.Length == 0x34) || (receiveBuffer.Length == 60))
+                if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
                 {
-                    if (receiveBuffer[0x38] == 2)
+                    if (receiveBuffer[14] == 2)
                     {
-                        return (RETURN_CODE)((receiveBuffer[0x40] << 8) + receiveBuffer[0x44]);
+                        return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
-                if ((receiveBuffer.Length == 0x48) && (receiveBuffer[0x44] == 3))
+                if ((receiveBuffer.Length == 18) && (receiveBuffer[17] == 3))
                 {
-                    return (RETURN_CODE)(0x2924 + receiveBuffer[0x48]);
+                    return (RETURN_CODE)(0x2924 + receiveBuffer[18]);
                 }
                 if (comm != null)
                 {
@@ -2338,7 +2338,7 @@ namespace Augusta_emv
                 builder.Append("W 45 " + str2 + " " + str);
             }
             buffer = Common.makeCommand(Common.getByteArray(@"AA00E0FF820001FFFFFF04" + builder.ToString()));
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2386,12 +2386,12 @@ namespace Augusta_emv
             {
                 num = 2 + KSN.Length + 1 + PIN.Length;
                 builder.Append(num.ToString("X") + ":");
-                builder.Append(num2.ToString("X"));
+                builder.Append(num2.ToString("X2"));
                 builder.Append(KSN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(KSN));
                 builder.Append(PIN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(PIN));
             }
             buffer = Common.getByteArray("AA00000002:" + builder.ToString());
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2414,11 +2414,11 @@ namespace Augusta_emv
             StringBuilder builder = new StringBuilder();
             byte num = (byte)((MSR.Length >> 8) & 0xff);
             byte num2 = (byte)(MSR.Length & 0xff);
-            builder.Append(num2.ToString("X"));
-            builder.Append(num.ToString("X"));
+            builder.Append(num2.ToString("X2"));
+            builder.Append(num.ToString("X2"));
             builder.Append(Common.getHexStringFromBytes(MSR));
             buffer = Common.getByteArray("DFEE1D00" + builder.ToString());
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2432,13 +2432,13 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x20) || (receiveBuffer.Length == 0x24) || (receiveBuffer.Length == 40))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (receiveBuffer[0x2c] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE)((receiveBuffer[0x34] << 8) + receiveBuffer[0x3c]);
+                        return (RETURN_CODE)((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -2488,7 +2488,7 @@ namespace Augusta_emv
                     buffer = Common.getByteArray("DFEE2201" + str + timeout + Common.getHexStringFromBytes(updatedTLV));
                 }
             }
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2505,15 +2505,15 @@ namespace Augusta_emv
                 return rtr;
             }
             emvStart = DateTime.Now;
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((receiveBuffer.Length == 0x30) || (receiveBuffer.Length == 0x34) || (receiveBuffer.Length == 60))
+                if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
                 {
-                    if (receiveBuffer[0x38] == 2)
+                    if (receiveBuffer[14] == 2)
                     {
-                        IDT_Device.sendCallback(DeviceState.ERROR, null, null, null, (RETURN_CODE)((receiveBuffer[0x40] << 8) + receiveBuffer[0x44]), "");
+                        IDT_Device.sendCallback(DeviceState.ERROR, null, null, null, (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]), "");
                         emv_cancelTransaction();
-                        return (RETURN_CODE)((receiveBuffer[0x40] << 8) + receiveBuffer[0x44]);
+                        return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
                 IDT_Device.sendCallback(DeviceState.ERROR, null, null, null, RETURN_CODE.RETURN_CODE_INVALID_PARAMETER, "");
@@ -2561,11 +2561,11 @@ namespace Augusta_emv
             {
                 if (authCode != null)
                 {
-                    str3 = "0A" + authCode.Length.ToString("X") + Common.getHexStringFromBytes(authCode);
+                    str3 = "0A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
                 }
                 if (iad != null)
                 {
-                    str4 = "8C" + iad.Length.ToString("X") + Common.getHexStringFromBytes(iad);
+                    str4 = "8C" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
                 }
                 if (tlvScripts != null)
                 {
@@ -2592,7 +2592,7 @@ namespace Augusta_emv
                     buffer = Common.getByteArray(string.Concat(strArray2));
                 }
             }
-            if (buffer.Length < 0x10)
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
@@ -2610,7 +2610,7 @@ namespace Augusta_emv
                 return rtr;
             }
             emvStart = DateTime.Now;
-            if (receiveBuffer[0x18] != 0)
+            if (receiveBuffer[6] != 0)
             {
                 if (IDT_Device._ledStatus > 0)
                 {
@@ -2618,11 +2618,11 @@ namespace Augusta_emv
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 }
-                if ((receiveBuffer.Length == 0x30) || (receiveBuffer.Length == 0x34) || (receiveBuffer.Length == 60))
+                if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
                 {
-                    if (receiveBuffer[0x38] == 2)
+                    if (receiveBuffer[14] == 2)
                     {
-                        return (RETURN_CODE)((receiveBuffer[0x40] << 8) + receiveBuffer[0x44]);
+                        return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
                 if (comm != null)
