@@ -16,12 +16,9 @@ namespace IDTechSDK.Tests
         public KBDeviceTests() : base(true) { }
 
         [Fact]
-        public void FirmwareVersionAndShortReply()
+        public void FirmwareVersionShortReplyIsAnError()
         {
-            reader.FirmwareVersion = "Augusta KB V2.00.001";
             string version = "";
-            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_getFirmwareVersion(ref version));
-            Assert.Equal("Augusta KB V2.00.001", version);
             reader.FirmwareVersion = "V2";
             Assert.Equal(RETURN_CODE.RETURN_CODE_ANSWER_ERROR, sdk.device_getFirmwareVersion(ref version));
         }

@@ -125,7 +125,7 @@ namespace ReaderStandIn
             onHidNew("50328012", cmd =>
             {
                 DateTime now = DateTime.Now + ClockOffset;
-                ClockOffset = now.Date + new TimeSpan(hidBcd(cmd[6]), hidBcd(cmd[7]), 0) - DateTime.Now;
+                ClockOffset = now.Date + new TimeSpan(fromBcd(cmd[6]), fromBcd(cmd[7]), 0) - DateTime.Now;
                 return hidK(cmd);
             });
             onHidNew("50328013", cmd => hidK(cmd, Hex.Bytes((DateTime.Now + ClockOffset).ToString("HHmm"))));
@@ -280,11 +280,6 @@ namespace ReaderStandIn
         private static string[] hidFields(byte[] cmd, int start)
         {
             return Encoding.ASCII.GetString(cmd, start, cmd.Length - start).Split('\0');
-        }
-
-        private static int hidBcd(byte b)
-        {
-            return (b >> 4) * 10 + (b & 0x0F);
         }
     }
 }
