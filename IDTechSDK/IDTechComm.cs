@@ -362,8 +362,10 @@ namespace IDTechSDK
         {
         }
 
+        /// <summary>Writes the answer to an ADD_SELECTION display request.</summary>
         public void writeARResponsePacket()
         {
+            usb_com_Write(Common.getByteArray("DFEE190113"));
         }
 
         /// <summary>Hands a reply framed by Common.makeCommand to the EMV frame decoder.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -114,6 +115,10 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.emv_removeAllApplicationData());
             Assert.Equal(OK, sdk.emv_retrieveAIDList(ref list));
             Assert.Empty(list);
+            byte[] longAid = Common.getByteArray("A0000000031010010203040506070809");
+            Assert.Equal(OK, sdk.emv_setApplicationData(longAid, AidTlv));
+            Assert.Equal(OK, sdk.emv_removeApplicationData(longAid));
+            Assert.Equal(REFUSED, sdk.emv_retrieveApplicationData(longAid, ref tlv));
         }
 
         [Fact]
@@ -230,7 +235,16 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.emv_setApplicationData(Aid, AidTlv));
             Assert.Equal(OK, sdk.emv_setTerminalData(Terminal));
             autoComplete = new byte[] { 0x30, 0x30 };
-            Assert.Equal(OK, sdk.emv_startTransaction(1.00, 0.00, 2, 0, 5, null, false));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(OK, sdk.emv_startTransaction(12.34, 0.00, 2, 0, 5, null, false));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal((byte)CARD_ACTION.INSERT, next(DeviceState.CardAction).Item2[0]);
             reader.Command("insert");
             EMV_Callback menu = next(DeviceState.EMVCallback).Item4;
@@ -239,7 +253,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.emv_callbackResponseLCD(menu.lcd_displayMode, 1));
             Assert.Equal("4342000EAA00E0FF820001FFFFFF04450101", sent("4342"));
             var online = tags(result(EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE).Item3.emv_unencryptedTags);
-            Assert.Equal("000000000100", online["9F02"]);
+            Assert.Equal("000000001234", online["9F02"]);
             Assert.Equal("A0000000031010", online["4F"]);
             Assert.Equal("0840", online["9F1A"]);
             IDTTransactionData final = result(EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED).Item3;
@@ -251,10 +265,12 @@ namespace IDTechSDK.Tests
             Assert.Equal(2, final.isCTLS);
             Assert.Equal(reader.SerialNumber, final.device_RSN);
             IDTTransactionData stored = null;
-            Assert.Equal(OK, sdk.emv_retrieveTransactionResult(Common.getByteArray("9F028A"), ref stored));
+            Assert.Equal(OK, sdk.emv_retrieveTransactionResult(Common.getByteArray("9F029F039F214F5F2A9F1A9F359F338A95"), ref stored));
             Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED, stored.emv_resultCode);
-            Assert.Equal("3030", tags(stored.emv_unencryptedTags)["8A"]);
+            Assert.Equal(new[] { "3030", "A0000000031010", "0840" }, new[] { "8A", "4F", "9F1A" }.Select(t => tags(stored.emv_unencryptedTags)[t]));
             Assert.Single(reader.TransactionLog);
+            Assert.Equal(OK, sdk.emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE.ADD_SELECTION, 0));
+            Assert.NotNull(sent("DFEE190113"));
         }
 
         [Fact]

@@ -27,10 +27,16 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.icc_powerOnICC(ref atr));
             Assert.Equal(reader.ATR, atr);
             Assert.Equal(7, status());
-            Assert.Equal(OK, sdk.icc_powerOffICC());
-            Assert.Equal(6, status());
             byte[] st = null, a = null;
             Assert.Equal(OK, sdk.icc_getICCStatus(ref st, ref a));
+            Assert.Equal(new byte[] { 7 }, st);
+            Assert.Equal(atr, a);
+            Assert.Equal(OK, sdk.icc_powerOffICC());
+            Assert.Equal(6, status());
+            reader.Command("remove");
+            Assert.Equal(OK, sdk.icc_getICCStatus(ref st, ref a));
+            Assert.Equal(new byte[] { 0 }, st);
+            Assert.Empty(a);
         }
 
         [Fact]

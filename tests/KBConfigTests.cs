@@ -269,7 +269,7 @@ namespace IDTechSDK.Tests
             Assert.Equal("6240-15-21239000123456", serial);
             reader.Encryption = new byte[] { 3 };
             Assert.Equal(OK, sdk.config_getEncryptionControl(ref msr, ref icc));
-            Assert.Equal(new[] { true, false }, new[] { msr, icc });
+            Assert.Equal(new[] { true, true }, new[] { msr, icc });
         }
 
         [Fact]

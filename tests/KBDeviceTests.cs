@@ -53,9 +53,11 @@ namespace IDTechSDK.Tests
         public void DeviceTimeIsTheReadersClock()
         {
             DateTime time = DateTime.MinValue;
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.config_setDate(27, 11, 2));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.config_setTime(21, 40));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_getDeviceTime(ref time));
             Assert.Equal(DateTimeKind.Utc, time.Kind);
-            Assert.InRange((DateTime.UtcNow - time).TotalSeconds, -1, 5);
+            Assert.Equal("2027-11-02 21:40", time.ToString("yyyy-MM-dd HH:mm"));
         }
 
         [Fact]
@@ -136,6 +138,12 @@ namespace IDTechSDK.Tests
                 Assert.DoesNotContain(calls, c => c.Item1 == RETURN_CODE.RETURN_CODE_DO_ERROR);
             }
             Assert.True(waitFor(DeviceState.Disconnected) && IDTechComm.currentComm("") != null);
+
+            reader.FirmwareImage = null;
+            calls.Clear();
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_updateFirmwareType(path, FIRMWARE_TYPE.FW_RT1050, cb, "127.0.0.1:" + reader.TftpPort));
+            Assert.True(seen(RETURN_CODE.RETURN_CODE_DO_SUCCESS, 45));
+            Assert.Equal(image, reader.FirmwareImage);
         }
     }
 }

@@ -53,9 +53,12 @@ namespace IDTechSDK.Tests
         {
             IDTTransactionData card = null;
             sdk.msr_captureMode(true);
-            reader.Command("swipe");
+            reader.Command("swipe %B6011000990139424^KB/BOB^2904101? ;6011000990139424=2904101? ;0123456789=1?");
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_getMSRData(ref card));
-            Assert.Equal(Reader.DefaultTrack1, decrypt(card.msr_encTrack1));
+            Assert.Equal("%B6011000990139424^KB/BOB^2904101?", decrypt(card.msr_encTrack1));
+            Assert.Equal(";0123456789=1?", decrypt(card.msr_encTrack3));
+            reader.Command("swipe bad");
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_getMSRData(ref card));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_clearMSRData());
             Assert.Equal((RETURN_CODE)0x0C01, sdk.msr_getMSRData(ref card));
             reader.Command("swipe");

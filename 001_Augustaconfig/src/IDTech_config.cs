@@ -1704,11 +1704,6 @@ namespace Augusta_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
 
-            if (rt != RETURN_CODE.SDK_OK)
-            {
-                return rt;
-            }
-
             if (command.Length == 2 && command[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
@@ -1746,11 +1741,6 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
-
-            if (rt != RETURN_CODE.SDK_OK)
-            {
-                return rt;
-            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1810,11 +1800,6 @@ namespace Augusta_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
 
-            if (rt != RETURN_CODE.SDK_OK)
-            {
-                return rt;
-            }
-
             if (command.Length == 2 && command[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
@@ -1851,11 +1836,6 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
-
-            if (rt != RETURN_CODE.SDK_OK)
-            {
-                return rt;
-            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {

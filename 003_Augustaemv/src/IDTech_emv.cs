@@ -207,7 +207,7 @@ namespace Augusta_emv
             }
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
-            buffer = Common.getByteArray("DF90770" + AID.Length.ToString("X") + ":" + Common.getHexStringFromBytes(AID));
+            buffer = Common.getByteArray("DF9077" + AID.Length.ToString("X2") + ":" + Common.getHexStringFromBytes(AID));
             if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
@@ -655,7 +655,7 @@ namespace Augusta_emv
             }
             byte[] receiveBuffer = new byte[40];
             byte[] outputBuffer = new byte[0x30];
-            outputBuffer = Common.getByteArray("DF916B0" + tags.Length.ToString("X") + ":" + Common.getHexStringFromBytes(tags));
+            outputBuffer = Common.getByteArray("DF916B" + tags.Length.ToString("X2") + ":" + Common.getHexStringFromBytes(tags));
             if (outputBuffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
@@ -1954,7 +1954,7 @@ namespace Augusta_emv
             char[] separator = new char[] { '.' };
             if (!dictionary.TryGetValue("9F02", out str4))
             {
-                string[] strArray = amount.ToString().Split(separator);
+                string[] strArray = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
                 char[] chArray2 = new char[0];
                 if (strArray.Length == 2)
                 {
@@ -1996,7 +1996,7 @@ namespace Augusta_emv
             }
             if (!dictionary.TryGetValue("9F03", out str4))
             {
-                string[] strArray2 = amtOther.ToString().Split(separator);
+                string[] strArray2 = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
                 char[] chArray6 = new char[0];
                 if (strArray2.Length == 2)
                 {

@@ -201,8 +201,8 @@ namespace Augusta_icc
 		}
 		
 		/// <summary>
-		/// Reads the slot status. status and atr are never assigned here, so a caller gets only the
-		/// result code.
+		/// Reads the slot status byte (reply byte 12, as icc_getICCReaderStatus reads it) and the ATR
+		/// of a seated, powered card (the reply from byte 21).
 		/// </summary>
 		public static IDTechSDK.RETURN_CODE icc_getICCStatus(ref byte[] status, ref byte[] atr)
 		{
@@ -228,7 +228,7 @@ namespace Augusta_icc
 				return v_Status;
 			}
 			
-			if (r[0] != 0x77 || r.Length < 11)
+			if (r[0] != 0x77 || r.Length < 21)
 			{
 				if (r.Length == 12 || r.Length == 14)
 				{
@@ -239,6 +239,9 @@ namespace Augusta_icc
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
 			}
+			status = new byte[] { r[12] };
+			atr = new byte[r.Length - 21];
+			System.Buffer.BlockCopy(r, 21, atr, 0, atr.Length);
  
 			return v_Status;
 		}

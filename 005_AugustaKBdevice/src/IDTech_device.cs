@@ -254,8 +254,8 @@ namespace Augusta_KB_device
         }
 
         /// <summary>
-        /// Starts the upload only when no task exists on this handler, so the task is never cleared
-        /// and a second call on the same handler does nothing. Exceptions raised while building the
+        /// Starts the upload only when no upload is running on this handler; the task is cleared when
+        /// it ends. Exceptions raised while building the
         /// endpoint or settings, such as a failed resolve, are reported as DO_ERROR with the
         /// message bytes.
         /// </summary>
@@ -289,7 +289,7 @@ namespace Augusta_KB_device
                     // ContinueWith runs on every completion, not only on a fault. On success
                     // t.Exception is null, and HandleException then dereferences it.
                     task = Task.Factory.StartNew(() => new TFTPClient(a.endpoint, false, a.settings).Transfer(a.localFilename, a.remoteFilename, a.isDownload),
-                        TaskCreationOptions.LongRunning).ContinueWith(t => HandleException(t.Exception));
+                        TaskCreationOptions.LongRunning).ContinueWith(t => { task = null; HandleException(t.Exception); });
                 }
             }
             catch (Exception e1)

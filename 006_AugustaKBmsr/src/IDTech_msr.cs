@@ -1125,7 +1125,10 @@ namespace Augusta_KB_msr {
                 }
             }
 
-            Common.parserEnhancedEncryptionMSRFormat(card, recData, false);
+            // The card frame follows the 8-byte head (23 23 40 00 02 <status> 0E 01).
+            byte[] frame = new byte[recData.Length - 8];
+            Buffer.BlockCopy(recData, 8, frame, 0, frame.Length);
+            Common.parserEnhancedEncryptionMSRFormat(card, frame, false);
 
             return retCode;
         }

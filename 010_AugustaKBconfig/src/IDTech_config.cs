@@ -1216,8 +1216,6 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
-            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
-                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1243,8 +1241,6 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
-            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
-                return rt;
 
             if (response.Length == 1)
             {
@@ -1296,8 +1292,6 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
-            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
-                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1323,8 +1317,6 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd, ref response, true);
-            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
-                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1656,12 +1648,16 @@ namespace Augusta_KB_config
             }
 
             byte encFlags = recvBuffer[5];
-            // Bit 0 is MSR and bit 1 is ICC. When both bits are set, the MSR branch is checked
-            // first, so icc reports false.
+            // Bit 0 is MSR and bit 1 is ICC.
             if ((encFlags & (byte)0x03) == (byte)0x00)
             {
                 msr = false;
                 icc = false;
+            }
+            else if ((encFlags & (byte)0x03) == (byte)0x03)
+            {
+                msr = true;
+                icc = true;
             }
             else if ((encFlags & (byte)0x01) == (byte)0x01)
             {

@@ -50,9 +50,9 @@ namespace ReaderStandIn
                 PinRequest = Tuple.Create((int)cmd[4], (int)cmd[5], (cmd[6] << 24) | (cmd[7] << 16) | (cmd[8] << 8) | cmd[9], last12);
                 return kbDevR1(cmd, new byte[0]);
             });
-            // P2 frames 10 02 (bootloader version) and 10 03 (clock: yyMMddHHmmss, UTC, as BCD).
+            // P2 frames 10 02 (bootloader version) and 10 03 (the clock: yyMMddHHmmss, as BCD).
             on("50321002", cmd => kbDevR2(Encoding.ASCII.GetBytes(BootloaderVersion)));
-            on("50321003", cmd => kbDevR2(Hex.Bytes(DateTime.UtcNow.ToString("yyMMddHHmmss"))));
+            on("50321003", cmd => kbDevR2(Hex.Bytes(Clock.ToString("yyMMddHHmmss"))));
             // device_sendPAE: ASCII text ending in F7; any other command no part knows gets 0xFF.
             on("", cmd =>
             {

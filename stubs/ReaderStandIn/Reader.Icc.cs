@@ -32,7 +32,8 @@ namespace ReaderStandIn
                 return new byte[] { 0x77, 0x01, 0x00, (byte)ATR.Length }.Concat(ATR).ToArray();
             });
             on("4434030000", cmd => IccEnabled ? iccFrame(21, 12, IccStatus) : iccError(12, IccDisabled));
-            on("4434120000", cmd => IccEnabled ? iccFrame(21, 12, IccStatus) : iccError(12, IccDisabled));
+            // The slot status, then the ATR of a powered card from byte 21.
+            on("4434120000", cmd => IccEnabled ? iccFrame(21, 12, IccStatus).Concat(CardPowered ? ATR : new byte[0]).ToArray() : iccError(12, IccDisabled));
             on("4434100000", cmd => iccFrame(13, 9, (byte)('0' + ReadingMode)));
             on("443411", cmd => { ReadingMode = cmd[cmd.Length - 1]; return iccFrame(13, 9, (byte)('0' + ReadingMode)); });
             on("44340200", cmd => { if (!IccEnabled) return iccStatusError(IccDisabled); CardPowered = false; return iccReply(); });

@@ -41,10 +41,11 @@ namespace ReaderStandIn
                 return trackReply();
             });
             on("23234000 02010D01", cmd => KbMsrTrack == null ? new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0D, 0x01, 0x00, 0x00, 0x00 } : trackReply());
-            // Stored swipe: flush and clear drop it, 02 01 0E 01 reads it (error 0C01 when there is none).
+            // Stored swipe: flush and clear drop it, 02 01 0E 01 reads it (the status head, then the
+            // card frame; error 0C01 when there is none).
             on("23234000 03170A", cmd => { StoredSwipe = null; return kbOk(cmd); });
             on("23234000 03180A", cmd => { StoredSwipe = null; return kbOk(cmd); });
-            on("23234000 02010E01", cmd => StoredSwipe ?? kbError(cmd, 0x0C01));
+            on("23234000 02010E01", cmd => StoredSwipe == null ? kbError(cmd, 0x0C01) : new byte[] { 0x23, 0x23, 0x40, 0x00, 0x02, 0x00, 0x0E, 0x01 }.Concat(StoredSwipe).ToArray());
             // Settings: get (05 5C 00 01 <id>), set (06 5C 01 02 <id> <value> or <id> <n+1> <n> <data>).
             on("23324000 055C0001", cmd =>
             {
