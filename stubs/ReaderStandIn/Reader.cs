@@ -48,6 +48,12 @@ namespace ReaderStandIn
             handlers.Add(new KeyValuePair<byte[], Handler>(Hex.Bytes(prefix), handler));
         }
 
+        /// <summary>Answers commands that start with prefix ahead of the reader's own answer: a test's scripted reply.</summary>
+        public void Answer(string prefix, Handler handler)
+        {
+            handlers.Insert(0, new KeyValuePair<byte[], Handler>(Hex.Bytes(prefix), handler));
+        }
+
         /// <summary>A typed console command; its words after the first are its arguments.</summary>
         protected void onConsole(string name, Func<string[], string> action)
         {
