@@ -151,6 +151,11 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.config_getDate(ref y, ref mo, ref d));
             Assert.Equal(OK, sdk.config_getTime(ref h, ref mi));
             Assert.Equal(new[] { 2025, 6, 30, 13, 45 }, new[] { y, mo, d, h, mi });
+            // no reader to answer: the error comes back, not an exception
+            reader.Disconnect();
+            Assert.True(waitFor(DeviceState.Disconnected));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_NO_DEVICE_CONNECT, sdk.config_setDate(25, 7, 1));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_NO_DEVICE_CONNECT, sdk.config_getDate(ref y, ref mo, ref d));
         }
 
         [Fact]
@@ -162,6 +167,9 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.config_setBeeperController(false));
             Assert.Equal(OK, sdk.config_getBeeperController(ref beeper));
             Assert.Equal(new[] { false, true, false }, new[] { msr, icc, beeper });
+            // the 8-byte error frame: the code in its last two bytes
+            reader.Answer("9500", cmd => Hex.Bytes("0000000095010C16"));
+            Assert.Equal(refused, sdk.config_setLEDController(true, true));
         }
 
         [Fact]

@@ -1704,6 +1704,11 @@ namespace Augusta_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
 
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
+
             if (command.Length == 2 && command[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
@@ -1741,6 +1746,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -1800,6 +1810,11 @@ namespace Augusta_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(data, ref command, true, "");
 
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
+
             if (command.Length == 2 && command[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
@@ -1836,6 +1851,11 @@ namespace Augusta_config
             }
 
             RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+
+            if (rt != RETURN_CODE.SDK_OK)
+            {
+                return rt;
+            }
 
             if (command.Length == 2 && command[0] == 0x00)
             {
@@ -2043,7 +2063,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2086,7 +2106,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2154,7 +2174,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2197,7 +2217,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2261,7 +2281,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2301,7 +2321,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2367,7 +2387,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
@@ -2440,7 +2460,7 @@ namespace Augusta_config
                 {
                     if (response[4] == 0x95)
                     {
-                        return (RETURN_CODE)((response[8] << 8) + response[9]);
+                        return (RETURN_CODE)((response[response.Length == 8 ? 6 : 8] << 8) + response[response.Length == 8 ? 7 : 9]);
                     }
                 }
 
