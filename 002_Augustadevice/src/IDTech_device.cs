@@ -316,6 +316,11 @@ namespace Augusta_device
 					idTechComm.infirmwareUpdate = G.S(3468) != 0;
 					idTechComm.c_cancelWaitForAdditionalData();
 				}
+				else
+				{
+					IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, progress, IDTechSDK.RETURN_CODE.RT_DEVICE_NOT_INITIALIZED_ERROR, ip_address);
+					return;
+				}
 				// Blocks go out strictly in file order. The header and init steps above must
 				// succeed first, and the finish data is sent only after the last block.
 				for (int blockIndex = G.S(3472); blockIndex < blocks.Length; blockIndex += G.S(3604))
@@ -415,7 +420,8 @@ namespace Augusta_device
 					idTechComm.firmwareUpdate = G.S(3676) != 0;
 				}
 				IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, progress, returnCode, ip_address);
-				idTechComm.infirmwareUpdate = G.S(3680) != 0;
+				if (idTechComm != null)
+					idTechComm.infirmwareUpdate = G.S(3680) != 0;
 				return;
 			}
 			idTechComm.infirmwareUpdate = G.S(3684) != 0;

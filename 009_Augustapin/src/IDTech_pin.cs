@@ -357,7 +357,8 @@ namespace Augusta_pin
 
             SecureMessage secureMessageBytes = pin_getSecureMessage(messageID, currentComm, ip);
             // A null or empty signature means pin_getSecureMessage matched no case for this
-            // message ID. Returning here keeps an unsigned prompt from reaching the device.
+            // message ID or got no firmware version. Returning here keeps an unsigned prompt from
+            // reaching the device.
             if ((secureMessageBytes.signature == null) || secureMessageBytes.signature.Length == 0)
             {
                 return (RETURN_CODE)F(420);
@@ -1200,7 +1201,7 @@ namespace Augusta_pin
                 }
             }
 
-            return (RETURN_CODE)F(1520);
+            return ret;
         }
 
         public static RETURN_CODE pin_setKeypressCapture(bool showKeyValue)
@@ -1342,6 +1343,9 @@ namespace Augusta_pin
                 RETURN_CODE ret = IDT_Device.SharedController.device_getFirmwareVersion(ref version, ip);
                 comm.firmwareVersion = version;
             }
+            // Without a firmware version no signature can be chosen: the record goes back empty.
+            if (comm.firmwareVersion == null)
+                return secureMessageBytes;
             // The signature table depends on the firmware version suffix. Each message has two
             // signatures, and a device only accepts the one that matches its firmware family, so
             // the same prompt needs different bytes on each side of this test.
