@@ -140,6 +140,8 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.emv_removeAllCAPK());
             Assert.Equal(OK, sdk.emv_retrieveCAPKList(ref keys));
             Assert.Empty(keys);
+            reader.Answer("DF917E0C", c => new byte[12]);
+            Assert.Equal(RETURN_CODE.RETURN_CODE_NOT_SUPPORTED, sdk.emv_removeCAPKIDG(other.Take(12).ToArray()));
         }
 
         [Fact]
@@ -256,6 +258,7 @@ namespace IDTechSDK.Tests
             Assert.Equal("000000001234", online["9F02"]);
             Assert.Equal("A0000000031010", online["4F"]);
             Assert.Equal("0840", online["9F1A"]);
+            Assert.Equal("00", online["9C"]);
             IDTTransactionData final = result(EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED).Item3;
             Assert.Equal(OK, completed);
             Assert.Equal("010D2201010A023030DF790272", sent("010D"));
@@ -282,6 +285,8 @@ namespace IDTechSDK.Tests
             Assert.True(waitFor(DeviceState.TransactionCancelled));
             Assert.Equal(OK, sdk.emv_startTransaction(1.00, 0.00, 2, 0, 5, null, false));
             Assert.Equal(OK, sdk.emv_cancelTransaction());
+            reader.Answer("DFEE2201", c => Hex.Bytes("DFEE22000000010000000000000000000003"));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_INVALID_PARAMETER, sdk.emv_startTransaction(1.00, 0.00, 2, 0, 5, null, false));
         }
 
         [Fact]
@@ -289,6 +294,7 @@ namespace IDTechSDK.Tests
         {
             Assert.Equal(OK, sdk.emv_startTransaction(1.00, 0.00, 2, 0, 1, null, false));
             Assert.Equal("DFEE3C020001", sent("DFEE2201").Substring(8, 12));
+            Assert.Equal("9F02", sent("DFEE2201").Substring(20, 4));
             Assert.True(waitFor(DeviceState.DeviceTimeout, 4000));
             Assert.False(IDTechComm.currentComm("").processingEMV);
         }
@@ -299,6 +305,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.emv_setApplicationData(Aid, AidTlv));
             reader.CardSeated = true;
             Assert.Equal(OK, sdk.emv_activateTransaction(5, Common.getByteArray("9F0206000000000500"), false));
+            Assert.Equal("9F02", sent("DFEE2201").Substring(20, 4));
             Assert.Equal(OK, sdk.emv_callbackResponseLCD(next(DeviceState.EMVCallback).Item4.lcd_displayMode, 0));
             Assert.True(waitFor(DeviceState.TransactionCancelled));
         }

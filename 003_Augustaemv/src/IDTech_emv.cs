@@ -176,7 +176,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -252,7 +252,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -384,7 +384,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -439,26 +439,26 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(outputBuffer, ref outputBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 0x30) && (outputBuffer[0x30] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
             return rt;
         }
@@ -534,7 +534,7 @@ namespace Augusta_emv
             }
             if (receiveBuffer.Length == 0x30)
             {
-                if (receiveBuffer[0x30] == 0)
+                if (receiveBuffer[0x2c] == 0)
                 {
                     return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
                 }
@@ -854,7 +854,7 @@ namespace Augusta_emv
             }
             if (receiveBuffer.Length == 0x30)
             {
-                if (receiveBuffer[0x30] == 0)
+                if (receiveBuffer[0x2c] == 0)
                 {
                     return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
                 }
@@ -895,7 +895,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -935,7 +935,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -975,7 +975,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1007,7 +1007,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1047,7 +1047,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1079,7 +1079,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 12) && (outputBuffer[12] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1115,31 +1115,31 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(outputBuffer, ref outputBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 0x30) && (outputBuffer[0x30] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
-            if (outputBuffer.Length > (0x3c + num))
+            if (outputBuffer.Length > (15 + num))
             {
-                record = new byte[(outputBuffer.Length - 60) - num];
-                Array.Copy(outputBuffer, 0x40 + num, record, 0x44, record.Length);
+                record = new byte[(outputBuffer.Length - 15) - num];
+                Array.Copy(outputBuffer, 15 + num, record, 0, record.Length);
             }
             return rt;
         }
@@ -1157,7 +1157,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 12) && (outputBuffer[12] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1196,7 +1196,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1230,7 +1230,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1264,7 +1264,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 12) && (receiveBuffer[12] == 0))
+            if ((receiveBuffer.Length == 12) && (receiveBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1378,7 +1378,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1490,7 +1490,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((buffer.Length == 0x30) && (buffer[0x30] == 0))
+            if ((buffer.Length == 0x30) && (buffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1573,7 +1573,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1659,7 +1659,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x30] == 0))
+            if ((receiveBuffer.Length == 0x30) && (receiveBuffer[0x2c] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
@@ -1700,29 +1700,29 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(receiveBuffer, ref outputBuffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(outputBuffer, ref outputBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if ((outputBuffer.Length == 0x30) && (outputBuffer[0x30] == 0))
+            if ((outputBuffer.Length == 12) && (outputBuffer[11] == 0))
             {
                 return RETURN_CODE.RETURN_CODE_NOT_SUPPORTED;
             }
-            int num = 0x18;
-            if (outputBuffer.Length > 0x1c)
+            int num = 6;
+            if (outputBuffer.Length > 7)
             {
-                if ((outputBuffer[0x1c] == 0x11) || (outputBuffer[0x20] == 9))
+                if ((outputBuffer[7] == 0x11) || (outputBuffer[8] == 9))
                 {
-                    num = 40;
+                    num = 10;
                 }
             }
-            if (((outputBuffer != null) && (outputBuffer.Length > 0x2c)) && (outputBuffer[0x38 + num] != 0))
+            if (((outputBuffer != null) && (outputBuffer.Length > 11)) && (outputBuffer[14 + num] != 0))
             {
-                return Common.getIDGError(outputBuffer[0x2c], outputBuffer[0x2c + num]);
+                return Common.getIDGError(outputBuffer[11], outputBuffer[11 + num]);
             }
-            keys = new byte[outputBuffer.Length - 60];
-            Array.Copy(outputBuffer, 0x40 + num, keys, 0x44, keys.Length);
+            keys = new byte[(outputBuffer.Length - 15) - num];
+            Array.Copy(outputBuffer, 15 + num, keys, 0, keys.Length);
             return rt;
         }
 
@@ -1944,7 +1944,6 @@ namespace Augusta_emv
                 comm2.processingEMV = true;
             }
             string timeout2 = Common.getTimeout(timeout);
-            string str3 = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
@@ -2036,9 +2035,9 @@ namespace Augusta_emv
                 }
                 dictionary.Add("9F03", new string(chArray9));
             }
-            if (!dictionary.TryGetValue("9F21", out str4))
+            if (!dictionary.TryGetValue("9C", out str4))
             {
-                dictionary.Add("9F21", type.ToString("X"));
+                dictionary.Add("9C", type.ToString("X2"));
             }
             byte[] outputBuffer = Common.encodeTags(dictionary);
             IDTechComm.forceResetUSBBus();
@@ -2097,7 +2096,7 @@ namespace Augusta_emv
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, str3, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
@@ -2142,7 +2141,7 @@ namespace Augusta_emv
                         return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
-                if ((receiveBuffer.Length == 18) && (receiveBuffer[17] == 3))
+                if ((receiveBuffer.Length == 19) && (receiveBuffer[17] == 3))
                 {
                     return (RETURN_CODE)(0x2924 + receiveBuffer[18]);
                 }
@@ -2185,7 +2184,6 @@ namespace Augusta_emv
                 comm2.processingEMV = true;
             }
             string timeout2 = Common.getTimeout(timeout);
-            string str3 = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
@@ -2248,7 +2246,7 @@ namespace Augusta_emv
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, str3, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
@@ -2293,7 +2291,7 @@ namespace Augusta_emv
                         return (RETURN_CODE)((receiveBuffer[16] << 8) + receiveBuffer[17]);
                     }
                 }
-                if ((receiveBuffer.Length == 18) && (receiveBuffer[17] == 3))
+                if ((receiveBuffer.Length == 19) && (receiveBuffer[17] == 3))
                 {
                     return (RETURN_CODE)(0x2924 + receiveBuffer[18]);
                 }

@@ -88,12 +88,15 @@ namespace ReaderStandIn
             on("DF917F00", c => removeAll(Capks, c.Skip(4).Take(6), 6) ? ok(c) : refuse());
             on("DF917E0C", c => removeAll(Capks, c.Skip(4).Take(6), 6) ? idg(new byte[0]) : idgError(ErrNotFound));
             on("DF9180", c => { Capks.Clear(); return ok(c); });
+            on("91", c => { Capks.Clear(); return idg(new byte[0]); });
+            on("96", c => idg(Capks.Select(k => Hex.Text(k.Take(5).ToArray())).Distinct().SelectMany(Hex.Bytes).ToArray()));
 
             on("DF907980", c => { int n = c[4] | (c[5] << 8); if (n % 9 != 0 || c.Length < 6 + n) return refuse(); Crl.AddRange(split(c, 6, n, 9)); return ok(c); });
             on("DF9179", c => reply(c, 14, Crl.SelectMany(e => e).ToArray()));
             on("DF9078", c => split(c, 4, c[3], 9).Count(e => removeAll(Crl, e, 9)) > 0 ? ok(c) : refuse());
             on("DF907B00", c => { Crl.Clear(); return ok(c); });
             on("DF907A00", c => idg(be16(Crl.Count)));
+            on("97", c => idg(Crl.SelectMany(e => e).ToArray()));
 
             on("DF907C0A", c => { removeAll(Exceptions, c.Skip(4), 10); Exceptions.Add(c.Skip(4).ToArray()); return idg(new byte[0]); });
             on("DF907D0A", c => removeAll(Exceptions, c.Skip(4), 10) ? idg(new byte[0]) : idgError(ErrNotFound));
