@@ -57,6 +57,9 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL, sdk.icc_powerOnICC(ref atr));
             reader.KSN = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
             Assert.Equal(RETURN_CODE.SDKERR_DATA_CORRUPTED, sdk.icc_getAPDU_KSN(ref data));
+            // A 6-byte error frame carries its code in its last two bytes.
+            reader.Answer("44340200", cmd => Hex.Bytes("443401000003"));
+            Assert.Equal((RETURN_CODE)0x03, sdk.icc_powerOffICC());
         }
 
         [Fact]

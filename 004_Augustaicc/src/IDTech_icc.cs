@@ -183,15 +183,15 @@ namespace Augusta_icc
 			}
 			 
 			// Replies to this command and most of the commands below are checked at byte 2, not
-			// byte 0. The error status is taken from bytes 6 and 7 of a 6- or 8-byte reply whose
-			// byte 4 is zero.
+			// byte 0. The error status is taken from the last two bytes of a 6- or 8-byte reply
+			// whose byte 4 is zero.
 			if(r[2] != 0x00)
 			{
 				if(r.Length == 6 || r.Length == 8)
 				{
 					if(r[4] == 0x00)
 					{
-						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
 					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -335,7 +335,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -375,7 +375,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
 	 				{
-		 				return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+		 				return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -411,7 +411,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -464,7 +464,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -510,7 +510,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
 	 				{
-		 				return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+		 				return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -542,7 +542,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -578,7 +578,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -629,7 +629,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -663,7 +663,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -694,7 +694,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -738,7 +738,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -778,7 +778,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -810,7 +810,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
@@ -841,7 +841,7 @@ namespace Augusta_icc
 				{
 					if(r[4] == 0x00)
  					{
- 						return (IDTechSDK.RETURN_CODE)((r[6] << 8) + r[7]);
+ 						return (IDTechSDK.RETURN_CODE)((r[r.Length - 2] << 8) + r[r.Length - 1]);
  					}
 				}
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
