@@ -1,3 +1,4 @@
+using System.Linq;
 using IDTechSDK;
 using ReaderStandIn;
 using Xunit;
@@ -57,6 +58,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.msr_captureMode(true));
             Assert.Equal(OK, sdk.msr_getFunctionStatus(ref enable, ref buffered, ref notify));
             Assert.True(enable && buffered);
+            Assert.False(notify);
             Assert.Equal(OK, sdk.msr_disable());
             Assert.Equal(OK, sdk.msr_getFunctionStatus(ref enable, ref buffered, ref notify));
             Assert.False(enable);
@@ -133,6 +135,9 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.msr_setWhiteList(new byte[] { 0x41, 0x42, 0x43 }, null));
             Assert.Equal(OK, sdk.msr_RetrieveWhiteList(ref list));
             Assert.Equal(new byte[] { 0x41, 0x42, 0x43 }, list);
+            // The caller's MAC follows the list.
+            Assert.Equal(OK, sdk.msr_setWhiteList(new byte[] { 0x44 }, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
+            Assert.Equal("80660001440102030405060708", Common.getHexStringFromBytes(reader.Received.Last()));
         }
 
         [Fact]

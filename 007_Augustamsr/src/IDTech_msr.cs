@@ -414,7 +414,7 @@ namespace Augusta_msr
 			{
 				enable = true;
 				isBufferMode = true;
-				withNotification = true;
+				withNotification = stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION;
 			}
 			return ret;
 		}
@@ -816,9 +816,9 @@ namespace Augusta_msr
 			}
 			int whitelistLen = val.Length;
 			int maclen = MAC.Length;
-			// The frame is the command, then the encoded data length, then the list bytes, then 8
-			// zero bytes.
-			command = Common.getByteArray("0x80 0x66" + Common.getDataLength(whitelistLen) + Common.getHexStringFromBytes(val) + "0000000000000000");
+			// The frame is the command, then the encoded data length, then the list bytes, then the
+			// MAC.
+			command = Common.getByteArray("0x80 0x66" + Common.getDataLength(whitelistLen) + Common.getHexStringFromBytes(val) + Common.getHexStringFromBytes(MAC));
 			if (command.Length < 5)
 			{
 				return RETURN_CODE.RETURN_CODE_BAD_ARGUMENT;
