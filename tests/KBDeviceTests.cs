@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using IDTechSDK;
 using Xunit;
 
@@ -82,6 +83,9 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_cardNotification(false, 5, false));
             Assert.Equal(0, reader.NotificationOption);
             Assert.False(IDTechComm.currentComm("").hasNotifications);
+            // A 13-byte error frame with 1E at byte 12 carries no code.
+            reader.Answer("5290", cmd => ReaderStandIn.Hex.Bytes("52900000000000000000010A1E"));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_ANSWER_ERROR, sdk.device_cardNotification(true, 5, false));
         }
 
         [Fact]
@@ -94,8 +98,9 @@ namespace IDTechSDK.Tests
 
         /// <summary>
         /// Over the link (FW_DEVICE), then an RT1050 image over TFTP: first to an address whose port
-        /// does not parse (DO_ERROR), then to the stand-in's TFTP server (progress, then success
-        /// about 30 s later, after the reconnect).
+        /// does not parse (DO_ERROR), then from an RT1050 before V03.21 (refused: over USB only),
+        /// then to the stand-in's TFTP server (progress, then success about 30 s later, after the
+        /// reconnect, with no fault left behind by the finished transfer).
         /// </summary>
         [Fact]
         public void FirmwareUpdate()
@@ -126,6 +131,12 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_updateFirmwareType(path, FIRMWARE_TYPE.FW_RT1050, cb, "127.0.0.1:x"));
             Assert.True(seen(RETURN_CODE.RETURN_CODE_DO_ERROR, 5));
             calls.Clear();
+            reader.RT1050Version = "RT1050 FW V03.20.0005";
+            Assert.Equal(RETURN_CODE.RETURN_CODE_RESP_INCORRECT, sdk.device_updateFirmwareType(path, FIRMWARE_TYPE.FW_RT1050, cb, "127.0.0.1:" + reader.TftpPort));
+            reader.RT1050Version = "RT1050 FW V03.21.0010";
+            var faults = new List<Exception>();
+            EventHandler<UnobservedTaskExceptionEventArgs> onFault = (s, e) => { lock (faults) faults.Add(e.Exception.InnerException); };
+            TaskScheduler.UnobservedTaskException += onFault;
 
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.device_updateFirmwareType(path, FIRMWARE_TYPE.FW_RT1050, cb, "127.0.0.1:" + reader.TftpPort));
             Assert.True(seen(RETURN_CODE.RETURN_CODE_DO_SUCCESS, 45));
@@ -138,6 +149,12 @@ namespace IDTechSDK.Tests
                 Assert.DoesNotContain(calls, c => c.Item1 == RETURN_CODE.RETURN_CODE_DO_ERROR);
             }
             Assert.True(waitFor(DeviceState.Disconnected) && IDTechComm.currentComm("") != null);
+            System.Threading.Thread.Sleep(500);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            TaskScheduler.UnobservedTaskException -= onFault;
+            lock (faults)
+                Assert.Empty(faults);
 
             reader.FirmwareImage = null;
             calls.Clear();

@@ -88,6 +88,11 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_setSetting(0x31, new byte[] { 1, 2, 3 }));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, sdk.msr_getSettings(0x31, ref bytes));
             Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+            // Replies too short for the multi-byte layout, or for the length they announce, are errors.
+            reader.Answer("23324000055C000132", cmd => Hex.Bytes("23324000050000013207"));
+            Assert.Equal(RETURN_CODE.UNKNOWN_ERROR, sdk.msr_getSettings(0x32, ref bytes));
+            reader.Answer("23324000055C000133", cmd => Hex.Bytes("233240000500000133010403030102"));
+            Assert.Equal(RETURN_CODE.UNKNOWN_ERROR, sdk.msr_getSettings(0x33, ref bytes));
         }
 
         /// <summary>The fixed settings read back the byte their setter sent (its encoding included).</summary>

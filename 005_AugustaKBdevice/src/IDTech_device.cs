@@ -104,11 +104,12 @@ namespace Augusta_KB_device
 
         /// <summary>
         /// Returns RETURN_CODE_ARG for a missing path or callback before registering the callback.
-        /// For FW_RT1050 the running RT1050 version decides the route. A version before
-        /// V03.21.0000, or one after V03.20.E002, with a non-empty ip starts a background TFTP
+        /// For FW_RT1050 the running RT1050 version decides the route. A version from
+        /// V03.21.0000 on, or one after V03.20.E002, with a non-empty ip starts a background TFTP
         /// transfer and returns success at once, with the outcome reported later through the
-        /// callback. A version before V03.21.0000 with no ip falls through to the file-based update
-        /// below. The remaining types read the whole file into memory first.
+        /// callback. An earlier version is refused with an ip (it must be updated over USB) and
+        /// with no ip falls through to the file-based update below. The remaining types read the
+        /// whole file into memory first.
         /// </summary>
         private RETURN_CODE _device_updateFirmwareType(string path, FIRMWARE_TYPE type, FirmwareUpdateCallback callback, string ip, IDTechComm comm)
         {
@@ -132,10 +133,7 @@ namespace Augusta_KB_device
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
                 String rtVersion = Common.extractVersionString(rtString);
-                // The two comparisons overlap: any version before V03.21.0000 already meets the
-                // first, so the else-if below runs only when neither holds, and its own first
-                // condition then cannot be true.
-                if (Common.version1Earlier2(rtVersion, "V03.21.0000") || Common.version1Earlier2("V03.20.E002", rtVersion))
+                if (!Common.version1Earlier2(rtVersion, "V03.21.0000") || Common.version1Earlier2("V03.20.E002", rtVersion))
                 {
                     if (ip != null && ip.Length > 0)
                     {
@@ -286,10 +284,9 @@ namespace Augusta_KB_device
                     // it after the last block for the device to report back, so a long upload
                     // leaves less of that window, or none.
                     tftpClock = DateTime.Now.AddSeconds(30);
-                    // ContinueWith runs on every completion, not only on a fault. On success
-                    // t.Exception is null, and HandleException then dereferences it.
+                    // ContinueWith runs on every completion; only a fault is reported.
                     task = Task.Factory.StartNew(() => new TFTPClient(a.endpoint, false, a.settings).Transfer(a.localFilename, a.remoteFilename, a.isDownload),
-                        TaskCreationOptions.LongRunning).ContinueWith(t => { task = null; HandleException(t.Exception); });
+                        TaskCreationOptions.LongRunning).ContinueWith(t => { task = null; if (t.Exception != null) HandleException(t.Exception); });
                 }
             }
             catch (Exception e1)
@@ -664,8 +661,8 @@ namespace Augusta_KB_device
         /// <summary>
         /// Replies can carry three extra header bytes, flagged by 0x06 at byte 13 or 0x30 at byte
         /// 16, and the offset shifts every later index by that amount. The payload length is byte15
-        /// × 16 + byte16, so bytes 0x01 0x02 give 18, not a 256-based 258. A length past the
-        /// reply's end makes Array.Copy throw.
+        /// × 256 + byte16, so bytes 0x01 0x02 give 258. A length past the reply's end makes
+        /// Array.Copy throw.
         /// </summary>
         private RETURN_CODE device_getBootloaderVersion(ref String version, string ip, IDTechComm comm)
         {
@@ -702,7 +699,7 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 16 + result[16 + offset]];
+            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
             System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
 
             version = System.Text.Encoding.ASCII.GetString(temp1);
@@ -801,7 +798,7 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 16 + result[16 + offset]];
+            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
             System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
 
             String timeString = Common.getHexStringFromBytes(temp1);

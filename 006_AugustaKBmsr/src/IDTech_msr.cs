@@ -559,11 +559,13 @@ namespace Augusta_KB_msr {
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) {
                 return retCode;
             }
-            if (recData.Length >= 9)
+            if (recData.Length >= 10)
             {
                 // The length is big-endian in bytes 8 and 9, so 0x01 0x04 gives 260 bytes, copied
                 // from byte 10. The receive buffer is sized at 500 so long lists fit.
                 int len = (recData[8] * 256) + recData[9];
+                if (recData.Length < 10 + len)
+                    return RETURN_CODE.UNKNOWN_ERROR;
                 if (len > 0)
                 {
                     value = new byte[len];
@@ -578,8 +580,8 @@ namespace Augusta_KB_msr {
         }
 
         /// <summary>
-        /// A null whitelist returns DEV_NULL. A null MAC becomes six zero bytes, but neither MAC
-        /// nor macLen is added to the command.
+        /// A null whitelist, or no connection, returns DEV_NULL. A null MAC becomes six zero
+        /// bytes, but neither MAC nor macLen is added to the command.
         /// </summary>
         public static RETURN_CODE msr_setWhiteList(byte[] val, byte[] MAC) {
 
@@ -598,7 +600,10 @@ namespace Augusta_KB_msr {
 
             // On an SRED device the command is the header, the length and the list, with nothing
             // after it. Other devices get a fixed trailer appended.
-            if (Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").isSRED)
+            IDTechComm comm = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "");
+            if (comm == null)
+                return RETURN_CODE.DEV_NULL;
+            if (comm.isSRED)
             {
                 sendData = Common.getByteArray("23 32 40 00" + Common.getDataLength(len) +
                                                     Common.getHexStringFromBytes(val));
@@ -683,7 +688,11 @@ namespace Augusta_KB_msr {
                 // Any reply of 10 or more bytes passes here even when byte 8 does not echo the
                 // setting.
                 if (recData[8] == setting || recData.Length >= 10) {
+                    if (recData.Length < 13)
+                        return RETURN_CODE.UNKNOWN_ERROR;
                     if (recData[11] > 0 && recData[10] == recData[11] + 1) {
+                        if (recData.Length < 13 + recData[12])
+                            return RETURN_CODE.UNKNOWN_ERROR;
                         value = new byte[recData[12]];
                         Buffer.BlockCopy(recData, 13, value, 0, recData[12]);
                     }

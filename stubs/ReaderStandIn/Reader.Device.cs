@@ -95,14 +95,14 @@ namespace ReaderStandIn
             return r;
         }
 
-        /// <summary>A P2 reply: 'P2' and 8 header bytes, status 00 (byte 10), data length in bytes 15-16 (×16 + low), data.</summary>
+        /// <summary>A P2 reply: 'P2' and 8 header bytes, status 00 (byte 10), data length in bytes 15-16, data.</summary>
         private static byte[] kbDevR2(byte[] data)
         {
             byte[] r = new byte[17 + data.Length];
             r[0] = 0x50;
             r[1] = 0x32;
-            r[15] = (byte)(data.Length / 16);
-            r[16] = (byte)(data.Length % 16);
+            r[15] = (byte)(data.Length >> 8);
+            r[16] = (byte)data.Length;
             Array.Copy(data, 0, r, 17, data.Length);
             return r;
         }
