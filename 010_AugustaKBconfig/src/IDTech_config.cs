@@ -373,7 +373,10 @@ namespace Augusta_KB_config
             if (cmd1 != null && cmd1.Length > 1 && cmd1[1 + pay] != 0)
                 return Common.getIDGError(cmd1[3], cmd1[4 + pay]);
 
-            // The MAC is always the 6 bytes from pay+8. No length check is made before the copy.
+            // The MAC is the 6 bytes from pay+8. A reply too short to hold them is an error.
+            if (cmd1.Length < pay + 14)
+                return RETURN_CODE.IDG_RETURN_CODE_ERROR;
+
             address = new byte[6];
             Array.Copy(cmd1, pay + 8, address, 0, 6);
             return rt;
@@ -1258,9 +1261,9 @@ namespace Augusta_KB_config
             if (response[0 + pay] != 0)
                 return Common.getIDGError(response[2], response[3 + pay]);
 
-            // Date fields are read only when the reply is longer than 4 bytes. Bytes 4 to 7 are
+            // Date fields are read only when the reply is longer than 7 bytes. Bytes 4 to 7 are
             // read without pay.
-            if (response.Length > 4)
+            if (response.Length > 7)
             {
                 byte byte0 = response[4];
                 byte byte1 = response[5];
