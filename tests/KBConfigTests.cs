@@ -173,6 +173,11 @@ namespace IDTechSDK.Tests
             Assert.Equal(OK, sdk.config_setTime(13, 45));
             Assert.Equal(OK, sdk.config_getTime(ref h, ref m));
             Assert.Equal(new[] { 13, 45 }, new[] { h, m });
+            // no reader to answer: the error comes back, not an exception
+            reader.Disconnect();
+            Assert.True(waitFor(DeviceState.Disconnected));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_NO_DEVICE_CONNECT, sdk.config_setTime(13, 46));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_NO_DEVICE_CONNECT, sdk.config_getTime(ref h, ref m));
         }
 
         [Fact]

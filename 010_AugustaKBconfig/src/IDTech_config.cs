@@ -1219,6 +1219,8 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1244,6 +1246,8 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1)
             {
@@ -1295,6 +1299,8 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd1, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1320,6 +1326,8 @@ namespace Augusta_KB_config
                 return RETURN_CODE.DLL_ARG_ERROR;
 
             RETURN_CODE rt = IDTechComm.sendCommand(cmd, ref response, true);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                return rt;
 
             if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
@@ -1335,7 +1343,7 @@ namespace Augusta_KB_config
                 return Common.getIDGError(response[2], response[3 + pay]);
 
             // Hour and minute are BCD from bytes 4 and 5. For example, 0x23 0x59 gives 23:59.
-            if (response.Length > 4)
+            if (response.Length > 5)
             {
                 byte byte0 = response[4];
                 byte byte1 = response[5];
