@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-    /// <summary>001_Augustaconfig (reader settings, HID mode) against the stand-in.</summary>
+    /// <summary>Augusta_config (reader settings, HID mode) against the stand-in.</summary>
     public class ConfigTests : ReaderTest
     {
         const RETURN_CODE OK = RETURN_CODE.SDK_OK;

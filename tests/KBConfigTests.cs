@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-    /// <summary>Reader settings in KB mode (010_AugustaKBconfig), through IDT_Augusta.SharedController.</summary>
+    /// <summary>Reader settings in KB mode (Augusta_KB_config), through IDT_Augusta.SharedController.</summary>
     public class KBConfigTests : ReaderTest
     {
         const RETURN_CODE OK = RETURN_CODE.RETURN_CODE_DO_SUCCESS;

@@ -1,4 +1,4 @@
-// STAND-IN: not the reader's firmware. Reader settings in HID mode (001_Augustaconfig): key
+// STAND-IN: not the reader's firmware. Reader settings in HID mode (Augusta_config): key
 // slots, MAC addresses, Bluetooth, network and Wi-Fi settings, masking, track format, white list,
 // clock, LED/beeper/encryption control, baud rate, swipe-and-done, model and serial number. Each
 // reply is built in the layout that 001 parses, from the settings below.

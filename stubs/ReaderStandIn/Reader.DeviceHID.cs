@@ -1,4 +1,4 @@
-// STAND-IN: not the reader's firmware. Device functions of the HID part (002_Augustadevice): the
+// STAND-IN: not the reader's firmware. Device functions of the HID part (Augusta_device): the
 // clock, ping, LEDs and indicators, the log and a small file tree.
 // Reply layouts: date and LED: byte 0 is 0 on success; an error frame is 8 bytes, byte 1 0x54,
 // the code in bytes 5-6. Ping and indicator: the status in byte 5 (error: code byte 4). Log and

@@ -1,4 +1,4 @@
-// STAND-IN: not the reader's firmware. The chip card slot (004_Augustaicc): power on and off,
+// STAND-IN: not the reader's firmware. The chip card slot (Augusta_icc): power on and off,
 // slot status, APDU exchange with the card, and the ICC settings the set calls store.
 // Replies of the 77 family (power on, slot status, reading mode): byte 0 is 0x77 on success; an
 // error frame has another byte 0, byte 8 zero and the code in bytes 10-11. Replies of the other

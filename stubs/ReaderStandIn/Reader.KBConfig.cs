@@ -1,4 +1,4 @@
-// STAND-IN: not the reader's firmware. Reader settings in KB mode (010_AugustaKBconfig). A command
+// STAND-IN: not the reader's firmware. Reader settings in KB mode (Augusta_KB_config). A command
 // is two length bytes (the parameter count), two op bytes and the parameters; the white list goes
 // in P2 frames ('P' '2' major minor length data). Each get answers from what the matching set
 // stored; the date and time come from the stand-in's clock. A refused value is answered with the
