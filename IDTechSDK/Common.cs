@@ -94,7 +94,7 @@ namespace IDTechSDK
         }
 
         /// <summary>A P2 frame: 'P2', major, minor, two length bytes, data; zeros fill it to 12 bytes, the shortest command.</summary>
-        public static byte[] grsiP2Command(byte major, byte minor, byte[] data = null)
+        public static byte[] makeP2Command(byte major, byte minor, byte[] data = null)
         {
             if (data == null)
                 data = new byte[0];

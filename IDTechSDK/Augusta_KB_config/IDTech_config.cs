@@ -1010,7 +1010,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.grsiP2Command(0x20, 0x18, new byte[] { 0x00 });
+            recvBuffer = Common.makeP2Command(0x20, 0x18, new byte[] { 0x00 });
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -1037,7 +1037,7 @@ namespace Augusta_KB_config
 
             // recvBuffer is replaced by the framed command for the next call, so from here it
             // carries outgoing data rather than a receive area.
-            recvBuffer = Common.grsiP2Command(0x10, 0x18, blob);
+            recvBuffer = Common.makeP2Command(0x10, 0x18, blob);
 
             rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1054,7 +1054,7 @@ namespace Augusta_KB_config
             int major = (byte)0x30;
             int minor = (byte)0x18;
             byte[] data = { (byte)0x00 };
-            recvBuffer = Common.grsiP2Command((byte)major, (byte)minor, data);
+            recvBuffer = Common.makeP2Command((byte)major, (byte)minor, data);
 
             rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1092,7 +1092,7 @@ namespace Augusta_KB_config
             if (recvBuffer.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.grsiP2Command(0x40, 0x18, new byte[] { 0x00 });
+            recvBuffer = Common.makeP2Command(0x40, 0x18, new byte[] { 0x00 });
             RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;

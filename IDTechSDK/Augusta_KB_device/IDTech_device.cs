@@ -668,7 +668,7 @@ namespace Augusta_KB_device
         {
             bool check_response = true;
             byte[] result = new byte[256];
-            byte[] command = Common.grsiP2Command(0x10, 0x02);
+            byte[] command = Common.makeP2Command(0x10, 0x02);
 
             if (command.Length < 12)
             {
@@ -768,7 +768,7 @@ namespace Augusta_KB_device
             byte[] command;
             byte[] result = new byte[256];
 
-            command = Common.grsiP2Command(0x10, 0x03);
+            command = Common.makeP2Command(0x10, 0x03);
             if (command.Length < 12)
             {
                 return RETURN_CODE.RETURN_CODE_ARG;

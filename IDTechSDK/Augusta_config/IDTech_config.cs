@@ -130,7 +130,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x01, data), ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.makeP2Command(0x80, 0x01, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -163,7 +163,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getPINKeySlot(ref int slot)
         {
             byte[] response = new byte[12];
-            byte[] command = Common.grsiP2Command(0x80, 0x02);
+            byte[] command = Common.makeP2Command(0x80, 0x02);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -217,7 +217,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x03, data), ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.makeP2Command(0x80, 0x03, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -249,7 +249,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getDataKeySlot(ref int slot)
         {
             byte[] response = new byte[12];
-            byte[] command = Common.grsiP2Command(0x80, 0x04);
+            byte[] command = Common.makeP2Command(0x80, 0x04);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -288,7 +288,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getStatusKeySlots(ref byte[] keyslots)
         {
             byte[] response = new byte[51];
-            byte[] command = Common.grsiP2Command(0x80, 0x05);
+            byte[] command = Common.makeP2Command(0x80, 0x05);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -360,7 +360,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x06, data), ref command, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.makeP2Command(0x80, 0x06, data), ref command, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -411,7 +411,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(Common.grsiP2Command(0x80, 0x07, address), ref data, true, 60000, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(Common.makeP2Command(0x80, 0x07, address), ref data, true, 60000, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -518,7 +518,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(Common.grsiP2Command(0x80, 0x08, data), ref command, true, 60000);
+            RETURN_CODE rt = comm.executeCommand(Common.makeP2Command(0x80, 0x08, data), ref command, true, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
@@ -623,7 +623,7 @@ namespace Augusta_config
                 i += newPWArray.Length;
             }
 
-            command = Common.grsiP2Command(0x80, 0x09, data);
+            command = Common.makeP2Command(0x80, 0x09, data);
 
             if (command.Length < 2)
             {
@@ -666,7 +666,7 @@ namespace Augusta_config
                                                                  string gateway, string dns)
         {
             byte[] response = new byte[10];
-            byte[] command = Common.grsiP2Command(0x80, 0x0A, new byte[] { 0x00 });
+            byte[] command = Common.makeP2Command(0x80, 0x0A, new byte[] { 0x00 });
 
             if (isStatic)
             {
@@ -695,7 +695,7 @@ namespace Augusta_config
                            subnet + "\0" +
                            gateway + "\0" +
                            dns + "\0";
-                command = Common.grsiP2Command(0x80, 0x0A, Encoding.ASCII.GetBytes(s));
+                command = Common.makeP2Command(0x80, 0x0A, Encoding.ASCII.GetBytes(s));
             }
 
             if (command.Length < 2)
@@ -749,7 +749,7 @@ namespace Augusta_config
                          address + "\0" +
                          subnet + "\0" +
                          gateway + "\0";
-            byte[] command = Common.grsiP2Command(0x80, 0x0C, Encoding.ASCII.GetBytes(cmd));
+            byte[] command = Common.makeP2Command(0x80, 0x0C, Encoding.ASCII.GetBytes(cmd));
 
             if (command.Length < 2)
             {
@@ -785,7 +785,7 @@ namespace Augusta_config
             ref string address, ref string subnet, ref string gateway)
         {
             byte[] response = new byte[117]; // strings may be up to 30
-            byte[] command = Common.grsiP2Command(0x80, 0x0D);
+            byte[] command = Common.makeP2Command(0x80, 0x0D);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -876,7 +876,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_setWirelessWorkMode(string mode)
         {
-            byte[] command = Common.grsiP2Command(0x80, 0x0E, Common.getByteArray(mode));
+            byte[] command = Common.makeP2Command(0x80, 0x0E, Common.getByteArray(mode));
             byte[] response = new byte[4];
 
             if (command.Length < 2)
@@ -912,7 +912,7 @@ namespace Augusta_config
         public static RETURN_CODE config_getWirelessWorkMode(ref byte mode)
         {
             byte[] response = new byte[6];
-            byte[] command = Common.grsiP2Command(0x80, 0x0F);
+            byte[] command = Common.makeP2Command(0x80, 0x0F);
 
             if (command.Length < 2)
             {
@@ -956,7 +956,7 @@ namespace Augusta_config
             ref string address, ref string subnet, ref string gateway, ref string dns)
         {
             byte[] response = new byte[64];
-            byte[] command = Common.grsiP2Command(0x80, 0x0B);
+            byte[] command = Common.makeP2Command(0x80, 0x0B);
             bool reportError = true;
 
             if (command.Length < 2)
@@ -1420,7 +1420,7 @@ namespace Augusta_config
         RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = Common.grsiP2Command(0x00, 0xF8, new byte[5]);
+            byte[] response = Common.makeP2Command(0x00, 0xF8, new byte[5]);
             bool reportError = true;
 
             //-------------------------------------------------------------------
@@ -1462,7 +1462,7 @@ namespace Augusta_config
             //-------------------------------------------------------------------
             // set white list data
 
-            response = Common.grsiP2Command(0x00, 0xF8, blob);
+            response = Common.makeP2Command(0x00, 0xF8, blob);
 
             rt = comm.executeCommand(response, ref command, reportError, 60000);
 
@@ -1491,7 +1491,7 @@ namespace Augusta_config
             byte bCla = 0xF8;
             byte[] data = new byte[5];
             data[4] = 0x01;
-            response = Common.grsiP2Command(bSet, bCla, data);
+            response = Common.makeP2Command(bSet, bCla, data);
 
             rt = comm.executeCommand(response, ref command, reportError, 60000);
 
@@ -1542,7 +1542,7 @@ namespace Augusta_config
         RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
             byte[] command = new byte[2];
-            byte[] response = Common.grsiP2Command(0x00, 0xF9);
+            byte[] response = Common.makeP2Command(0x00, 0xF9);
             bool reportError = true;
 
             //-------------------------------------------------------------------
@@ -1693,7 +1693,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_PARMS_INVALID;
             }
 
-            byte[] data = Common.grsiP2Command(0x80, 0x10, Common.getByteArray(year.ToString("D2") + month.ToString("D2") + day.ToString("D2")));
+            byte[] data = Common.makeP2Command(0x80, 0x10, Common.getByteArray(year.ToString("D2") + month.ToString("D2") + day.ToString("D2")));
             byte[] command = null;
 
             if (data.Length < 2)
@@ -1736,7 +1736,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getDate(ref int year, ref int month, ref int day)
         {
-            byte[] response = Common.grsiP2Command(0x80, 0x11);
+            byte[] response = Common.makeP2Command(0x80, 0x11);
             byte[] command = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
@@ -1800,7 +1800,7 @@ namespace Augusta_config
                 return RETURN_CODE.SDK_PARMS_INVALID;
             }
 
-            byte[] data = Common.grsiP2Command(0x80, 0x12, Common.getByteArray(hour.ToString("D2") + minute.ToString("D2")));
+            byte[] data = Common.makeP2Command(0x80, 0x12, Common.getByteArray(hour.ToString("D2") + minute.ToString("D2")));
             byte[] command = null;
 
             if (data.Length < 2)
@@ -1841,7 +1841,7 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getTime(ref int hour, ref int minute)
         {
-            byte[] response = Common.grsiP2Command(0x80, 0x13);
+            byte[] response = Common.makeP2Command(0x80, 0x13);
             byte[] command = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
