@@ -6,7 +6,6 @@ using IDTechSDK;
 
 namespace Augusta_icc
 {
- 	using System;
 
 	/// <summary>
 	/// Static wrappers around IDTechSDK commands for the chip-card slot. Each method sends one
@@ -28,8 +27,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_powerOnICC(ref byte[] ATR, byte interfaces)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[] { 0x00 };
-			c = Common.getByteArray("4434010100");
+			byte[] c = Common.getByteArray("4434010100");
 			// The command bytes are built from a fixed hex string, so this length check guards
 			// only against that string being changed.
 			if (c.Length < 5)
@@ -168,9 +166,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_powerOffICC()
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
- 			
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_POWER_OFF_ICC);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_POWER_OFF_ICC);
 			if(c.Length < 3)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -212,7 +208,7 @@ namespace Augusta_icc
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
 			}
-			IDTechSDK.RETURN_CODE v_Status = RETURN_CODE.THREAD_ERROR;
+			IDTechSDK.RETURN_CODE v_Status;
 			// While the SDK is listening for EMV, the command is inserted into that session rather
 			// than sent directly. A direct send could collide with the listener.
 			if (IDTechSDK.Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").isListeningForEMV())
@@ -249,14 +245,12 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getICCReaderStatus(ref byte status)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
- 			
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_ICC_READER_STATUS);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_ICC_READER_STATUS);
 			if(c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
 			}
-			IDTechSDK.RETURN_CODE v_Status = RETURN_CODE.THREAD_ERROR;
+			IDTechSDK.RETURN_CODE v_Status;
 			// This uses the same routing as icc_getICCStatus: the command is inserted into the EMV
 			// session when one is listening, and sent directly otherwise.
 			if (IDTechSDK.Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").isListeningForEMV())
@@ -306,7 +300,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_exchangeAPDU(String c_APDU, ref byte[] reData)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c;
  			
 			// A null or empty APDU is rejected before the command is built.
 			if(c_APDU == null || c_APDU.Length == 0)
@@ -350,7 +344,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_exchangeEncryptedAPDU(String c_APDU, ref byte[] reData)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c;
 			
 			if(c_APDU == null || c_APDU.Length == 0)
 			{
@@ -391,9 +385,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getAPDU_KSN(ref byte[] ksn)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
- 			
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_APDU_KSN);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_APDU_KSN);
 			if(c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -417,7 +409,6 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.RETURN_CODE_DEVICE_STATUS_FAIL;
 			}
 					
-			byte[] d = r;
 			int len = r.Length;
 
 			ksn = new byte[10];
@@ -431,7 +422,7 @@ namespace Augusta_icc
 			// The KSN is the last ten bytes of the reply, bytes 6 to 15.
 			for(int i = 6; i < len; i++)
 			{
-				ksn[i-6] = d[i];
+				ksn[i-6] = r[i];
 			}
 				
  			return v_Status;
@@ -443,9 +434,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getExpiryDateOption(ref byte[] reData)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
-
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_EXPIRY_DATE_OPTION);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_EXPIRY_DATE_OPTION);
 			if(c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -476,7 +465,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_setKeyTypeForICCDUKPT(byte encryption)
 		{
 			byte[] r = new byte[255];
- 			byte[] c = new byte[]{0x00};
+ 			byte[] c;
  			 			
  			// Only 0x00 and 0x06 are accepted. 0x00 selects the clear key-type command and 0x06
  			// selects the secure one.
@@ -521,9 +510,7 @@ namespace Augusta_icc
  		public static IDTechSDK.RETURN_CODE icc_getKeyTypeForICCDUKPT(ref byte type)
  		{
 			byte[] r = new byte[255];
- 			byte[] c = new byte[]{0x00};
- 			
- 			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_SECURITY_KEY_TYPE);
+ 			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_SECURITY_KEY_TYPE);
  			if(c.Length < 5)
  			{
  				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -557,9 +544,7 @@ namespace Augusta_icc
  		public static IDTechSDK.RETURN_CODE icc_getKeyFormatForICCDUKPT(ref byte format)
  		{
  			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
- 
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_KEY_FORMAT);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_KEY_FORMAT);
 			if(c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
@@ -593,7 +578,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_setKeyFormatForICCDUKPT(byte encryption)
 		{
 		    byte[] r = new byte[255];
- 			byte[] c = new byte[]{0x00};
+ 			byte[] c;
  			
  			// The same rule applies as for the key type: 0x00 selects the clear command and 0x06
  			// selects the encrypted one. Anything else is rejected.
@@ -650,9 +635,7 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
 			}
 		 
-			IDTechSDK.RETURN_CODE v_Status = IDTechSDK.RETURN_CODE.DEVICE_NOT_RESPONDING;
-			 
-			v_Status = IDTechSDK.IDTechComm.sendCommand(c, ref r, false, "");
+						IDTechSDK.RETURN_CODE v_Status = IDTechSDK.IDTechComm.sendCommand(c, ref r, false, "");
 			if(v_Status != 0)
 			{
 				return v_Status;
@@ -681,9 +664,7 @@ namespace Augusta_icc
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
 			}
 		 
-			IDTechSDK.RETURN_CODE v_Status = IDTechSDK.RETURN_CODE.DEVICE_NOT_RESPONDING;
-			 
-			v_Status = IDTechSDK.IDTechComm.sendCommand(c, ref r, false, "");
+						IDTechSDK.RETURN_CODE v_Status = IDTechSDK.IDTechComm.sendCommand(c, ref r, false, "");
 			if(v_Status != 0)
 			{
 				return v_Status;
@@ -711,7 +692,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_setICCNotification(bool turnOn)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c;
  			
 			// The command defaults to the notification-off command and is switched only when
 			// turnOn is true.
@@ -749,7 +730,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_enable(bool withNotification)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c;
 			// Enable and disable pass wait as true to sendCommand. The other commands here pass
 			// false.
 			bool wait = true;
@@ -789,7 +770,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_disable()
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
+			byte[] c;
 			bool wait = true;
 			
 			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_ICC_DISABLE);
@@ -821,9 +802,7 @@ namespace Augusta_icc
 		public static IDTechSDK.RETURN_CODE icc_getFunctionStatus(ref bool enabled, ref bool withNotification)
 		{
 			byte[] r = new byte[255];
-			byte[] c = new byte[]{0x00};
-			 
-			c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_ICC_FUNCTION_STATUS);
+			byte[] c = Common.getByteArray(IDTCommand.IDTECH_COMMAND_GET_ICC_FUNCTION_STATUS);
 			if(c.Length < 5)
 			{
 				return IDTechSDK.RETURN_CODE.BAD_PARAMETER;
