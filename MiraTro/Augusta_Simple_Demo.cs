@@ -207,11 +207,11 @@ namespace MiraTro
                     // Each byte becomes two uppercase hex digits, so the text is twice the
                     // reported length. For example, { 0x0A, 0xFF } gives "0AFF" with Length [2].
                     SetOutputText("Data received: (Length [" + cardData.msr_rawData.Length.ToString() + "])\n" +
-                        string.Join("", cardData.msr_rawData.ToArray().Select(b => b.ToString("X2")).ToArray()) + "\r\n");
+                        string.Join("", cardData.msr_rawData.Select(b => b.ToString("X2")).ToArray()) + "\r\n");
                     // Debug.WriteLine is compiled in here because this file defines DEBUG at its
                     // top, even in a release build.
                     System.Diagnostics.Debug.WriteLine("Data received: (Length [" + cardData.msr_rawData.Length.ToString() + "])\n" +
-                        string.Join("", cardData.msr_rawData.ToArray().Select(b => b.ToString("X2")).ToArray()));
+                        string.Join("", cardData.msr_rawData.Select(b => b.ToString("X2")).ToArray()));
                 }
 
                 if (cardData.device_RSN != null && cardData.device_RSN.Length > 0)
@@ -526,7 +526,7 @@ namespace MiraTro
             {
                 // power is filled through ref and read only on success. The ATR is printed as two
                 // hex digits per byte.
-                tbOutput.AppendText("ATR:" + string.Join("", power.ToArray().Select(b => b.ToString("X2")).ToArray()) + "\r\n");
+                tbOutput.AppendText("ATR:" + string.Join("", power.Select(b => b.ToString("X2")).ToArray()) + "\r\n");
                 tbOutput.AppendText("ICC Powered On successfully" + "\r\n");
             }
             else
@@ -636,12 +636,12 @@ namespace MiraTro
 
         private void btnGetTerminalData_Click(object sender, EventArgs e)
         {
-            byte[] terminalData1 = null;
-            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveTerminalData(ref terminalData1);
+            byte[] terminalData = null;
+            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveTerminalData(ref terminalData);
 
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                tbOutput.AppendText("Retrieve Terminal Successful- TLV:   \r\n" + Common.getHexStringFromBytes(terminalData1) + "\r\n");
+                tbOutput.AppendText("Retrieve Terminal Successful- TLV:   \r\n" + Common.getHexStringFromBytes(terminalData) + "\r\n");
             }
             else
             {
@@ -673,14 +673,14 @@ namespace MiraTro
 
         private void btnGetVisaAid_Click(object sender, EventArgs e)
         {
-            byte[] terminalData1 = null;
+            byte[] aidData = null;
             // Must be the same AID that btnSetVisaAid_Click stores, or the read targets another
             // entry.
-            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveApplicationData(Common.getByteArray("a0000000031010"), ref terminalData1);
+            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveApplicationData(Common.getByteArray("a0000000031010"), ref aidData);
 
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                tbOutput.AppendText("Retrieve AID Successful- TLV:   \r\n" + Common.getHexStringFromBytes(terminalData1) + "  \r\n");
+                tbOutput.AppendText("Retrieve AID Successful- TLV:   \r\n" + Common.getHexStringFromBytes(aidData) + "  \r\n");
             }
             else
             {
@@ -728,8 +728,8 @@ namespace MiraTro
 
         private void btnListCAPKs_Click(object sender, EventArgs e)
         {
-            byte[] terminalData1 = null;
-            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveCAPKList(ref terminalData1);
+            byte[] capkList = null;
+            RETURN_CODE rt = IDT_Augusta.SharedController.emv_retrieveCAPKList(ref capkList);
 
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -737,13 +737,13 @@ namespace MiraTro
                 // The list is read as consecutive six-byte entries, so its length is expected to
                 // be a multiple of six. For example, 18 bytes print three lines, starting at
                 // offsets 0, 6 and 12.
-                if (terminalData1.Length > 0)
+                if (capkList.Length > 0)
                 {
-                    for (int i = 0; i < terminalData1.Length; i += 6)
+                    for (int i = 0; i < capkList.Length; i += 6)
                     {
                         // Each entry is copied out so that it can be printed as its own hex line.
-                        byte[] Slice = { terminalData1[i], terminalData1[i + 1], terminalData1[i + 2], terminalData1[i + 3], terminalData1[i + 4], terminalData1[i + 5] };
-                        tbOutput.AppendText(Common.getHexStringFromBytes(Slice) + " \r\n");
+                        byte[] entry = { capkList[i], capkList[i + 1], capkList[i + 2], capkList[i + 3], capkList[i + 4], capkList[i + 5] };
+                        tbOutput.AppendText(Common.getHexStringFromBytes(entry) + " \r\n");
                     }
                 }
             }
