@@ -65,7 +65,6 @@ namespace Augusta_pin
         /// </summary>
         public static string DLL_Version()
         {
-            IDTechComm currentComm = IDTechComm.currentComm("");
             string strProdName = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductName;
             string strFileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 
@@ -1340,7 +1339,7 @@ namespace Augusta_pin
             if (comm.firmwareVersion == null)
             {
                 string version = null;
-                RETURN_CODE ret = IDT_Device.SharedController.device_getFirmwareVersion(ref version, ip);
+                IDT_Device.SharedController.device_getFirmwareVersion(ref version, ip);
                 comm.firmwareVersion = version;
             }
             // Without a firmware version no signature can be chosen: the record goes back empty.
