@@ -452,22 +452,22 @@ namespace Augusta_KB_device
                 return null;
             if (tag == null || tag.Length == 0)
                 return null;
-            String[] strings = json.Split(new char[] { (char)34 });
-            bool skipNext = false;
+            String[] strings = json.Split(new char[] { '"' });
+            bool tagFound = false;
             for (int i = 0; i < strings.Length; i += 1)
             {
                 String s = strings[i];
-                if (skipNext == true)
+                if (tagFound == true)
                 {
                     if (!s.StartsWith(":") && !s.StartsWith("{") && !s.StartsWith("}"))
                     {
                         return s;
                     }
                 }
-                else if (skipNext == false)
+                else if (tagFound == false)
                 {
                     if (s.ToUpper().StartsWith(tag.ToUpper()))
-                        skipNext = true;
+                        tagFound = true;
                 }
             }
             return null;
