@@ -481,8 +481,8 @@ namespace Augusta_KB_device
         {
             String hashString = "";
             Byte[] message = Encoding.UTF8.GetBytes(text);
-            SHA256Managed hashstring = new SHA256Managed();
-            Byte[] hashValue = hashstring.ComputeHash(message);
+            SHA256Managed sha256 = new SHA256Managed();
+            Byte[] hashValue = sha256.ComputeHash(message);
             hashString = string.Empty;
             foreach (Byte x in hashValue)
             {
