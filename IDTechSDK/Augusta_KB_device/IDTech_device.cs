@@ -263,7 +263,7 @@ namespace Augusta_KB_device
             {
                 if (task == null)
                 {
-                    var a = new
+                    var transfer = new
                     {
                         endpoint = ResolveServer(transferIP),
                         localFilename = transferPath,
@@ -285,7 +285,7 @@ namespace Augusta_KB_device
                     // leaves less of that window, or none.
                     tftpClock = DateTime.Now.AddSeconds(30);
                     // ContinueWith runs on every completion; only a fault is reported.
-                    task = Task.Factory.StartNew(() => new TFTPClient(a.endpoint, false, a.settings).Transfer(a.localFilename, a.remoteFilename, a.isDownload),
+                    task = Task.Factory.StartNew(() => new TFTPClient(transfer.endpoint, false, transfer.settings).Transfer(transfer.localFilename, transfer.remoteFilename, transfer.isDownload),
                         TaskCreationOptions.LongRunning).ContinueWith(t => { task = null; if (t.Exception != null) HandleException(t.Exception); });
                 }
             }
