@@ -344,7 +344,7 @@ namespace Augusta_KB_device
                 {
                     IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
                     Common.pause(1000);
-                    bool rs = IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 0, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
+                    IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 0, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
                     IDT_Device.setDeviceType(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), IDT_Device.getProtocolType(), transferIP);
                     Common.pause(500);
                 }
