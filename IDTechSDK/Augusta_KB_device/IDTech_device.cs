@@ -316,7 +316,7 @@ namespace Augusta_KB_device
 
             // Once the last byte has been sent, the loop polls every 500 ms until tftpClock. A
             // positive fwResponseCode is reported as DO_ERROR and ends the update. A zero code is
-            // replaced with FN_Resetting, which is presumably not positive since the loop then
+            // replaced with FN_Resetting, which is -1, so the loop then
             // keeps waiting. This blocks the transfer thread that raised the progress event.
             if (e.TransferSize > 0 && e.Transferred == e.TransferSize)
             {
