@@ -699,10 +699,10 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
-            System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
+            byte[] versionBytes = new byte[result[15 + offset] * 256 + result[16 + offset]];
+            System.Array.Copy(result, 17 + offset, versionBytes, 0, versionBytes.Length);
 
-            version = System.Text.Encoding.ASCII.GetString(temp1);
+            version = System.Text.Encoding.ASCII.GetString(versionBytes);
 
             return rc;
         }
@@ -798,10 +798,10 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
-            System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
+            byte[] timeBytes = new byte[result[15 + offset] * 256 + result[16 + offset]];
+            System.Array.Copy(result, 17 + offset, timeBytes, 0, timeBytes.Length);
 
-            String timeString = Common.getHexStringFromBytes(temp1);
+            String timeString = Common.getHexStringFromBytes(timeBytes);
             if (String.IsNullOrEmpty(timeString))
             {
                 time = DateTime.MinValue;
@@ -843,9 +843,9 @@ namespace Augusta_KB_device
             bool check_response = true;
             byte[] result = new byte[256];
             byte[] commandBytes = new byte[command.Length + 1];
-            byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(command);
+            byte[] asciiBytes = System.Text.Encoding.ASCII.GetBytes(command);
 
-            System.Array.Copy(temp1, commandBytes, temp1.Length);
+            System.Array.Copy(asciiBytes, commandBytes, asciiBytes.Length);
             commandBytes[commandBytes.Length - 1] = 0xf7;
             comm.isPAE = true;
             RETURN_CODE rc = comm.executeCommand(commandBytes, ref result, check_response, timeout);
