@@ -509,7 +509,7 @@ namespace Augusta_KB_device
         /// </summary>
         public static RETURN_CODE device_cardNotification(bool enable, byte option, bool captureMSR)
         {
-            bool brc = true;
+            bool checkResponse = true;
             byte[] r = new byte[512];
             byte[] s = Common.getByteArray("529000000A020D283700080D28390101");
 
@@ -522,7 +522,7 @@ namespace Augusta_KB_device
                 return RETURN_CODE.RETURN_CODE_ARG;
 
             if (captureMSR)
-                rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+                rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
 
             s = Common.getByteArray("529000000A020D283700080D28380101");
 
@@ -530,9 +530,9 @@ namespace Augusta_KB_device
                 option = 0;
 
             s[s.Length - 1] = option;
-            brc = true;
+            checkResponse = true;
 
-            rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+            rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rc;
 
@@ -567,14 +567,14 @@ namespace Augusta_KB_device
 
         public static RETURN_CODE device_getVersions(ref SpectrumInfoExt info)
         {
-            bool brc = true;
+            bool checkResponse = true;
             byte[] r = new byte[256];
             byte[] s = Common.getByteArray("5231000006000F000000");
 
             if (s.Length < 9)
                 return RETURN_CODE.RETURN_CODE_ARG;
 
-            RETURN_CODE rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+            RETURN_CODE rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rc;
 
