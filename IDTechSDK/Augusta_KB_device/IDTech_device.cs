@@ -263,7 +263,7 @@ namespace Augusta_KB_device
             {
                 if (task == null)
                 {
-                    var a = new
+                    var transfer = new
                     {
                         endpoint = ResolveServer(transferIP),
                         localFilename = transferPath,
@@ -285,7 +285,7 @@ namespace Augusta_KB_device
                     // leaves less of that window, or none.
                     tftpClock = DateTime.Now.AddSeconds(30);
                     // ContinueWith runs on every completion; only a fault is reported.
-                    task = Task.Factory.StartNew(() => new TFTPClient(a.endpoint, false, a.settings).Transfer(a.localFilename, a.remoteFilename, a.isDownload),
+                    task = Task.Factory.StartNew(() => new TFTPClient(transfer.endpoint, false, transfer.settings).Transfer(transfer.localFilename, transfer.remoteFilename, transfer.isDownload),
                         TaskCreationOptions.LongRunning).ContinueWith(t => { task = null; if (t.Exception != null) HandleException(t.Exception); });
                 }
             }
@@ -316,7 +316,7 @@ namespace Augusta_KB_device
 
             // Once the last byte has been sent, the loop polls every 500 ms until tftpClock. A
             // positive fwResponseCode is reported as DO_ERROR and ends the update. A zero code is
-            // replaced with FN_Resetting, which is presumably not positive since the loop then
+            // replaced with FN_Resetting, which is -1, so the loop then
             // keeps waiting. This blocks the transfer thread that raised the progress event.
             if (e.TransferSize > 0 && e.Transferred == e.TransferSize)
             {
@@ -344,7 +344,7 @@ namespace Augusta_KB_device
                 {
                     IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
                     Common.pause(1000);
-                    bool rs = IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 0, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
+                    IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 0, IDT_DEVICE_Types.idt_device_unknown, DEVICE_PROTOCOL_Types.GEN);
                     IDT_Device.setDeviceType(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), IDT_Device.getProtocolType(), transferIP);
                     Common.pause(500);
                 }
@@ -452,22 +452,22 @@ namespace Augusta_KB_device
                 return null;
             if (tag == null || tag.Length == 0)
                 return null;
-            String[] strings = json.Split(new char[] { (char)34 });
-            bool skipNext = false;
+            String[] strings = json.Split(new char[] { '"' });
+            bool tagFound = false;
             for (int i = 0; i < strings.Length; i += 1)
             {
                 String s = strings[i];
-                if (skipNext == true)
+                if (tagFound == true)
                 {
                     if (!s.StartsWith(":") && !s.StartsWith("{") && !s.StartsWith("}"))
                     {
                         return s;
                     }
                 }
-                else if (skipNext == false)
+                else if (tagFound == false)
                 {
                     if (s.ToUpper().StartsWith(tag.ToUpper()))
-                        skipNext = true;
+                        tagFound = true;
                 }
             }
             return null;
@@ -481,8 +481,8 @@ namespace Augusta_KB_device
         {
             String hashString = "";
             Byte[] message = Encoding.UTF8.GetBytes(text);
-            SHA256Managed hashstring = new SHA256Managed();
-            Byte[] hashValue = hashstring.ComputeHash(message);
+            SHA256Managed sha256 = new SHA256Managed();
+            Byte[] hashValue = sha256.ComputeHash(message);
             hashString = string.Empty;
             foreach (Byte x in hashValue)
             {
@@ -509,7 +509,7 @@ namespace Augusta_KB_device
         /// </summary>
         public static RETURN_CODE device_cardNotification(bool enable, byte option, bool captureMSR)
         {
-            bool brc = true;
+            bool checkResponse = true;
             byte[] r = new byte[512];
             byte[] s = Common.getByteArray("529000000A020D283700080D28390101");
 
@@ -522,7 +522,7 @@ namespace Augusta_KB_device
                 return RETURN_CODE.RETURN_CODE_ARG;
 
             if (captureMSR)
-                rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+                rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
 
             s = Common.getByteArray("529000000A020D283700080D28380101");
 
@@ -530,9 +530,9 @@ namespace Augusta_KB_device
                 option = 0;
 
             s[s.Length - 1] = option;
-            brc = true;
+            checkResponse = true;
 
-            rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+            rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rc;
 
@@ -567,14 +567,14 @@ namespace Augusta_KB_device
 
         public static RETURN_CODE device_getVersions(ref SpectrumInfoExt info)
         {
-            bool brc = true;
+            bool checkResponse = true;
             byte[] r = new byte[256];
             byte[] s = Common.getByteArray("5231000006000F000000");
 
             if (s.Length < 9)
                 return RETURN_CODE.RETURN_CODE_ARG;
 
-            RETURN_CODE rc = IDTechComm.sendCommand(s, ref r, brc, 3000, "");
+            RETURN_CODE rc = IDTechComm.sendCommand(s, ref r, checkResponse, 3000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rc;
 
@@ -699,10 +699,10 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
-            System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
+            byte[] versionBytes = new byte[result[15 + offset] * 256 + result[16 + offset]];
+            System.Array.Copy(result, 17 + offset, versionBytes, 0, versionBytes.Length);
 
-            version = System.Text.Encoding.ASCII.GetString(temp1);
+            version = System.Text.Encoding.ASCII.GetString(versionBytes);
 
             return rc;
         }
@@ -798,10 +798,10 @@ namespace Augusta_KB_device
                 return Common.getIDGError(result[12], result[14 + offset]);
             }
 
-            byte[] temp1 = new byte[result[15 + offset] * 256 + result[16 + offset]];
-            System.Array.Copy(result, 17 + offset, temp1, 0, temp1.Length);
+            byte[] timeBytes = new byte[result[15 + offset] * 256 + result[16 + offset]];
+            System.Array.Copy(result, 17 + offset, timeBytes, 0, timeBytes.Length);
 
-            String timeString = Common.getHexStringFromBytes(temp1);
+            String timeString = Common.getHexStringFromBytes(timeBytes);
             if (String.IsNullOrEmpty(timeString))
             {
                 time = DateTime.MinValue;
@@ -843,9 +843,9 @@ namespace Augusta_KB_device
             bool check_response = true;
             byte[] result = new byte[256];
             byte[] commandBytes = new byte[command.Length + 1];
-            byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(command);
+            byte[] asciiBytes = System.Text.Encoding.ASCII.GetBytes(command);
 
-            System.Array.Copy(temp1, commandBytes, temp1.Length);
+            System.Array.Copy(asciiBytes, commandBytes, asciiBytes.Length);
             commandBytes[commandBytes.Length - 1] = 0xf7;
             comm.isPAE = true;
             RETURN_CODE rc = comm.executeCommand(commandBytes, ref result, check_response, timeout);
