@@ -577,9 +577,9 @@ namespace Augusta_msr
 				// sent back at most once. The result of the restore command is not checked.
 				if (comm._lastMSRSetting != null)
 				{
-					byte[] command_FIX2 = Common.getByteArray("0x80 0x20" + comm._lastMSRSetting);
+					byte[] restoreCommand = Common.getByteArray("0x80 0x20" + comm._lastMSRSetting);
 					byte[] temp2 = new byte [50];
-					RETURN_CODE ret = comm.executeCommand(command_FIX2, ref temp2, false, 0x00);
+					RETURN_CODE ret = comm.executeCommand(restoreCommand, ref temp2, false, 0x00);
 					comm._lastMSRSetting = null;
 				}
 				if (comm != null)
