@@ -478,7 +478,7 @@ namespace Augusta_msr
 			// After the mode switch the USB device is closed. The code then waits 100 ms, checks
 			// for the disconnect, waits 2000 ms and checks for a reconnect. The call blocks for at
 			// least about 2.1 seconds.
-			bool res = Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.INTERFACE_TYPE_USB, "");
+			Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.INTERFACE_TYPE_USB, "");
 			Common.pause(100);
 			IDTechComm.checkForDisconect( );
 			Common.pause(2000);
@@ -579,7 +579,7 @@ namespace Augusta_msr
 				{
 					byte[] restoreCommand = Common.getByteArray("0x80 0x20" + comm._lastMSRSetting);
 					byte[] temp2 = new byte [50];
-					RETURN_CODE ret = comm.executeCommand(restoreCommand, ref temp2, false, 0x00);
+					comm.executeCommand(restoreCommand, ref temp2, false, 0x00);
 					comm._lastMSRSetting = null;
 				}
 				if (comm != null)
