@@ -394,27 +394,27 @@ namespace Augusta_msr
 
 			// Only the listed status values set the ref outputs. Any other value leaves enable,
 			// isBufferMode and withNotification as the caller passed them.
-			byte stau = temp [IDT_Device_GeneralInfo.ReadingDataNumber_ErrorFirstByte];
-			if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_RESERVED_VALUE)
+			byte status = temp [IDT_Device_GeneralInfo.ReadingDataNumber_ErrorFirstByte];
+			if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_RESERVED_VALUE)
 			{
 				enable = false;
 			}
-			else if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS)
+			else if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS)
 			{
 				enable = true;
 				isBufferMode = false;
 				withNotification = false;
 			}
-			else if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS_WITH_NOTIFICATION) {
+			else if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS_WITH_NOTIFICATION) {
 				enable = true;
 				isBufferMode = false;
 				withNotification = true;
 			}
-			else if (stau == (byte)STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME || stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION)
+			else if (status == (byte)STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME || status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION)
 			{
 				enable = true;
 				isBufferMode = true;
-				withNotification = stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION;
+				withNotification = status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION;
 			}
 			return ret;
 		}
