@@ -238,12 +238,12 @@ namespace Augusta_msr
 				}
 
 				CARD_ACTION cardAction = CARD_ACTION.CARD_ACTION_SWIPE;
-				byte[] Temp2 = new byte [20];
+				byte[] cardActionData = new byte [20];
 				// Only the first byte carries the card action; the other 19 bytes stay zero.
-				Temp2 [0] = (byte) cardAction;
+				cardActionData [0] = (byte) cardAction;
 				// Listeners are told about the swipe event only after the capability check
 				// succeeds.
-				IDT_Device.sendCallback(DeviceState.CardAction, Temp2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
+				IDT_Device.sendCallback(DeviceState.CardAction, cardActionData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
 
 				if (comm != null)
 				{
