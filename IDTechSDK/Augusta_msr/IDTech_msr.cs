@@ -179,7 +179,7 @@ namespace Augusta_msr
                 r = comm.executeCommand(command, ref Temp, sent, 0x00);
 
 				// we may not have errors but unlike other commands the buffer may only contain 1 byte: The response status. lets make it work
-				if ((Temp != null) && (Temp.Length == Common.MSR_START_RESPONDLEN) && ((byte)Temp[0] != IDT_Device_GeneralInfo.Command_Response_Success))
+				if ((Temp != null) && (Temp.Length == Common.MSR_START_RESPONDLEN) && (Temp[0] != IDT_Device_GeneralInfo.Command_Response_Success))
 				{
 					// Try to retrieve again
 					comm._lastMSRSetting = Common.getHexStringFromBytes(new byte [] { Temp [0] });
@@ -938,8 +938,8 @@ namespace Augusta_msr
 			// left unchanged.
 			if ((temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset] > 0x02) && (temp [0x03] == temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset] + 0x02))
 			{
-				value = new byte [(int) temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]];
-				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 1, value, IDT_Device_GeneralInfo.ReadingDataNumber_BinaryResults, (int) temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]);
+				value = new byte [temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]];
+				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 1, value, IDT_Device_GeneralInfo.ReadingDataNumber_BinaryResults, temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]);
 			}
 
 			return ret;
@@ -1411,7 +1411,7 @@ namespace Augusta_msr
 
 			// Each track has its own bit: track1 0x02, track2 0x04, track3 0x08, card0 0x01. For
 			// example, track1 and track3 give 0x0A, and all four give 0x0F.
-			byte val = (byte) 0x00;
+			byte val = 0x00;
 			val += (byte) (track1 ? 0x02 : 0x00);
 			val += (byte) (track2 ? 0x04 : 0x00);
 			val += (byte) (track3 ? 0x08 : 0x00);
@@ -1462,7 +1462,7 @@ namespace Augusta_msr
 
 			// Uses the same track bits as the forced-encryption option: track1 0x02, track2 0x04,
 			// track3 0x08. For example, all three give 0x0E.
-			byte val = (byte) 0x00;
+			byte val = 0x00;
 			val += (byte) (track1 ? 0x02 : 0x00);
 			val += (byte) (track2 ? 0x04 : 0x00);
 			val += (byte) (track3 ? 0x08 : 0x00);
