@@ -253,7 +253,7 @@ namespace Augusta_msr
 				// exactly once.
 				return r;
 			}
-			while ((false));
+			while (false);
 		}
 
 
@@ -496,7 +496,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_cancelMSRSwipe(string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
@@ -592,7 +592,7 @@ namespace Augusta_msr
 				}
 				return r;
 			}
-			while ((false));
+			while (false);
 		}
 
 
@@ -606,7 +606,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_setMSRTrack(int val, string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
@@ -677,7 +677,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_getMSRTrack(ref int val, string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
