@@ -179,7 +179,7 @@ namespace Augusta_msr
                 r = comm.executeCommand(command, ref Temp, sent, 0x00);
 
 				// we may not have errors but unlike other commands the buffer may only contain 1 byte: The response status. lets make it work
-				if ((Temp != null) && (Temp.Length == Common.MSR_START_RESPONDLEN) && ((byte)Temp[0] != IDT_Device_GeneralInfo.Command_Response_Success))
+				if ((Temp != null) && (Temp.Length == Common.MSR_START_RESPONDLEN) && (Temp[0] != IDT_Device_GeneralInfo.Command_Response_Success))
 				{
 					// Try to retrieve again
 					comm._lastMSRSetting = Common.getHexStringFromBytes(new byte [] { Temp [0] });
@@ -238,12 +238,12 @@ namespace Augusta_msr
 				}
 
 				CARD_ACTION cardAction = CARD_ACTION.CARD_ACTION_SWIPE;
-				byte[] Temp2 = new byte [20];
+				byte[] cardActionData = new byte [20];
 				// Only the first byte carries the card action; the other 19 bytes stay zero.
-				Temp2 [0] = (byte) cardAction;
+				cardActionData [0] = (byte) cardAction;
 				// Listeners are told about the swipe event only after the capability check
 				// succeeds.
-				IDT_Device.sendCallback(DeviceState.CardAction, Temp2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
+				IDT_Device.sendCallback(DeviceState.CardAction, cardActionData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ip);
 
 				if (comm != null)
 				{
@@ -253,7 +253,7 @@ namespace Augusta_msr
 				// exactly once.
 				return r;
 			}
-			while ((false));
+			while (false);
 		}
 
 
@@ -394,27 +394,27 @@ namespace Augusta_msr
 
 			// Only the listed status values set the ref outputs. Any other value leaves enable,
 			// isBufferMode and withNotification as the caller passed them.
-			byte stau = temp [IDT_Device_GeneralInfo.ReadingDataNumber_ErrorFirstByte];
-			if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_RESERVED_VALUE)
+			byte status = temp [IDT_Device_GeneralInfo.ReadingDataNumber_ErrorFirstByte];
+			if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_RESERVED_VALUE)
 			{
 				enable = false;
 			}
-			else if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS)
+			else if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS)
 			{
 				enable = true;
 				isBufferMode = false;
 				withNotification = false;
 			}
-			else if (stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS_WITH_NOTIFICATION) {
+			else if (status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_IN_PROGRESS_WITH_NOTIFICATION) {
 				enable = true;
 				isBufferMode = false;
 				withNotification = true;
 			}
-			else if (stau == (byte)STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME || stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION)
+			else if (status == (byte)STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME || status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION)
 			{
 				enable = true;
 				isBufferMode = true;
-				withNotification = stau == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION;
+				withNotification = status == (byte) STATUS_CARD_CAPTURE_BUFFER.STATUS_CARD_CAPTURE_BUFFER_ONE_TIME_WITH_NOTIFICATION;
 			}
 			return ret;
 		}
@@ -478,7 +478,7 @@ namespace Augusta_msr
 			// After the mode switch the USB device is closed. The code then waits 100 ms, checks
 			// for the disconnect, waits 2000 ms and checks for a reconnect. The call blocks for at
 			// least about 2.1 seconds.
-			bool res = Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.INTERFACE_TYPE_USB, "");
+			Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.INTERFACE_TYPE_USB, "");
 			Common.pause(100);
 			IDTechComm.checkForDisconect( );
 			Common.pause(2000);
@@ -496,7 +496,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_cancelMSRSwipe(string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
@@ -577,9 +577,9 @@ namespace Augusta_msr
 				// sent back at most once. The result of the restore command is not checked.
 				if (comm._lastMSRSetting != null)
 				{
-					byte[] command_FIX2 = Common.getByteArray("0x80 0x20" + comm._lastMSRSetting);
+					byte[] restoreCommand = Common.getByteArray("0x80 0x20" + comm._lastMSRSetting);
 					byte[] temp2 = new byte [50];
-					RETURN_CODE ret = comm.executeCommand(command_FIX2, ref temp2, false, 0x00);
+					comm.executeCommand(restoreCommand, ref temp2, false, 0x00);
 					comm._lastMSRSetting = null;
 				}
 				if (comm != null)
@@ -592,7 +592,7 @@ namespace Augusta_msr
 				}
 				return r;
 			}
-			while ((false));
+			while (false);
 		}
 
 
@@ -606,7 +606,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_setMSRTrack(int val, string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
@@ -677,7 +677,7 @@ namespace Augusta_msr
 		///</returns>
 		public static RETURN_CODE msr_getMSRTrack(ref int val, string ip)
 		{
-			if ((ip != null) && ((ip.Length == 0)))
+			if ((ip != null) && (ip.Length == 0))
 			{
 				ip = IDT_Device._ip;
 			}
@@ -938,8 +938,8 @@ namespace Augusta_msr
 			// left unchanged.
 			if ((temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset] > 0x02) && (temp [0x03] == temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset] + 0x02))
 			{
-				value = new byte [(int) temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]];
-				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 1, value, IDT_Device_GeneralInfo.ReadingDataNumber_BinaryResults, (int) temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]);
+				value = new byte [temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]];
+				Buffer.BlockCopy(temp, IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset + 1, value, IDT_Device_GeneralInfo.ReadingDataNumber_BinaryResults, temp [IDT_Device_GeneralInfo.Command_Response_Error_Msg_Offset]);
 			}
 
 			return ret;
@@ -1411,7 +1411,7 @@ namespace Augusta_msr
 
 			// Each track has its own bit: track1 0x02, track2 0x04, track3 0x08, card0 0x01. For
 			// example, track1 and track3 give 0x0A, and all four give 0x0F.
-			byte val = (byte) 0x00;
+			byte val = 0x00;
 			val += (byte) (track1 ? 0x02 : 0x00);
 			val += (byte) (track2 ? 0x04 : 0x00);
 			val += (byte) (track3 ? 0x08 : 0x00);
@@ -1462,7 +1462,7 @@ namespace Augusta_msr
 
 			// Uses the same track bits as the forced-encryption option: track1 0x02, track2 0x04,
 			// track3 0x08. For example, all three give 0x0E.
-			byte val = (byte) 0x00;
+			byte val = 0x00;
 			val += (byte) (track1 ? 0x02 : 0x00);
 			val += (byte) (track2 ? 0x04 : 0x00);
 			val += (byte) (track3 ? 0x08 : 0x00);
