@@ -1610,37 +1610,37 @@ namespace Augusta_config
                 byte[] command1 = new byte[blobByte1];
                 Array.Copy(command, i, command1, 0, blobByte1);
 
-                int iris = 0;
+                int pos = 0;
 
-                while (iris < blobByte1)
+                while (pos < blobByte1)
                 {
-                    if (iris + 1 >= blobByte1)
+                    if (pos + 1 >= blobByte1)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    if (command1[iris] == 0xFF)
+                    if (command1[pos] == 0xFF)
                     {
-                        if (iris + 2 >= blobByte1)
+                        if (pos + 2 >= blobByte1)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        int ene1 =  command1[iris + 1]; // MKSN
-                        int ene2 = (command1[iris + 2] - 3) - ene1; // MKSN
+                        int ksnLength =  command1[pos + 1]; // MKSN
+                        int dataLength = (command1[pos + 2] - 3) - ksnLength; // MKSN
 
-                        if (ene2 < 0 ||
-                            iris + 4 + ene1 > blobByte1 ||
-                            iris + 6 + ene1 + ene2 > blobByte1)
+                        if (dataLength < 0 ||
+                            pos + 4 + ksnLength > blobByte1 ||
+                            pos + 6 + ksnLength + dataLength > blobByte1)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        byte[] iGetKsnBuffer = new byte[ene1];
-                        byte[] iGetHexBuffer = new byte[ene2];
+                        byte[] iGetKsnBuffer = new byte[ksnLength];
+                        byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, iris + 4, iGetKsnBuffer, 0, ene1);
-                        Array.Copy(command1, iris + 6 + ene1, iGetHexBuffer, 0, ene2);
+                        Array.Copy(command1, pos + 4, iGetKsnBuffer, 0, ksnLength);
+                        Array.Copy(command1, pos + 6 + ksnLength, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetKsnBuffer);
 
@@ -1651,16 +1651,16 @@ namespace Augusta_config
                     }
                     else
                     {
-                        int ene2 = command1[iris + 1]; // MKSN
+                        int dataLength = command1[pos + 1]; // MKSN
 
-                        if (iris + 2 + ene2 > blobByte1)
+                        if (pos + 2 + dataLength > blobByte1)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        byte[] iGetHexBuffer = new byte[ene2];
+                        byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, iris + 2, iGetHexBuffer, 0, ene2);
+                        Array.Copy(command1, pos + 2, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetHexBuffer);
                         if (!blob.ContainsKey(s))
@@ -1668,7 +1668,7 @@ namespace Augusta_config
                             blob.Add(s, "");
                         }
                     }
-                    iris += command1[iris] == 0xFF ? command1[iris + 2] + 3 : command1[iris + 1] + 2;
+                    pos += command1[pos] == 0xFF ? command1[pos + 2] + 3 : command1[pos + 1] + 2;
                 }
             }
 
