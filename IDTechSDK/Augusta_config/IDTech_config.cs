@@ -1578,60 +1578,60 @@ namespace Augusta_config
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
-                int blobByte1 = command[i++];
+                int listLength = command[i++];
 
-                if (blobByte1 == 0x81)
+                if (listLength == 0x81)
                 {
                     if (i >= command.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    blobByte1 = command[i++];
+                    listLength = command[i++];
                 }
-                else if (blobByte1 == 0x82)
+                else if (listLength == 0x82)
                 {
                     if (i + 1 >= command.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    var blobByte2 = command[i++];
+                    var lengthHigh = command[i++];
 
                     // TLV length of MKSN data
-                    blobByte1 = (blobByte2 * 256) + command[i++];
+                    listLength = (lengthHigh * 256) + command[i++];
                 }
 
-                if (blobByte1 > command.Length - i)
+                if (listLength > command.Length - i)
                 {
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
-                byte[] command1 = new byte[blobByte1];
-                Array.Copy(command, i, command1, 0, blobByte1);
+                byte[] entries = new byte[listLength];
+                Array.Copy(command, i, entries, 0, listLength);
 
                 int pos = 0;
 
-                while (pos < blobByte1)
+                while (pos < listLength)
                 {
-                    if (pos + 1 >= blobByte1)
+                    if (pos + 1 >= listLength)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    if (command1[pos] == 0xFF)
+                    if (entries[pos] == 0xFF)
                     {
-                        if (pos + 2 >= blobByte1)
+                        if (pos + 2 >= listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        int ksnLength =  command1[pos + 1]; // MKSN
-                        int dataLength = (command1[pos + 2] - 3) - ksnLength; // MKSN
+                        int ksnLength =  entries[pos + 1]; // MKSN
+                        int dataLength = (entries[pos + 2] - 3) - ksnLength; // MKSN
 
                         if (dataLength < 0 ||
-                            pos + 4 + ksnLength > blobByte1 ||
-                            pos + 6 + ksnLength + dataLength > blobByte1)
+                            pos + 4 + ksnLength > listLength ||
+                            pos + 6 + ksnLength + dataLength > listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
@@ -1639,8 +1639,8 @@ namespace Augusta_config
                         byte[] iGetKsnBuffer = new byte[ksnLength];
                         byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, pos + 4, iGetKsnBuffer, 0, ksnLength);
-                        Array.Copy(command1, pos + 6 + ksnLength, iGetHexBuffer, 0, dataLength);
+                        Array.Copy(entries, pos + 4, iGetKsnBuffer, 0, ksnLength);
+                        Array.Copy(entries, pos + 6 + ksnLength, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetKsnBuffer);
 
@@ -1651,16 +1651,16 @@ namespace Augusta_config
                     }
                     else
                     {
-                        int dataLength = command1[pos + 1]; // MKSN
+                        int dataLength = entries[pos + 1]; // MKSN
 
-                        if (pos + 2 + dataLength > blobByte1)
+                        if (pos + 2 + dataLength > listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
                         byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, pos + 2, iGetHexBuffer, 0, dataLength);
+                        Array.Copy(entries, pos + 2, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetHexBuffer);
                         if (!blob.ContainsKey(s))
@@ -1668,7 +1668,7 @@ namespace Augusta_config
                             blob.Add(s, "");
                         }
                     }
-                    pos += command1[pos] == 0xFF ? command1[pos + 2] + 3 : command1[pos + 1] + 2;
+                    pos += entries[pos] == 0xFF ? entries[pos + 2] + 3 : entries[pos + 1] + 2;
                 }
             }
 
