@@ -1541,74 +1541,74 @@ namespace Augusta_config
         // read device white list table
         RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.makeP2Command(0x00, 0xF9);
+            byte[] response = new byte[2];
+            byte[] command = Common.makeP2Command(0x00, 0xF9);
             bool reportError = true;
 
             //-------------------------------------------------------------------
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response,  ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command,  ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
             blob = new Dictionary<string, string>();
 
-            if (command.Length > 5 && command[3] == 0xDF && command[4] == 0x80 && command[5] == 0x50)
+            if (response.Length > 5 && response[3] == 0xDF && response[4] == 0x80 && response[5] == 0x50)
             {
                 int i = 6;
 
-                if (i >= command.Length)
+                if (i >= response.Length)
                 {
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
-                int listLength = command[i++];
+                int listLength = response[i++];
 
                 if (listLength == 0x81)
                 {
-                    if (i >= command.Length)
+                    if (i >= response.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    listLength = command[i++];
+                    listLength = response[i++];
                 }
                 else if (listLength == 0x82)
                 {
-                    if (i + 1 >= command.Length)
+                    if (i + 1 >= response.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    var lengthHigh = command[i++];
+                    var lengthHigh = response[i++];
 
                     // TLV length of MKSN data
-                    listLength = (lengthHigh * 256) + command[i++];
+                    listLength = (lengthHigh * 256) + response[i++];
                 }
 
-                if (listLength > command.Length - i)
+                if (listLength > response.Length - i)
                 {
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
                 byte[] entries = new byte[listLength];
-                Array.Copy(command, i, entries, 0, listLength);
+                Array.Copy(response, i, entries, 0, listLength);
 
                 int pos = 0;
 
