@@ -1221,17 +1221,17 @@ namespace Augusta_config
 
             if (dictionary.ContainsKey("DF803F") == true)
             {
-                string r17es_DF803F = dictionary["DF803F"].ToString();
+                string maskingHex = dictionary["DF803F"];
           
-                if (r17es_DF803F.Length == 10)
+                if (maskingHex.Length == 10)
                 {
-                    byte[] data203B = Common.getByteArray(r17es_DF803F);
-                    prePAN    = data203B[0];
-                    postPAN   = data203B[1];
-                    asciiMask = data203B[2];
-                    hexMask   = data203B[3];
+                    byte[] masking = Common.getByteArray(maskingHex);
+                    prePAN    = masking[0];
+                    postPAN   = masking[1];
+                    asciiMask = masking[2];
+                    hexMask   = masking[3];
 
-                    maskExp = (data203B[4] == 0xFF);
+                    maskExp = (masking[4] == 0xFF);
                 }
             }
             else
@@ -1378,12 +1378,12 @@ namespace Augusta_config
 
             if (dictionary.ContainsKey("DF803F") == true)
             {
-                string r17es_DF803F = dictionary["DF803F"].ToString();
+                string formatHex = dictionary["DF803F"];
 
-                if (r17es_DF803F.Length == 2)
+                if (formatHex.Length == 2)
                 {
-                    byte[] r17ez_DF803F = Common.getByteArray(r17es_DF803F);
-                    option = r17ez_DF803F[0];
+                    byte[] format = Common.getByteArray(formatHex);
+                    option = format[0];
                 }
             }
             else
