@@ -1176,45 +1176,45 @@ namespace Augusta_config
                                       ref byte asciiMask, ref byte hexMask,
                                       ref bool maskExp, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.getByteArray("0000000010000010");
+            byte[] response = new byte[2];
+            byte[] command = Common.getByteArray("0000000010000010");
             bool reportError = true;
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
-            if (command.Length < 25)
+            if (response.Length < 25)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            int len = command[23] * 256 + command[24];
+            int len = response[23] * 256 + response[24];
 
-            if (len > command.Length - 25)
+            if (len > response.Length - 25)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
             byte[] data1 = new byte[len];
 
-            Array.Copy(command, 25, data1, 0, len);
+            Array.Copy(response, 25, data1, 0, len);
 
             // parse returned TLV data
             Dictionary<string,string> dictionary = Common.processTLVUnencrypted(data1, true);
@@ -1333,45 +1333,45 @@ namespace Augusta_config
 
         RETURN_CODE config_getTrackFormat(ref byte option, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.getByteArray("0000000017000017");
+            byte[] response = new byte[2];
+            byte[] command = Common.getByteArray("0000000017000017");
             bool reportError = true;
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
-            if (command == null || command.Length < 8)
+            if (response == null || response.Length < 8)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            int len = command[3] * 256 + command[4];
+            int len = response[3] * 256 + response[4];
 
-            if (len > command.Length - 5)
+            if (len > response.Length - 5)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
             byte[] data1 = new byte[len];
 
-            Array.Copy(command, 5, data1, 0, len);
+            Array.Copy(response, 5, data1, 0, len);
 
             // parse returned TLV data
             Dictionary<string,string> dictionary = Common.processTLVUnencrypted(data1, true);
