@@ -1419,17 +1419,17 @@ namespace Augusta_config
 
         RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.makeP2Command(0x00, 0xF8, new byte[5]);
+            byte[] response = new byte[2];
+            byte[] command = Common.makeP2Command(0x00, 0xF8, new byte[5]);
             bool reportError = true;
 
             //-------------------------------------------------------------------
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1437,24 +1437,24 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
             int rPos = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     rPos = 10;
                 }
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             Common.pause(1000);
@@ -1462,9 +1462,9 @@ namespace Augusta_config
             //-------------------------------------------------------------------
             // set white list data
 
-            response = Common.makeP2Command(0x00, 0xF8, blob);
+            command = Common.makeP2Command(0x00, 0xF8, blob);
 
-            rt = comm.executeCommand(response, ref command, reportError, 60000);
+            rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1472,14 +1472,14 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             Common.pause(1000);
@@ -1491,9 +1491,9 @@ namespace Augusta_config
             byte bCla = 0xF8;
             byte[] data = new byte[5];
             data[4] = 0x01;
-            response = Common.makeP2Command(bSet, bCla, data);
+            command = Common.makeP2Command(bSet, bCla, data);
 
-            rt = comm.executeCommand(response, ref command, reportError, 60000);
+            rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1501,14 +1501,14 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;    
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             return rt;
