@@ -1736,48 +1736,48 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getDate(ref int year, ref int month, ref int day)
         {
-            byte[] response = Common.makeP2Command(0x80, 0x11);
-            byte[] command = null;
+            byte[] command = Common.makeP2Command(0x80, 0x11);
+            byte[] response = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(command, ref response, reportError, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
             int p = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     p = 10;
                 }
             }
 
-            if (command[10 + p] != 0x00)
+            if (response[10 + p] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + p]);  
+                return Common.getIDGError(response[8], response[9 + p]);  
             }
 
-            if (command.Length > 14)
+            if (response.Length > 14)
             {
-                byte bCentury = command[11];
-                byte bYear    = command[12];
-                byte bMonth   = command[13];
-                byte bDay     = command[14];
+                byte bCentury = response[11];
+                byte bYear    = response[12];
+                byte bMonth   = response[13];
+                byte bDay     = response[14];
 
                 year  = Common.BcdToDec(bCentury) * 100 + Common.BcdToDec(bYear);
                 month = Common.BcdToDec(bMonth);
@@ -1841,46 +1841,46 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getTime(ref int hour, ref int minute)
         {
-            byte[] response = Common.makeP2Command(0x80, 0x13);
-            byte[] command = null;
+            byte[] command = Common.makeP2Command(0x80, 0x13);
+            byte[] response = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(command, ref response, reportError, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;        
             }
 
             int p = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     p = 10;
                 }
             }
 
-            if (command[10 + p] != 0x00)
+            if (response[10 + p] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + p]);  
+                return Common.getIDGError(response[8], response[9 + p]);  
             }
 
-            if (command.Length > 12)
+            if (response.Length > 12)
             {
-                var bhour = command[11];
-                var bmin  = command[12];
+                var bhour = response[11];
+                var bmin  = response[12];
 
                 hour   = Common.BcdToDec(bhour);
                 minute = Common.BcdToDec(bmin);
