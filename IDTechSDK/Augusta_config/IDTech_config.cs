@@ -2246,19 +2246,19 @@ namespace Augusta_config
             byte[] command = new byte[8];
             bool reportError = true;
 
-            byte iSetMSR = (byte)(0xFC);
+            byte iSetByte = 0xFC;
 
             if (msr == true)
             {
-                iSetMSR = (byte)(iSetMSR | 0x01);
+                iSetByte = (byte)(iSetByte | 0x01);
             }
 
             if (icc == true)
             {
-                iSetMSR = (byte)(iSetMSR | 0x02);
+                iSetByte = (byte)(iSetByte | 0x02);
             }
 
-            command = Common.getByteArray("9500" + iSetMSR.ToString("X2") + "F85C00");
+            command = Common.getByteArray("9500" + iSetByte.ToString("X2") + "F85C00");
 
             if (command.Length < 2)
             {
