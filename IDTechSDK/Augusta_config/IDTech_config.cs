@@ -1176,62 +1176,62 @@ namespace Augusta_config
                                       ref byte asciiMask, ref byte hexMask,
                                       ref bool maskExp, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.getByteArray("0000000010000010");
+            byte[] response = new byte[2];
+            byte[] command = Common.getByteArray("0000000010000010");
             bool reportError = true;
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
-            if (command.Length < 25)
+            if (response.Length < 25)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            int len = command[23] * 256 + command[24];
+            int len = response[23] * 256 + response[24];
 
-            if (len > command.Length - 25)
+            if (len > response.Length - 25)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
             byte[] data1 = new byte[len];
 
-            Array.Copy(command, 25, data1, 0, len);
+            Array.Copy(response, 25, data1, 0, len);
 
             // parse returned TLV data
             Dictionary<string,string> dictionary = Common.processTLVUnencrypted(data1, true);
 
             if (dictionary.ContainsKey("DF803F") == true)
             {
-                string r17es_DF803F = dictionary["DF803F"].ToString();
+                string maskingHex = dictionary["DF803F"];
           
-                if (r17es_DF803F.Length == 10)
+                if (maskingHex.Length == 10)
                 {
-                    byte[] data203B = Common.getByteArray(r17es_DF803F);
-                    prePAN    = data203B[0];
-                    postPAN   = data203B[1];
-                    asciiMask = data203B[2];
-                    hexMask   = data203B[3];
+                    byte[] masking = Common.getByteArray(maskingHex);
+                    prePAN    = masking[0];
+                    postPAN   = masking[1];
+                    asciiMask = masking[2];
+                    hexMask   = masking[3];
 
-                    maskExp = (data203B[4] == 0xFF);
+                    maskExp = (masking[4] == 0xFF);
                 }
             }
             else
@@ -1333,57 +1333,57 @@ namespace Augusta_config
 
         RETURN_CODE config_getTrackFormat(ref byte option, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.getByteArray("0000000017000017");
+            byte[] response = new byte[2];
+            byte[] command = Common.getByteArray("0000000017000017");
             bool reportError = true;
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;       
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
-            if (command == null || command.Length < 8)
+            if (response == null || response.Length < 8)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            int len = command[3] * 256 + command[4];
+            int len = response[3] * 256 + response[4];
 
-            if (len > command.Length - 5)
+            if (len > response.Length - 5)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
             byte[] data1 = new byte[len];
 
-            Array.Copy(command, 5, data1, 0, len);
+            Array.Copy(response, 5, data1, 0, len);
 
             // parse returned TLV data
             Dictionary<string,string> dictionary = Common.processTLVUnencrypted(data1, true);
 
             if (dictionary.ContainsKey("DF803F") == true)
             {
-                string r17es_DF803F = dictionary["DF803F"].ToString();
+                string formatHex = dictionary["DF803F"];
 
-                if (r17es_DF803F.Length == 2)
+                if (formatHex.Length == 2)
                 {
-                    byte[] r17ez_DF803F = Common.getByteArray(r17es_DF803F);
-                    option = r17ez_DF803F[0];
+                    byte[] format = Common.getByteArray(formatHex);
+                    option = format[0];
                 }
             }
             else
@@ -1419,17 +1419,17 @@ namespace Augusta_config
 
         RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.makeP2Command(0x00, 0xF8, new byte[5]);
+            byte[] response = new byte[2];
+            byte[] command = Common.makeP2Command(0x00, 0xF8, new byte[5]);
             bool reportError = true;
 
             //-------------------------------------------------------------------
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response, ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1437,24 +1437,24 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
             int rPos = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     rPos = 10;
                 }
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             Common.pause(1000);
@@ -1462,9 +1462,9 @@ namespace Augusta_config
             //-------------------------------------------------------------------
             // set white list data
 
-            response = Common.makeP2Command(0x00, 0xF8, blob);
+            command = Common.makeP2Command(0x00, 0xF8, blob);
 
-            rt = comm.executeCommand(response, ref command, reportError, 60000);
+            rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1472,14 +1472,14 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             Common.pause(1000);
@@ -1491,9 +1491,9 @@ namespace Augusta_config
             byte bCla = 0xF8;
             byte[] data = new byte[5];
             data[4] = 0x01;
-            response = Common.makeP2Command(bSet, bCla, data);
+            command = Common.makeP2Command(bSet, bCla, data);
 
-            rt = comm.executeCommand(response, ref command, reportError, 60000);
+            rt = comm.executeCommand(command, ref response, reportError, 60000);
 
             // check response from device
             if (rt != RETURN_CODE.SDK_OK)
@@ -1501,14 +1501,14 @@ namespace Augusta_config
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;    
             }
 
-            if (command[10 + rPos] != 0x00)
+            if (response[10 + rPos] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + rPos]);  
+                return Common.getIDGError(response[8], response[9 + rPos]);  
             }
 
             return rt;
@@ -1541,106 +1541,106 @@ namespace Augusta_config
         // read device white list table
         RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
-            byte[] command = new byte[2];
-            byte[] response = Common.makeP2Command(0x00, 0xF9);
+            byte[] response = new byte[2];
+            byte[] command = Common.makeP2Command(0x00, 0xF9);
             bool reportError = true;
 
             //-------------------------------------------------------------------
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = comm.executeCommand(response,  ref command, reportError, 60000);
+            RETURN_CODE rt = comm.executeCommand(command,  ref response, reportError, 60000);
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
-            else if (command[0] != 0x00)
+            else if (response[0] != 0x00)
             {
-                return Common.getIDGError(command[1], command[2]);  
+                return Common.getIDGError(response[1], response[2]);  
             }
 
             blob = new Dictionary<string, string>();
 
-            if (command.Length > 5 && command[3] == 0xDF && command[4] == 0x80 && command[5] == 0x50)
+            if (response.Length > 5 && response[3] == 0xDF && response[4] == 0x80 && response[5] == 0x50)
             {
                 int i = 6;
 
-                if (i >= command.Length)
+                if (i >= response.Length)
                 {
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
-                int blobByte1 = command[i++];
+                int listLength = response[i++];
 
-                if (blobByte1 == 0x81)
+                if (listLength == 0x81)
                 {
-                    if (i >= command.Length)
+                    if (i >= response.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    blobByte1 = command[i++];
+                    listLength = response[i++];
                 }
-                else if (blobByte1 == 0x82)
+                else if (listLength == 0x82)
                 {
-                    if (i + 1 >= command.Length)
+                    if (i + 1 >= response.Length)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    var blobByte2 = command[i++];
+                    var lengthHigh = response[i++];
 
                     // TLV length of MKSN data
-                    blobByte1 = (blobByte2 * 256) + command[i++];
+                    listLength = (lengthHigh * 256) + response[i++];
                 }
 
-                if (blobByte1 > command.Length - i)
+                if (listLength > response.Length - i)
                 {
                     return RETURN_CODE.SDK_REQUEST_INVALID;
                 }
 
-                byte[] command1 = new byte[blobByte1];
-                Array.Copy(command, i, command1, 0, blobByte1);
+                byte[] entries = new byte[listLength];
+                Array.Copy(response, i, entries, 0, listLength);
 
-                int iris = 0;
+                int pos = 0;
 
-                while (iris < blobByte1)
+                while (pos < listLength)
                 {
-                    if (iris + 1 >= blobByte1)
+                    if (pos + 1 >= listLength)
                     {
                         return RETURN_CODE.SDK_REQUEST_INVALID;
                     }
 
-                    if (command1[iris] == 0xFF)
+                    if (entries[pos] == 0xFF)
                     {
-                        if (iris + 2 >= blobByte1)
+                        if (pos + 2 >= listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        int ene1 =  command1[iris + 1]; // MKSN
-                        int ene2 = (command1[iris + 2] - 3) - ene1; // MKSN
+                        int ksnLength =  entries[pos + 1]; // MKSN
+                        int dataLength = (entries[pos + 2] - 3) - ksnLength; // MKSN
 
-                        if (ene2 < 0 ||
-                            iris + 4 + ene1 > blobByte1 ||
-                            iris + 6 + ene1 + ene2 > blobByte1)
+                        if (dataLength < 0 ||
+                            pos + 4 + ksnLength > listLength ||
+                            pos + 6 + ksnLength + dataLength > listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        byte[] iGetKsnBuffer = new byte[ene1];
-                        byte[] iGetHexBuffer = new byte[ene2];
+                        byte[] iGetKsnBuffer = new byte[ksnLength];
+                        byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, iris + 4, iGetKsnBuffer, 0, ene1);
-                        Array.Copy(command1, iris + 6 + ene1, iGetHexBuffer, 0, ene2);
+                        Array.Copy(entries, pos + 4, iGetKsnBuffer, 0, ksnLength);
+                        Array.Copy(entries, pos + 6 + ksnLength, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetKsnBuffer);
 
@@ -1651,16 +1651,16 @@ namespace Augusta_config
                     }
                     else
                     {
-                        int ene2 = command1[iris + 1]; // MKSN
+                        int dataLength = entries[pos + 1]; // MKSN
 
-                        if (iris + 2 + ene2 > blobByte1)
+                        if (pos + 2 + dataLength > listLength)
                         {
                             return RETURN_CODE.SDK_REQUEST_INVALID;
                         }
 
-                        byte[] iGetHexBuffer = new byte[ene2];
+                        byte[] iGetHexBuffer = new byte[dataLength];
 
-                        Array.Copy(command1, iris + 2, iGetHexBuffer, 0, ene2);
+                        Array.Copy(entries, pos + 2, iGetHexBuffer, 0, dataLength);
 
                         string s = Common.getHexStringFromBytes(iGetHexBuffer);
                         if (!blob.ContainsKey(s))
@@ -1668,7 +1668,7 @@ namespace Augusta_config
                             blob.Add(s, "");
                         }
                     }
-                    iris += command1[iris] == 0xFF ? command1[iris + 2] + 3 : command1[iris + 1] + 2;
+                    pos += entries[pos] == 0xFF ? entries[pos + 2] + 3 : entries[pos + 1] + 2;
                 }
             }
 
@@ -1736,48 +1736,48 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getDate(ref int year, ref int month, ref int day)
         {
-            byte[] response = Common.makeP2Command(0x80, 0x11);
-            byte[] command = null;
+            byte[] command = Common.makeP2Command(0x80, 0x11);
+            byte[] response = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(command, ref response, reportError, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;
             }
 
             int p = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     p = 10;
                 }
             }
 
-            if (command[10 + p] != 0x00)
+            if (response[10 + p] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + p]);  
+                return Common.getIDGError(response[8], response[9 + p]);  
             }
 
-            if (command.Length > 14)
+            if (response.Length > 14)
             {
-                byte bCentury = command[11];
-                byte bYear    = command[12];
-                byte bMonth   = command[13];
-                byte bDay     = command[14];
+                byte bCentury = response[11];
+                byte bYear    = response[12];
+                byte bMonth   = response[13];
+                byte bDay     = response[14];
 
                 year  = Common.BcdToDec(bCentury) * 100 + Common.BcdToDec(bYear);
                 month = Common.BcdToDec(bMonth);
@@ -1841,46 +1841,46 @@ namespace Augusta_config
 
         public static RETURN_CODE config_getTime(ref int hour, ref int minute)
         {
-            byte[] response = Common.makeP2Command(0x80, 0x13);
-            byte[] command = null;
+            byte[] command = Common.makeP2Command(0x80, 0x13);
+            byte[] response = null;
             bool reportError = false;  // old devices do not recognize and respond with error
 
-            if (response.Length < 2)
+            if (command.Length < 2)
             {
                 return RETURN_CODE.SDK_REQUEST_INVALID;
             }
 
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref command, reportError, "");
+            RETURN_CODE rt = IDTechComm.sendCommand(command, ref response, reportError, "");
 
             if (rt != RETURN_CODE.SDK_OK)
             {
                 return rt;
             }
 
-            if (command.Length == 2 && command[0] == 0x00)
+            if (response.Length == 2 && response[0] == 0x00)
             {
                 return RETURN_CODE.SDK_OPER_NA;        
             }
 
             int p = 7;
 
-            if (command.Length > 8)
+            if (response.Length > 8)
             {
-                if ((command[8] == 0xFF || command[9] == 0x01))
+                if ((response[8] == 0xFF || response[9] == 0x01))
                 {
                     p = 10;
                 }
             }
 
-            if (command[10 + p] != 0x00)
+            if (response[10 + p] != 0x00)
             {
-                return Common.getIDGError((byte)(command[8]), command[9 + p]);  
+                return Common.getIDGError(response[8], response[9 + p]);  
             }
 
-            if (command.Length > 12)
+            if (response.Length > 12)
             {
-                var bhour = command[11];
-                var bmin  = command[12];
+                var bhour = response[11];
+                var bmin  = response[12];
 
                 hour   = Common.BcdToDec(bhour);
                 minute = Common.BcdToDec(bmin);
@@ -2246,19 +2246,19 @@ namespace Augusta_config
             byte[] command = new byte[8];
             bool reportError = true;
 
-            byte iSetMSR = (byte)(0xFC);
+            byte iSetByte = 0xFC;
 
             if (msr == true)
             {
-                iSetMSR = (byte)(iSetMSR | 0x01);
+                iSetByte = (byte)(iSetByte | 0x01);
             }
 
             if (icc == true)
             {
-                iSetMSR = (byte)(iSetMSR | 0x02);
+                iSetByte = (byte)(iSetByte | 0x02);
             }
 
-            command = Common.getByteArray("9500" + iSetMSR.ToString("X2") + "F85C00");
+            command = Common.getByteArray("9500" + iSetByte.ToString("X2") + "F85C00");
 
             if (command.Length < 2)
             {
