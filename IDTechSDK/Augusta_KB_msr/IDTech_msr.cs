@@ -33,9 +33,9 @@ namespace Augusta_KB_msr {
             if (_classDict == null)
                 _classDict = new Dictionary<string, IDTech_msr>();
             if(!_classDict.ContainsKey(ip)) {
-                IDTech_msr ndt = new IDTech_msr();
-                _classDict.Add(ip, ndt);
-                return ndt;
+                IDTech_msr instance = new IDTech_msr();
+                _classDict.Add(ip, instance);
+                return instance;
             } else
                 return _classDict[ip];
           }
