@@ -418,10 +418,10 @@ namespace Augusta_KB_msr {
             // after one attempt whether or not the restore succeeded, so a second cancel does not
             // resend it.
             if (comm._lastMSRSetting != null) {
-                byte[] sendData1 = Common.getByteArray("23 23 40 00 03 14 0A" + comm._lastMSRSetting);
-                byte[] recData1 = new byte[50];
+                byte[] restoreData = Common.getByteArray("23 23 40 00 03 14 0A" + comm._lastMSRSetting);
+                byte[] restoreRecData = new byte[50];
 
-                RETURN_CODE rtn = comm.executeCommand(sendData1, ref recData1, false, 4);
+                comm.executeCommand(restoreData, ref restoreRecData, false, 4);
                 comm._lastMSRSetting = null;
             }
 
