@@ -141,13 +141,11 @@ namespace Augusta_KB_msr {
 
             retCode = comm.executeCommand(sendData, ref recData, checksum, 3);
 
-            CARD_ACTION act = CARD_ACTION.CARD_ACTION_NONE;
-            int state = (int)DeviceState.CALLBACK_DEVICE_RESPONSE;
             byte[] data = new byte[1];
-            data[0] = (byte)act;
+            data[0] = (byte)CARD_ACTION.CARD_ACTION_NONE;
             // Runs whatever the swipe command returned. The callback carries CARD_ACTION_NONE as
             // its single data byte and the MSR timeout code.
-            IDT_Device.sendCallback((DeviceState)state, data, null, null, RETURN_CODE.RETURN_CODE_MSR_TIMEOUT, ip);
+            IDT_Device.sendCallback(DeviceState.CALLBACK_DEVICE_RESPONSE, data, null, null, RETURN_CODE.RETURN_CODE_MSR_TIMEOUT, ip);
 
             if (comm != null) {
                 comm.cardSwiped = false;
