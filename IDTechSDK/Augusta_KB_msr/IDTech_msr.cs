@@ -1128,7 +1128,7 @@ namespace Augusta_KB_msr {
             // place before parsing, so 0x41 becomes 0x40.
             if (IDT_Device.allowEncrypt == true) {
                 for (int i = 0; i < recData.Length; i = i + 2) {
-                    recData[i] = (byte)((byte)recData[i] ^ (byte)1);
+                    recData[i] = (byte)(recData[i] ^ 1);
                 }
             }
 
