@@ -88,7 +88,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
 
             // The caller passes seconds, and the listen timeout is set in milliseconds, so 30
             // becomes 30000.
@@ -162,7 +161,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
             if (isBufferMode)
                 sendData = Common.getByteArray("23 23 40 00 03 14 0A 00 04 00 2e 47");
             else
@@ -201,7 +199,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
 
 			sendData = Common.getByteArray(AGKMsrHelper.getHexString(AGKMsrHelper.MSR_MODE_MSR_DISABLE_RESP));
 
@@ -234,7 +231,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
             sendData = Common.getByteArray("23 23 40 00 02 01 0C 01 46 48");
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;
@@ -307,7 +303,6 @@ namespace Augusta_KB_msr {
             // The CDC command replaces the keyboard command when keyboard mode is not requested.
             if (!bIsUSBKeyboardMode)
                 sendData = Common.getByteArray(AGKMsrHelper.getHexString(AGKMsrHelper.MSR_MODE_SWITCH_USB_CDC_INTERFACE_RESP));
-            checksum = false;
 
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;     
@@ -392,7 +387,6 @@ namespace Augusta_KB_msr {
             comm._waitForAdditionalData_BufferMode = false;
 
             sendData = Common.getByteArray("23 23 40 00 08 4D 0D 00 05 01 15 00 00 00 00 00 67 4D");
-            checksum = false;
 
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;                 
@@ -546,8 +540,6 @@ namespace Augusta_KB_msr {
 
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 00 5D 4D");
             
             if (sendData.Length < 8) {
@@ -594,8 +586,6 @@ namespace Augusta_KB_msr {
             int len = val.Length;
             int macLen = MAC.Length;
 
-            checksum = false;
-
             // On an SRED device the command is the header, the length and the list, with nothing
             // after it. Other devices get a fixed trailer appended.
             IDTechComm comm = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "");
@@ -641,7 +631,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 " + setting.ToString("X2"));
             
             if (sendData.Length < 8) {
@@ -670,8 +659,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[500];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 " + setting.ToString("X2"));
             
@@ -711,8 +698,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 0E 59 4D");
 
             
@@ -741,8 +726,6 @@ namespace Augusta_KB_msr {
 			byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 0F 5A 4D");
             
@@ -773,8 +756,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 10 5D 4D");
 
             
@@ -803,8 +784,6 @@ namespace Augusta_KB_msr {
 			byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 1A 52 4D");
 
@@ -835,8 +814,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 1B 53 4D");
 
             
@@ -864,7 +841,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
  
-            checksum = false;
             // The setting id is followed by one value byte, both written as two hex digits.
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 " +
             
@@ -897,7 +873,6 @@ namespace Augusta_KB_msr {
             if (val == null)
                 return RETURN_CODE.DEV_NULL;
             int len = val.Length;
-            checksum = false;
             // Appends the setting id, then len+1, then len, then the data. A 4 byte value adds
             // "05" and then "04". A len above 255 gives more than two hex digits.
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 " + setting.ToString("X2") + (len + 1).ToString("X2") +
@@ -931,7 +906,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 0E" + val.ToString("X2"));         
                  
 
@@ -960,7 +934,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // true is sent as 0x02 and false as 0x01.
             byte bMask = (byte)(mask ? 0x02 : 0x01);
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 0F" + bMask.ToString("X2"));
@@ -991,7 +964,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // The byte sent is the argument plus one, so 0 goes out as 0x01. An argument of 255
             // wraps to 0x00 in the byte cast.
             byte bEncryption = (byte)(0x01 + encryption);
@@ -1023,7 +995,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // The option byte is a sum, not an OR. With every flag true it is
             // 0x08+0x10+0x08+0x02+0x04 = 0x26, and with every flag false it is
             // 0x08+0x20+0x04+0x01+0x03 = 0x30.
@@ -1061,7 +1032,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // With every flag true the sum is 0x08+0x10+0x08+0x02 = 0x22, and with every flag
             // false it is 0x08+0x20+0x04+0x01 = 0x2D.
             byte bOption = 0x08;
