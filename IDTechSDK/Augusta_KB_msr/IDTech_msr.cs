@@ -33,9 +33,9 @@ namespace Augusta_KB_msr {
             if (_classDict == null)
                 _classDict = new Dictionary<string, IDTech_msr>();
             if(!_classDict.ContainsKey(ip)) {
-                IDTech_msr ndt = new IDTech_msr();
-                _classDict.Add(ip, ndt);
-                return ndt;
+                IDTech_msr instance = new IDTech_msr();
+                _classDict.Add(ip, instance);
+                return instance;
             } else
                 return _classDict[ip];
           }
@@ -88,7 +88,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
 
             // The caller passes seconds, and the listen timeout is set in milliseconds, so 30
             // becomes 30000.
@@ -141,13 +140,11 @@ namespace Augusta_KB_msr {
 
             retCode = comm.executeCommand(sendData, ref recData, checksum, 3);
 
-            CARD_ACTION act = CARD_ACTION.CARD_ACTION_NONE;
-            int state = (int)DeviceState.CALLBACK_DEVICE_RESPONSE;
             byte[] data = new byte[1];
-            data[0] = (byte)act;
+            data[0] = (byte)CARD_ACTION.CARD_ACTION_NONE;
             // Runs whatever the swipe command returned. The callback carries CARD_ACTION_NONE as
             // its single data byte and the MSR timeout code.
-            IDT_Device.sendCallback((DeviceState)state, data, null, null, RETURN_CODE.RETURN_CODE_MSR_TIMEOUT, ip);
+            IDT_Device.sendCallback(DeviceState.CALLBACK_DEVICE_RESPONSE, data, null, null, RETURN_CODE.RETURN_CODE_MSR_TIMEOUT, ip);
 
             if (comm != null) {
                 comm.cardSwiped = false;
@@ -164,7 +161,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
             if (isBufferMode)
                 sendData = Common.getByteArray("23 23 40 00 03 14 0A 00 04 00 2e 47");
             else
@@ -203,7 +199,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
 
 			sendData = Common.getByteArray(AGKMsrHelper.getHexString(AGKMsrHelper.MSR_MODE_MSR_DISABLE_RESP));
 
@@ -236,7 +231,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-            checksum = false;
             sendData = Common.getByteArray("23 23 40 00 02 01 0C 01 46 48");
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;
@@ -309,7 +303,6 @@ namespace Augusta_KB_msr {
             // The CDC command replaces the keyboard command when keyboard mode is not requested.
             if (!bIsUSBKeyboardMode)
                 sendData = Common.getByteArray(AGKMsrHelper.getHexString(AGKMsrHelper.MSR_MODE_SWITCH_USB_CDC_INTERFACE_RESP));
-            checksum = false;
 
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;     
@@ -394,7 +387,6 @@ namespace Augusta_KB_msr {
             comm._waitForAdditionalData_BufferMode = false;
 
             sendData = Common.getByteArray("23 23 40 00 08 4D 0D 00 05 01 15 00 00 00 00 00 67 4D");
-            checksum = false;
 
             if (sendData.Length < 8) {
                 return RETURN_CODE.BAD_DATA;                 
@@ -418,10 +410,10 @@ namespace Augusta_KB_msr {
             // after one attempt whether or not the restore succeeded, so a second cancel does not
             // resend it.
             if (comm._lastMSRSetting != null) {
-                byte[] sendData1 = Common.getByteArray("23 23 40 00 03 14 0A" + comm._lastMSRSetting);
-                byte[] recData1 = new byte[50];
+                byte[] restoreData = Common.getByteArray("23 23 40 00 03 14 0A" + comm._lastMSRSetting);
+                byte[] restoreRecData = new byte[50];
 
-                RETURN_CODE rtn = comm.executeCommand(sendData1, ref recData1, false, 4);
+                comm.executeCommand(restoreData, ref restoreRecData, false, 4);
                 comm._lastMSRSetting = null;
             }
 
@@ -548,8 +540,6 @@ namespace Augusta_KB_msr {
 
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 00 5D 4D");
             
             if (sendData.Length < 8) {
@@ -596,8 +586,6 @@ namespace Augusta_KB_msr {
             int len = val.Length;
             int macLen = MAC.Length;
 
-            checksum = false;
-
             // On an SRED device the command is the header, the length and the list, with nothing
             // after it. Other devices get a fixed trailer appended.
             IDTechComm comm = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "");
@@ -643,7 +631,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 " + setting.ToString("X2"));
             
             if (sendData.Length < 8) {
@@ -672,8 +659,6 @@ namespace Augusta_KB_msr {
             byte[] recData = new byte[500];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 " + setting.ToString("X2"));
             
@@ -713,8 +698,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 0E 59 4D");
 
             
@@ -743,8 +726,6 @@ namespace Augusta_KB_msr {
 			byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 0F 5A 4D");
             
@@ -775,8 +756,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 10 5D 4D");
 
             
@@ -805,8 +784,6 @@ namespace Augusta_KB_msr {
 			byte[] recData = new byte[50];
             byte[] sendData = new byte[50];
             bool checksum = false;
-
-            checksum = false;
 
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 1A 52 4D");
 
@@ -837,8 +814,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
-
             sendData = Common.getByteArray("23 32 40 00 05 5C 00 01 1B 53 4D");
 
             
@@ -866,7 +841,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
  
-            checksum = false;
             // The setting id is followed by one value byte, both written as two hex digits.
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 " +
             
@@ -899,7 +873,6 @@ namespace Augusta_KB_msr {
             if (val == null)
                 return RETURN_CODE.DEV_NULL;
             int len = val.Length;
-            checksum = false;
             // Appends the setting id, then len+1, then len, then the data. A 4 byte value adds
             // "05" and then "04". A len above 255 gives more than two hex digits.
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 " + setting.ToString("X2") + (len + 1).ToString("X2") +
@@ -933,7 +906,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 0E" + val.ToString("X2"));         
                  
 
@@ -962,7 +934,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // true is sent as 0x02 and false as 0x01.
             byte bMask = (byte)(mask ? 0x02 : 0x01);
             sendData = Common.getByteArray("23 32 40 00 06 5C 01 02 0F" + bMask.ToString("X2"));
@@ -993,7 +964,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // The byte sent is the argument plus one, so 0 goes out as 0x01. An argument of 255
             // wraps to 0x00 in the byte cast.
             byte bEncryption = (byte)(0x01 + encryption);
@@ -1025,7 +995,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // The option byte is a sum, not an OR. With every flag true it is
             // 0x08+0x10+0x08+0x02+0x04 = 0x26, and with every flag false it is
             // 0x08+0x20+0x04+0x01+0x03 = 0x30.
@@ -1063,7 +1032,6 @@ namespace Augusta_KB_msr {
             byte[] sendData = new byte[50];
             bool checksum = false;
 
-            checksum = false;
             // With every flag true the sum is 0x08+0x10+0x08+0x02 = 0x22, and with every flag
             // false it is 0x08+0x20+0x04+0x01 = 0x2D.
             byte bOption = 0x08;
@@ -1130,7 +1098,7 @@ namespace Augusta_KB_msr {
             // place before parsing, so 0x41 becomes 0x40.
             if (IDT_Device.allowEncrypt == true) {
                 for (int i = 0; i < recData.Length; i = i + 2) {
-                    recData[i] = (byte)((byte)recData[i] ^ (byte)1);
+                    recData[i] = (byte)(recData[i] ^ 1);
                 }
             }
 
