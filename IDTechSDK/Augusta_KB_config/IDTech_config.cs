@@ -1001,70 +1001,68 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[5];
+            byte[] response = new byte[5];
 
-            byte[] recvBuffer = new byte[512];
+            byte[] cmd = new byte[512];
             bool bDisableTimeout = false;
 
 
-            if (recvBuffer.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.makeP2Command(0x20, 0x18, new byte[] { 0x00 });
-            RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            cmd = Common.makeP2Command(0x20, 0x18, new byte[] { 0x00 });
+            RETURN_CODE rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
             int pay = 0;
-            if (cmd1.Length > 4)
+            if (response.Length > 4)
             {
-                if (cmd1[0] == AAMLCOMM.DEF_CMD0 || cmd1[1] == AAMLCOMM.DEF_CMD1)
+                if (response[0] == AAMLCOMM.DEF_CMD0 || response[1] == AAMLCOMM.DEF_CMD1)
                     pay = 5;
             }
 
             // In this method, pay is worked out from the first reply only and reused for the two
             // later replies, so all three status checks use the same offset.
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             // The 150 ms pauses space out the three commands. The whitelist blob is sent only
             // after the first command succeeds, and the 0x30/0x18 command only after the blob is
             // accepted.
             Common.pause(150);
 
-            // recvBuffer is replaced by the framed command for the next call, so from here it
-            // carries outgoing data rather than a receive area.
-            recvBuffer = Common.makeP2Command(0x10, 0x18, blob);
+            cmd = Common.makeP2Command(0x10, 0x18, blob);
 
-            rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             Common.pause(150);
 
             int major = (byte)0x30;
             int minor = (byte)0x18;
             byte[] data = { (byte)0x00 };
-            recvBuffer = Common.makeP2Command((byte)major, (byte)minor, data);
+            cmd = Common.makeP2Command((byte)major, (byte)minor, data);
 
-            rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             return rt;
        }
@@ -1084,58 +1082,58 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[5];
-            byte[] recvBuffer = new byte[512];
+            byte[] response = new byte[5];
+            byte[] cmd = new byte[512];
             bool bDisableTimeout = false;
 
 
-            if (recvBuffer.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.makeP2Command(0x40, 0x18, new byte[] { 0x00 });
-            RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            cmd = Common.makeP2Command(0x40, 0x18, new byte[] { 0x00 });
+            RETURN_CODE rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3]);
+            if (response[0] != 0)
+                return Common.getIDGError(response[2], response[3]);
 
             blob = new Dictionary<string, string>();
 
             // The whitelist payload is read only when bytes 2 to 4 of the reply are 0x11, 0x00,
             // 0x01. Any other reply returns success with an empty dictionary.
-            if ((cmd1.Length > 4) && (cmd1[2] == (byte)0x11) && (cmd1[3] == (byte)0x00) && (cmd1[4] == (byte)0x01))
+            if ((response.Length > 4) && (response[2] == (byte)0x11) && (response[3] == (byte)0x00) && (response[4] == (byte)0x01))
             {
                 int index = 5;
-                if (index >= cmd1.Length)
+                if (index >= response.Length)
                     return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
                 // The byte at index 5 is a length prefix. A value of 0x01 means the real length
                 // follows in one byte. A value of 0x02 means it follows as two big-endian bytes,
                 // e.g. 0x01 0x2C gives 300. Any other value is itself the length.
-                int respLen = cmd1[index++];
+                int respLen = response[index++];
                 if (respLen == (byte)0x01)
                 {
-                    if (index >= cmd1.Length)
+                    if (index >= response.Length)
                         return RETURN_CODE.IDG_RETURN_CODE_ERROR;
-                    respLen = cmd1[index++];
+                    respLen = response[index++];
                 }
 
                 else if (respLen == (byte)0x02)
                 {
-                    if (index + 1 >= cmd1.Length)
+                    if (index + 1 >= response.Length)
                         return RETURN_CODE.IDG_RETURN_CODE_ERROR;
-                    respLen = cmd1[index++] * 256 + cmd1[index++];
+                    respLen = response[index++] * 256 + response[index++];
                 }
 
-                if (respLen > cmd1.Length - index)
+                if (respLen > response.Length - index)
                     return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
                 byte[] resp = new byte[respLen];
-                Array.Copy(cmd1, index, resp, 0, respLen);
+                Array.Copy(response, index, resp, 0, respLen);
 
                 // Parsing starts at offset 4 of the extracted payload, so the first four bytes are
                 // never treated as entries.
