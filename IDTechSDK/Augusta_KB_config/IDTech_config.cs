@@ -1049,10 +1049,7 @@ namespace Augusta_KB_config
 
             Common.pause(150);
 
-            int major = (byte)0x30;
-            int minor = (byte)0x18;
-            byte[] data = { (byte)0x00 };
-            cmd = Common.makeP2Command((byte)major, (byte)minor, data);
+            cmd = Common.makeP2Command(0x30, 0x18, new byte[] { 0x00 });
 
             rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
