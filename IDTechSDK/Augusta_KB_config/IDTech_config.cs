@@ -281,28 +281,28 @@ namespace Augusta_KB_config
 
         public static RETURN_CODE config_setEthernetMACAddress(byte[] address)
         {
-            byte[] cmd = new byte[5];
-            byte[] response = new byte[512];
+            byte[] response = new byte[5];
+            byte[] cmd = new byte[512];
             if ((address == null) || (address.Length != 6))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            if (response.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            response = new byte[] { 0x00, 0x06, 0x00, 0x30 }.Concat(address).ToArray();
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd, true);
+            cmd = new byte[] { 0x00, 0x06, 0x00, 0x30 }.Concat(address).ToArray();
+            RETURN_CODE rt = IDTechComm.sendCommand(cmd, ref response, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
             int pay = 0;
-            if (cmd.Length > 4)
+            if (response.Length > 4)
             {
-                if (cmd[0] == AAMLCOMM.DEF_CMD0 || cmd[1] == AAMLCOMM.DEF_CMD1)
+                if (response[0] == AAMLCOMM.DEF_CMD0 || response[1] == AAMLCOMM.DEF_CMD1)
                     pay = 5;
             }
 
-            if (cmd != null && cmd.Length > 1 && cmd[1 + pay] != 0)
-                return Common.getIDGError(cmd[3], cmd[4 + pay]);
+            if (response != null && response.Length > 1 && response[1 + pay] != 0)
+                return Common.getIDGError(response[3], response[4 + pay]);
 
             rt = RETURN_CODE.RETURN_CODE_OK;
             return rt;
