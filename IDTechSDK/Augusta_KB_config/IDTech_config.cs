@@ -33,10 +33,10 @@ namespace Augusta_KB_config
 
                 if (!_classDict.ContainsKey(ip))
                 {
-                    IDTech_config idtech_aml = new IDTech_config();
-                    _classDict.Add(ip, idtech_aml);
+                    IDTech_config newInstance = new IDTech_config();
+                    _classDict.Add(ip, newInstance);
 
-                    return idtech_aml;
+                    return newInstance;
                 }
                 else
                     return _classDict[ip];
