@@ -59,7 +59,6 @@ namespace Augusta_KB_config
             byte[] recvBuffer = new byte[256];
             byte[] cmd = new byte[5];
             bool bDisableTimeout = false;
-            bDisableTimeout = false;
 
             cmd = Common.getByteArray("000200050400");
             if ( cmd.Length < 6)
@@ -609,7 +608,6 @@ namespace Augusta_KB_config
                 // one-to-one to a char with the same code, e.g. 0x41 becomes 'A'.
                 for (int i = 0; i < s.Length; i += 2)
                 {
-                    string hexValue = string.Empty;
                     char converted = Convert.ToChar(Convert.ToUInt32(s.Substring(i, 2), 16));
                     t += converted.ToString();
                 }
@@ -1368,7 +1366,6 @@ namespace Augusta_KB_config
             byte[] recvBuffer = new byte[512];
             byte[] cmd1 = new byte[6];
             bool bDisableTimeout = false;
-            bDisableTimeout = false;
 
             cmd1 = Common.getByteArray("000200040200");
             if (cmd1.Length < 6)
@@ -1480,7 +1477,7 @@ namespace Augusta_KB_config
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
             }
 
-            bool rtn = IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED == true ? true : false);
+            IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED);
 
             return rt;
         }
@@ -1525,8 +1522,8 @@ namespace Augusta_KB_config
 
             // The result read back is also stored on IDT_Device, so later code sees the reader's
             // current LED mode.
-            bool rtn = IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED == true ? true : false);
-            IDT_Device.softwareControlICCLED = firmwareControlICCLED == true ? true : false;
+            IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED);
+            IDT_Device.softwareControlICCLED = firmwareControlICCLED;
 
             return rt;
         }
@@ -1557,7 +1554,7 @@ namespace Augusta_KB_config
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
             }
 
-            bool rtn = IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper == true ? true : false);
+            IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper);
 
             return rt;
         }
@@ -1595,7 +1592,7 @@ namespace Augusta_KB_config
             else
                 firmwareControlBeeper = false;
 
-            bool rtn = IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper == true ? true : false);
+            IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper);
 
             return rt;
         }
