@@ -489,8 +489,8 @@ namespace Augusta_KB_config
                 if (dns == null)
                     dns = "";
 
-                String cmd2 = "01;" + address + ";" + subnet + ";" + gateway + ";" + dns + ";";
-                cmd1 = new byte[] { (byte)(cmd2.Length >> 8), (byte)cmd2.Length, 0x00, 0x33 }.Concat(Encoding.ASCII.GetBytes(cmd2)).ToArray();
+                String data = "01;" + address + ";" + subnet + ";" + gateway + ";" + dns + ";";
+                cmd1 = new byte[] { (byte)(data.Length >> 8), (byte)data.Length, 0x00, 0x33 }.Concat(Encoding.ASCII.GetBytes(data)).ToArray();
             }
 
             if (cmd1.Length < 5)
