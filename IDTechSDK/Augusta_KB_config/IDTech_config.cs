@@ -592,13 +592,13 @@ namespace Augusta_KB_config
                 while (pos < response.Length && response[pos] != 0x00)
                     pos++;
 
-                byte[] ba1 = new byte[pos - start];
-                Array.Copy(response, start, ba1, 0, ba1.Length);
+                byte[] field = new byte[pos - start];
+                Array.Copy(response, start, field, 0, field.Length);
 
                 pos += 1;
                 start = pos;
-                var hexString = new StringBuilder(ba1.Length * 2);
-                foreach (byte b in ba1)
+                var hexString = new StringBuilder(field.Length * 2);
+                foreach (byte b in field)
                     hexString.AppendFormat("{0:x2}", b);
 
                 string s = hexString.ToString();
