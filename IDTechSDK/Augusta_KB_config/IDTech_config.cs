@@ -1262,16 +1262,11 @@ namespace Augusta_KB_config
             // read without pay.
             if (response.Length > 7)
             {
-                byte byte0 = response[4];
-                byte byte1 = response[5];
-                byte byte2 = response[6];
-                byte byte3 = response[7];
-
                 // The reply uses BCD, with a century byte followed by a year byte. For example,
                 // 0x20 0x24 gives 2024, 0x03 gives month 3 and 0x15 gives day 15.
-                year = Common.BcdToDec(byte0) * 100 + Common.BcdToDec(byte1);
-                month = Common.BcdToDec(byte2);
-                day = Common.BcdToDec(byte3);
+                year = Common.BcdToDec(response[4]) * 100 + Common.BcdToDec(response[5]);
+                month = Common.BcdToDec(response[6]);
+                day = Common.BcdToDec(response[7]);
             }
 
             return rt;
@@ -1338,11 +1333,8 @@ namespace Augusta_KB_config
             // Hour and minute are BCD from bytes 4 and 5. For example, 0x23 0x59 gives 23:59.
             if (response.Length > 5)
             {
-                byte byte0 = response[4];
-                byte byte1 = response[5];
-
-                hour = Common.BcdToDec(byte0);
-                minute = Common.BcdToDec(byte1);
+                hour = Common.BcdToDec(response[4]);
+                minute = Common.BcdToDec(response[5]);
             }
 
             return rt;
