@@ -1395,13 +1395,13 @@ namespace Augusta_KB_config
             
             // Byte 3 is the serial length, and the serial starts at offset 4. A length beyond the
             // buffer is rejected.
-            if ((int)recvBuffer[3] > recvBuffer.Length - 4)
+            if (recvBuffer[3] > recvBuffer.Length - 4)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            byte[] resp = new byte[(int)recvBuffer[3]];
-            Array.Copy(recvBuffer, 4, resp, 0, (int)recvBuffer[3]);
+            byte[] resp = new byte[recvBuffer[3]];
+            Array.Copy(recvBuffer, 4, resp, 0, recvBuffer[3]);
 
-            byte[] res = new byte[] { (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30 };
+            byte[] res = new byte[] { 0x30, 0x30, 0x30, 0x30, 0x30, 0x30 };
             // A reply of exactly six ASCII '0' characters is replaced by a fixed string instead of
             // being decoded.
             if (Enumerable.SequenceEqual(resp, res))
