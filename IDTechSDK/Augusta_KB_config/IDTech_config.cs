@@ -33,10 +33,10 @@ namespace Augusta_KB_config
 
                 if (!_classDict.ContainsKey(ip))
                 {
-                    IDTech_config idtech_aml = new IDTech_config();
-                    _classDict.Add(ip, idtech_aml);
+                    IDTech_config newInstance = new IDTech_config();
+                    _classDict.Add(ip, newInstance);
 
-                    return idtech_aml;
+                    return newInstance;
                 }
                 else
                     return _classDict[ip];
@@ -59,7 +59,6 @@ namespace Augusta_KB_config
             byte[] recvBuffer = new byte[256];
             byte[] cmd = new byte[5];
             bool bDisableTimeout = false;
-            bDisableTimeout = false;
 
             cmd = Common.getByteArray("000200050400");
             if ( cmd.Length < 6)
@@ -281,28 +280,28 @@ namespace Augusta_KB_config
 
         public static RETURN_CODE config_setEthernetMACAddress(byte[] address)
         {
-            byte[] cmd = new byte[5];
-            byte[] response = new byte[512];
+            byte[] response = new byte[5];
+            byte[] cmd = new byte[512];
             if ((address == null) || (address.Length != 6))
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            if (response.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            response = new byte[] { 0x00, 0x06, 0x00, 0x30 }.Concat(address).ToArray();
-            RETURN_CODE rt = IDTechComm.sendCommand(response, ref cmd, true);
+            cmd = new byte[] { 0x00, 0x06, 0x00, 0x30 }.Concat(address).ToArray();
+            RETURN_CODE rt = IDTechComm.sendCommand(cmd, ref response, true);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
             int pay = 0;
-            if (cmd.Length > 4)
+            if (response.Length > 4)
             {
-                if (cmd[0] == AAMLCOMM.DEF_CMD0 || cmd[1] == AAMLCOMM.DEF_CMD1)
+                if (response[0] == AAMLCOMM.DEF_CMD0 || response[1] == AAMLCOMM.DEF_CMD1)
                     pay = 5;
             }
 
-            if (cmd != null && cmd.Length > 1 && cmd[1 + pay] != 0)
-                return Common.getIDGError(cmd[3], cmd[4 + pay]);
+            if (response != null && response.Length > 1 && response[1 + pay] != 0)
+                return Common.getIDGError(response[3], response[4 + pay]);
 
             rt = RETURN_CODE.RETURN_CODE_OK;
             return rt;
@@ -490,8 +489,8 @@ namespace Augusta_KB_config
                 if (dns == null)
                     dns = "";
 
-                String cmd2 = "01;" + address + ";" + subnet + ";" + gateway + ";" + dns + ";";
-                cmd1 = new byte[] { (byte)(cmd2.Length >> 8), (byte)cmd2.Length, 0x00, 0x33 }.Concat(Encoding.ASCII.GetBytes(cmd2)).ToArray();
+                String data = "01;" + address + ";" + subnet + ";" + gateway + ";" + dns + ";";
+                cmd1 = new byte[] { (byte)(data.Length >> 8), (byte)data.Length, 0x00, 0x33 }.Concat(Encoding.ASCII.GetBytes(data)).ToArray();
             }
 
             if (cmd1.Length < 5)
@@ -593,13 +592,13 @@ namespace Augusta_KB_config
                 while (pos < response.Length && response[pos] != 0x00)
                     pos++;
 
-                byte[] ba1 = new byte[pos - start];
-                Array.Copy(response, start, ba1, 0, ba1.Length);
+                byte[] field = new byte[pos - start];
+                Array.Copy(response, start, field, 0, field.Length);
 
                 pos += 1;
                 start = pos;
-                var hexString = new StringBuilder(ba1.Length * 2);
-                foreach (byte b in ba1)
+                var hexString = new StringBuilder(field.Length * 2);
+                foreach (byte b in field)
                     hexString.AppendFormat("{0:x2}", b);
 
                 string s = hexString.ToString();
@@ -609,7 +608,6 @@ namespace Augusta_KB_config
                 // one-to-one to a char with the same code, e.g. 0x41 becomes 'A'.
                 for (int i = 0; i < s.Length; i += 2)
                 {
-                    string hexValue = string.Empty;
                     char converted = Convert.ToChar(Convert.ToUInt32(s.Substring(i, 2), 16));
                     t += converted.ToString();
                 }
@@ -1001,70 +999,65 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_setWhiteList(byte[] blob, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[5];
+            byte[] response = new byte[5];
 
-            byte[] recvBuffer = new byte[512];
+            byte[] cmd = new byte[512];
             bool bDisableTimeout = false;
 
 
-            if (recvBuffer.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.makeP2Command(0x20, 0x18, new byte[] { 0x00 });
-            RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            cmd = Common.makeP2Command(0x20, 0x18, new byte[] { 0x00 });
+            RETURN_CODE rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
             int pay = 0;
-            if (cmd1.Length > 4)
+            if (response.Length > 4)
             {
-                if (cmd1[0] == AAMLCOMM.DEF_CMD0 || cmd1[1] == AAMLCOMM.DEF_CMD1)
+                if (response[0] == AAMLCOMM.DEF_CMD0 || response[1] == AAMLCOMM.DEF_CMD1)
                     pay = 5;
             }
 
             // In this method, pay is worked out from the first reply only and reused for the two
             // later replies, so all three status checks use the same offset.
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             // The 150 ms pauses space out the three commands. The whitelist blob is sent only
             // after the first command succeeds, and the 0x30/0x18 command only after the blob is
             // accepted.
             Common.pause(150);
 
-            // recvBuffer is replaced by the framed command for the next call, so from here it
-            // carries outgoing data rather than a receive area.
-            recvBuffer = Common.makeP2Command(0x10, 0x18, blob);
+            cmd = Common.makeP2Command(0x10, 0x18, blob);
 
-            rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             Common.pause(150);
 
-            int major = (byte)0x30;
-            int minor = (byte)0x18;
-            byte[] data = { (byte)0x00 };
-            recvBuffer = Common.makeP2Command((byte)major, (byte)minor, data);
+            cmd = Common.makeP2Command(0x30, 0x18, new byte[] { 0x00 });
 
-            rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0 + pay] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3 + pay]);
+            if (response[0 + pay] != 0)
+                return Common.getIDGError(response[2], response[3 + pay]);
 
             return rt;
        }
@@ -1084,58 +1077,58 @@ namespace Augusta_KB_config
 
         private RETURN_CODE config_getWhiteList(ref Dictionary<string, string> blob, string ip, IDTechComm comm)
         {
-            byte[] cmd1 = new byte[5];
-            byte[] recvBuffer = new byte[512];
+            byte[] response = new byte[5];
+            byte[] cmd = new byte[512];
             bool bDisableTimeout = false;
 
 
-            if (recvBuffer.Length < 6)
+            if (cmd.Length < 6)
                 return RETURN_CODE.DLL_ARG_ERROR;
 
-            recvBuffer = Common.makeP2Command(0x40, 0x18, new byte[] { 0x00 });
-            RETURN_CODE rt = comm.executeCommand(recvBuffer, ref cmd1, bDisableTimeout);
+            cmd = Common.makeP2Command(0x40, 0x18, new byte[] { 0x00 });
+            RETURN_CODE rt = comm.executeCommand(cmd, ref response, bDisableTimeout);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (cmd1.Length == 1 && cmd1[0] == 0)
+            if (response.Length == 1 && response[0] == 0)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            if (cmd1[0] != 0)
-                return Common.getIDGError(cmd1[2], cmd1[3]);
+            if (response[0] != 0)
+                return Common.getIDGError(response[2], response[3]);
 
             blob = new Dictionary<string, string>();
 
             // The whitelist payload is read only when bytes 2 to 4 of the reply are 0x11, 0x00,
             // 0x01. Any other reply returns success with an empty dictionary.
-            if ((cmd1.Length > 4) && (cmd1[2] == (byte)0x11) && (cmd1[3] == (byte)0x00) && (cmd1[4] == (byte)0x01))
+            if ((response.Length > 4) && (response[2] == (byte)0x11) && (response[3] == (byte)0x00) && (response[4] == (byte)0x01))
             {
                 int index = 5;
-                if (index >= cmd1.Length)
+                if (index >= response.Length)
                     return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
                 // The byte at index 5 is a length prefix. A value of 0x01 means the real length
                 // follows in one byte. A value of 0x02 means it follows as two big-endian bytes,
                 // e.g. 0x01 0x2C gives 300. Any other value is itself the length.
-                int respLen = cmd1[index++];
+                int respLen = response[index++];
                 if (respLen == (byte)0x01)
                 {
-                    if (index >= cmd1.Length)
+                    if (index >= response.Length)
                         return RETURN_CODE.IDG_RETURN_CODE_ERROR;
-                    respLen = cmd1[index++];
+                    respLen = response[index++];
                 }
 
                 else if (respLen == (byte)0x02)
                 {
-                    if (index + 1 >= cmd1.Length)
+                    if (index + 1 >= response.Length)
                         return RETURN_CODE.IDG_RETURN_CODE_ERROR;
-                    respLen = cmd1[index++] * 256 + cmd1[index++];
+                    respLen = response[index++] * 256 + response[index++];
                 }
 
-                if (respLen > cmd1.Length - index)
+                if (respLen > response.Length - index)
                     return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
                 byte[] resp = new byte[respLen];
-                Array.Copy(cmd1, index, resp, 0, respLen);
+                Array.Copy(response, index, resp, 0, respLen);
 
                 // Parsing starts at offset 4 of the extracted payload, so the first four bytes are
                 // never treated as entries.
@@ -1269,16 +1262,11 @@ namespace Augusta_KB_config
             // read without pay.
             if (response.Length > 7)
             {
-                byte byte0 = response[4];
-                byte byte1 = response[5];
-                byte byte2 = response[6];
-                byte byte3 = response[7];
-
                 // The reply uses BCD, with a century byte followed by a year byte. For example,
                 // 0x20 0x24 gives 2024, 0x03 gives month 3 and 0x15 gives day 15.
-                year = Common.BcdToDec(byte0) * 100 + Common.BcdToDec(byte1);
-                month = Common.BcdToDec(byte2);
-                day = Common.BcdToDec(byte3);
+                year = Common.BcdToDec(response[4]) * 100 + Common.BcdToDec(response[5]);
+                month = Common.BcdToDec(response[6]);
+                day = Common.BcdToDec(response[7]);
             }
 
             return rt;
@@ -1345,11 +1333,8 @@ namespace Augusta_KB_config
             // Hour and minute are BCD from bytes 4 and 5. For example, 0x23 0x59 gives 23:59.
             if (response.Length > 5)
             {
-                byte byte0 = response[4];
-                byte byte1 = response[5];
-
-                hour = Common.BcdToDec(byte0);
-                minute = Common.BcdToDec(byte1);
+                hour = Common.BcdToDec(response[4]);
+                minute = Common.BcdToDec(response[5]);
             }
 
             return rt;
@@ -1373,7 +1358,6 @@ namespace Augusta_KB_config
             byte[] recvBuffer = new byte[512];
             byte[] cmd1 = new byte[6];
             bool bDisableTimeout = false;
-            bDisableTimeout = false;
 
             cmd1 = Common.getByteArray("000200040200");
             if (cmd1.Length < 6)
@@ -1411,13 +1395,13 @@ namespace Augusta_KB_config
             
             // Byte 3 is the serial length, and the serial starts at offset 4. A length beyond the
             // buffer is rejected.
-            if ((int)recvBuffer[3] > recvBuffer.Length - 4)
+            if (recvBuffer[3] > recvBuffer.Length - 4)
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
 
-            byte[] resp = new byte[(int)recvBuffer[3]];
-            Array.Copy(recvBuffer, 4, resp, 0, (int)recvBuffer[3]);
+            byte[] resp = new byte[recvBuffer[3]];
+            Array.Copy(recvBuffer, 4, resp, 0, recvBuffer[3]);
 
-            byte[] res = new byte[] { (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30, (byte)0x30 };
+            byte[] res = new byte[] { 0x30, 0x30, 0x30, 0x30, 0x30, 0x30 };
             // A reply of exactly six ASCII '0' characters is replaced by a fixed string instead of
             // being decoded.
             if (Enumerable.SequenceEqual(resp, res))
@@ -1485,7 +1469,7 @@ namespace Augusta_KB_config
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
             }
 
-            bool rtn = IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED == true ? true : false);
+            IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED);
 
             return rt;
         }
@@ -1530,8 +1514,8 @@ namespace Augusta_KB_config
 
             // The result read back is also stored on IDT_Device, so later code sees the reader's
             // current LED mode.
-            bool rtn = IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED == true ? true : false);
-            IDT_Device.softwareControlICCLED = firmwareControlICCLED == true ? true : false;
+            IDT_Device.setsoftwareControlMSRLED(firmwareControlMSRLED);
+            IDT_Device.softwareControlICCLED = firmwareControlICCLED;
 
             return rt;
         }
@@ -1562,7 +1546,7 @@ namespace Augusta_KB_config
                 return RETURN_CODE.IDG_RETURN_CODE_ERROR;
             }
 
-            bool rtn = IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper == true ? true : false);
+            IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper);
 
             return rt;
         }
@@ -1600,7 +1584,7 @@ namespace Augusta_KB_config
             else
                 firmwareControlBeeper = false;
 
-            bool rtn = IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper == true ? true : false);
+            IDT_Device.setsoftwareControlBeeper(firmwareControlBeeper);
 
             return rt;
         }
