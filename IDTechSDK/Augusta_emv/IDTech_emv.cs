@@ -1953,87 +1953,87 @@ namespace Augusta_emv
             char[] separator = new char[] { '.' };
             if (!dictionary.TryGetValue("9F02", out str4))
             {
-                string[] strArray = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
-                char[] chArray2 = new char[0];
-                if (strArray.Length == 2)
+                string[] parts = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
+                char[] fraction = new char[0];
+                if (parts.Length == 2)
                 {
-                    chArray2 = strArray[1].ToCharArray();
+                    fraction = parts[1].ToCharArray();
                 }
-                char[] chArray3 = new char[exponent];
-                char[] chArray4 = strArray[0].ToCharArray();
+                char[] minorDigits = new char[exponent];
+                char[] wholeDigits = parts[0].ToCharArray();
                 for (int j = 0; j < exponent; j++)
                 {
-                    chArray3[j] = '0';
+                    minorDigits[j] = '0';
                 }
-                int length = chArray3.Length;
-                if (chArray2.Length < length)
+                int length = minorDigits.Length;
+                if (fraction.Length < length)
                 {
-                    length = chArray2.Length;
+                    length = fraction.Length;
                 }
                 for (int k = 0; k < length; k++)
                 {
-                    chArray3[k] = chArray2[k];
+                    minorDigits[k] = fraction[k];
                 }
-                char[] chArray5 = new char[12];
-                for (int m = 0; m < chArray5.Length; m++)
+                char[] digits = new char[12];
+                for (int m = 0; m < digits.Length; m++)
                 {
-                    chArray5[m] = '0';
+                    digits[m] = '0';
                 }
-                int num5 = 0;
-                for (int n = 12 - chArray4.Length - chArray3.Length; num5 < chArray4.Length; n++)
+                int wholeIndex = 0;
+                for (int n = 12 - wholeDigits.Length - minorDigits.Length; wholeIndex < wholeDigits.Length; n++)
                 {
-                    chArray5[n] = chArray4[num5];
-                    num5++;
+                    digits[n] = wholeDigits[wholeIndex];
+                    wholeIndex++;
                 }
-                int num6 = 0;
-                for (int num7 = 12 - chArray3.Length; num6 < chArray3.Length; num7++)
+                int minorIndex = 0;
+                for (int n = 12 - minorDigits.Length; minorIndex < minorDigits.Length; n++)
                 {
-                    chArray5[num7] = chArray3[num6];
-                    num6++;
+                    digits[n] = minorDigits[minorIndex];
+                    minorIndex++;
                 }
-                dictionary.Add("9F02", new string(chArray5));
+                dictionary.Add("9F02", new string(digits));
             }
             if (!dictionary.TryGetValue("9F03", out str4))
             {
-                string[] strArray2 = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
-                char[] chArray6 = new char[0];
-                if (strArray2.Length == 2)
+                string[] parts = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
+                char[] fraction = new char[0];
+                if (parts.Length == 2)
                 {
-                    chArray6 = strArray2[1].ToCharArray();
+                    fraction = parts[1].ToCharArray();
                 }
-                char[] chArray7 = new char[exponent];
-                char[] chArray8 = strArray2[0].ToCharArray();
-                for (int num9 = 0; num9 < exponent; num9++)
+                char[] minorDigits = new char[exponent];
+                char[] wholeDigits = parts[0].ToCharArray();
+                for (int j = 0; j < exponent; j++)
                 {
-                    chArray7[num9] = '0';
+                    minorDigits[j] = '0';
                 }
-                int num10 = chArray7.Length;
-                if (chArray6.Length < num10)
+                int length = minorDigits.Length;
+                if (fraction.Length < length)
                 {
-                    num10 = chArray6.Length;
+                    length = fraction.Length;
                 }
-                for (int num11 = 0; num11 < num10; num11++)
+                for (int k = 0; k < length; k++)
                 {
-                    chArray7[num11] = chArray6[num11];
+                    minorDigits[k] = fraction[k];
                 }
-                char[] chArray9 = new char[12];
-                for (int num12 = 0; num12 < chArray9.Length; num12++)
+                char[] digits = new char[12];
+                for (int m = 0; m < digits.Length; m++)
                 {
-                    chArray9[num12] = '0';
+                    digits[m] = '0';
                 }
-                int num13 = 0;
-                for (int num14 = 12 - chArray8.Length - chArray7.Length; num13 < chArray8.Length; num14++)
+                int wholeIndex = 0;
+                for (int n = 12 - wholeDigits.Length - minorDigits.Length; wholeIndex < wholeDigits.Length; n++)
                 {
-                    chArray9[num14] = chArray8[num13];
-                    num13++;
+                    digits[n] = wholeDigits[wholeIndex];
+                    wholeIndex++;
                 }
-                int num15 = 0;
-                for (int num16 = 12 - chArray7.Length; num15 < chArray7.Length; num16++)
+                int minorIndex = 0;
+                for (int n = 12 - minorDigits.Length; minorIndex < minorDigits.Length; n++)
                 {
-                    chArray9[num16] = chArray7[num15];
-                    num15++;
+                    digits[n] = minorDigits[minorIndex];
+                    minorIndex++;
                 }
-                dictionary.Add("9F03", new string(chArray9));
+                dictionary.Add("9F03", new string(digits));
             }
             if (!dictionary.TryGetValue("9C", out str4))
             {
