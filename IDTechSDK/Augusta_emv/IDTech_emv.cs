@@ -2055,15 +2055,15 @@ namespace Augusta_emv
             }
             if (IDT_Device.needCheckDataKeyExist)
             {
-                byte[] teslData = null;
-                rtr = IDT_Device.sharedController.device_getKeyStatus(ref teslData);
-                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (teslData != null))
+                byte[] keyStatus = null;
+                rtr = IDT_Device.sharedController.device_getKeyStatus(ref keyStatus);
+                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (keyStatus != null))
                 {
-                    if (teslData[1] == 2)
+                    if (keyStatus[1] == 2)
                     {
                         IDT_Device.isCheckDataKeyExist = true;
                     }
-                    else if (teslData[1] == 1)
+                    else if (keyStatus[1] == 1)
                     {
                         IDT_Device.isCheckDataKeyExist = false;
                     }
@@ -2205,15 +2205,15 @@ namespace Augusta_emv
             }
             if (IDT_Device.needCheckDataKeyExist)
             {
-                byte[] teslData = null;
-                rtr = IDT_Device.sharedController.device_getKeyStatus(ref teslData);
-                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (teslData != null))
+                byte[] keyStatus = null;
+                rtr = IDT_Device.sharedController.device_getKeyStatus(ref keyStatus);
+                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (keyStatus != null))
                 {
-                    if (teslData[1] == 2)
+                    if (keyStatus[1] == 2)
                     {
                         IDT_Device.isCheckDataKeyExist = true;
                     }
-                    else if (teslData[1] == 1)
+                    else if (keyStatus[1] == 1)
                     {
                         IDT_Device.isCheckDataKeyExist = false;
                     }
