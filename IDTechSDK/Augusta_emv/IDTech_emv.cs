@@ -2550,43 +2550,43 @@ namespace Augusta_emv
             {
                 comm.processingEMV = true;
             }
-            string str = commError ? "00" : "01";
-            string str2 = "";
-            string str3 = "";
-            string str4 = "";
-            string str5 = "";
+            string result = commError ? "00" : "01";
+            string tlvHex = "";
+            string authCodeHex = "";
+            string iadHex = "";
+            string scriptsHex = "";
             if (!commError)
             {
                 if (authCode != null)
                 {
-                    str3 = "0A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
+                    authCodeHex = "0A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
                 }
                 if (iad != null)
                 {
-                    str4 = "8C" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
+                    iadHex = "8C" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
                 }
                 if (tlvScripts != null)
                 {
-                    str5 = Common.getHexStringFromBytes(tlvScripts);
+                    scriptsHex = Common.getHexStringFromBytes(tlvScripts);
                 }
             }
             if (tlv != null)
             {
-                str2 = Common.getHexStringFromBytes(tlv).ToUpper();
+                tlvHex = Common.getHexStringFromBytes(tlv).ToUpper();
             }
-            if (str2.Contains("5F20002020481002C10048402237646F6E6F74616C6C6F77"))
+            if (tlvHex.Contains("5F20002020481002C10048402237646F6E6F74616C6C6F77"))
             {
                 IDT_Device._bypassCompletion = true;
-                str2 = str2.Replace("5F20002020481002C10048402237646F6E6F74616C6C6F77", "");
+                tlvHex = tlvHex.Replace("5F20002020481002C10048402237646F6E6F74616C6C6F77", "");
             }
-            string[] strArray = new string[] { "010D2201", str, str3, str4, str5, str2 };
+            string[] strArray = new string[] { "010D2201", result, authCodeHex, iadHex, scriptsHex, tlvHex };
             buffer = Common.getByteArray(string.Concat(strArray));
             if (Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_USB_HID, DEVICE_INTERFACE_Types.INTERFACE_USB_HID, "") != null)
             {
                 if (Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_USB_HID, DEVICE_INTERFACE_Types.INTERFACE_USB_HID, "").isAlternate == 0)
                 {
-                    str2 = str2 + ":DF790272";
-                    string[] strArray2 = new string[] { "010D2201", str, str3, str4, str5, str2 };
+                    tlvHex = tlvHex + ":DF790272";
+                    string[] strArray2 = new string[] { "010D2201", result, authCodeHex, iadHex, scriptsHex, tlvHex };
                     buffer = Common.getByteArray(string.Concat(strArray2));
                 }
             }
