@@ -2081,7 +2081,7 @@ namespace Augusta_emv
                 IDT_Device.needCheckDataKeyExist = false;
             }
             byte mode = 0;
-            RETURN_CODE ret = IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
+            IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
             if ((mode & 4) != 0)
             {
                 IDT_Device.sharedController.device_controlLED_ICC(3, 500);
@@ -2089,7 +2089,7 @@ namespace Augusta_emv
             }
             else
             {
-                RETURN_CODE rt = IDT_Device.sharedController.device_controlLED_ICC(2, 500);
+                IDT_Device.sharedController.device_controlLED_ICC(2, 500);
                 IDT_Device._ledStatus = 2;
             }
             if (comm != null)
@@ -2131,7 +2131,7 @@ namespace Augusta_emv
                 }
                 if (IDT_Device._ledStatus > 0)
                 {
-                    RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
+                    IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
                 if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
@@ -2231,7 +2231,7 @@ namespace Augusta_emv
                 IDT_Device.needCheckDataKeyExist = false;
             }
             byte mode = 0;
-            RETURN_CODE ret = IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
+            IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
             if ((mode & 4) != 0)
             {
                 IDT_Device.sharedController.device_controlLED_ICC(3, 500);
@@ -2239,7 +2239,7 @@ namespace Augusta_emv
             }
             else
             {
-                RETURN_CODE rt = IDT_Device.sharedController.device_controlLED_ICC(2, 500);
+                IDT_Device.sharedController.device_controlLED_ICC(2, 500);
                 IDT_Device._ledStatus = 2;
             }
             if (comm != null)
@@ -2281,7 +2281,7 @@ namespace Augusta_emv
                 }
                 if (IDT_Device._ledStatus > 0)
                 {
-                    RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
+                    IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
                 if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
@@ -2344,8 +2344,8 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            bool flag = comm.pauseEMVListen();
-            uint length = comm.usb_com_Write(buffer);
+            comm.pauseEMVListen();
+            comm.usb_com_Write(buffer);
             IDT_Device.sendDataSentCallback(comm.getDeviceType(), buffer, comm.IP);
             comm.resumeEMVListen();
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -2490,7 +2490,7 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            bool flag = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
             IDTechComm.waitForAdditionalData();
             RETURN_CODE rtr = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             if (rtr != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -2515,10 +2515,10 @@ namespace Augusta_emv
                     }
                 }
                 IDT_Device.sendCallback(DeviceState.ERROR, null, null, null, RETURN_CODE.RETURN_CODE_INVALID_PARAMETER, "");
-                RETURN_CODE cancelResult = emv_cancelTransaction();
+                emv_cancelTransaction();
                 if (IDT_Device._ledStatus > 0)
                 {
-                    Task task = Task.Factory.StartNew(delegate {
+                    Task.Factory.StartNew(delegate {
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 }
@@ -2594,7 +2594,7 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            bool flag = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
             IDTechComm.waitForAdditionalData();
             RETURN_CODE rtr = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             IDTechComm comm2 = IDTechComm.currentComm("");
@@ -2612,7 +2612,7 @@ namespace Augusta_emv
             {
                 if (IDT_Device._ledStatus > 0)
                 {
-                    Task task = Task.Factory.StartNew(delegate {
+                    Task.Factory.StartNew(delegate {
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 }
