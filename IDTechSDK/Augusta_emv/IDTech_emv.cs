@@ -813,25 +813,25 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
-            byte[] buffer = new byte[] { (byte) configuration };
-            byte[] buffer2 = new byte[0x30];
-            buffer2 = Common.getByteArray("DF9183" + configuration.ToString());
-            if (buffer2.Length < 4)
+            byte[] receiveBuffer = new byte[] { (byte) configuration };
+            byte[] buffer = new byte[0x30];
+            buffer = Common.getByteArray("DF9183" + configuration.ToString());
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(buffer2, ref buffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if (buffer[6] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((buffer.Length == 8) || (buffer.Length == 9) || (buffer.Length == 10))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (buffer[11] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((buffer[13] << 8) + buffer[15]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
