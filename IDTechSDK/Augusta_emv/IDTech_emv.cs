@@ -665,7 +665,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            byte[] buffer3 = null;
+            byte[] tlvData = null;
             if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
                 if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
@@ -678,23 +678,23 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
             int length = 13;
-            buffer3 = new byte[(receiveBuffer.Length - 14) - length];
-            Array.Copy(receiveBuffer, 14 + length, buffer3, 0, buffer3.Length);
+            tlvData = new byte[(receiveBuffer.Length - 14) - length];
+            Array.Copy(receiveBuffer, 14 + length, tlvData, 0, tlvData.Length);
             tlv = new IDTTransactionData(null);
-            if (buffer3 == null)
+            if (tlvData == null)
             {
                 return rt;
             }
             if (IDT_Device.allowEncrypt)
             {
-                for (int i = 0; i < buffer3.Length; i += 4)
+                for (int i = 0; i < tlvData.Length; i += 4)
                 {
-                    buffer3[i] = (byte)(buffer3[i] ^ 0xff);
+                    tlvData[i] = (byte)(tlvData[i] ^ 0xff);
                 }
             }
-            Common.processTLVStream(buffer3, ref tlv, true);
+            Common.processTLVStream(tlvData, ref tlv, true);
             Array.Clear(receiveBuffer, 0, receiveBuffer.Length);
-            Array.Clear(buffer3, 0, buffer3.Length);
+            Array.Clear(tlvData, 0, tlvData.Length);
             return rt;
         }
 
