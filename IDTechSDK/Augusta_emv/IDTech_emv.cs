@@ -1446,9 +1446,9 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             int length = list.Length;
-            int num2 = length & 0xff;
-            int num3 = (length >> 8) & 0xff;
-            buffer = Common.getByteArray("DF907980" + num2.ToString("X2") + num3.ToString("X2") + Common.getHexStringFromBytes(list) + ":");
+            int lowByte = length & 0xff;
+            int highByte = (length >> 8) & 0xff;
+            buffer = Common.getByteArray("DF907980" + lowByte.ToString("X2") + highByte.ToString("X2") + Common.getHexStringFromBytes(list) + ":");
             if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
@@ -2325,15 +2325,15 @@ namespace Augusta_emv
             }
             byte[] buffer = new byte[0x30];
             StringBuilder builder = new StringBuilder();
-            string str = selection.ToString("X");
-            string str2 = ((int)type).ToString("X");
+            string selectionHex = selection.ToString("X");
+            string modeHex = ((int)type).ToString("X");
             if (type == EMV_LCD_DISPLAY_MODE.LCD_MSG)
             {
-                builder.Append("W 45 " + str2);
+                builder.Append("W 45 " + modeHex);
             }
             else
             {
-                builder.Append("W 45 " + str2 + " " + str);
+                builder.Append("W 45 " + modeHex + " " + selectionHex);
             }
             buffer = Common.makeCommand(Common.getByteArray(@"AA00E0FF820001FFFFFF04" + builder.ToString()));
             if (buffer.Length < 4)
@@ -2366,25 +2366,25 @@ namespace Augusta_emv
                 }
             }
             StringBuilder builder = new StringBuilder();
-            int num = 0;
-            int num2 = (int)type;
+            int length = 0;
+            int mode = (int)type;
             if (type == EMV_PIN_MODE.NOPIN)
             {
                 builder.Append("FFFFFF00");
             }
             else if (((type == EMV_PIN_MODE.PLAIN) || (type == EMV_PIN_MODE.ENCRYPT_ONLINE)) || (EMV_PIN_MODE.ENCRYPT_OFFLINE == type))
             {
-                num = 2 + PIN.Length;
-                builder.Append(num.ToString("X") + ":");
-                builder.Append(num2.ToString("X"));
+                length = 2 + PIN.Length;
+                builder.Append(length.ToString("X") + ":");
+                builder.Append(mode.ToString("X"));
                 builder.Append("-");
                 builder.Append(PIN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(PIN));
             }
             else
             {
-                num = 2 + KSN.Length + 1 + PIN.Length;
-                builder.Append(num.ToString("X") + ":");
-                builder.Append(num2.ToString("X2"));
+                length = 2 + KSN.Length + 1 + PIN.Length;
+                builder.Append(length.ToString("X") + ":");
+                builder.Append(mode.ToString("X2"));
                 builder.Append(KSN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(KSN));
                 builder.Append(PIN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(PIN));
             }
@@ -2410,10 +2410,10 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             StringBuilder builder = new StringBuilder();
-            byte num = (byte)((MSR.Length >> 8) & 0xff);
-            byte num2 = (byte)(MSR.Length & 0xff);
-            builder.Append(num2.ToString("X2"));
-            builder.Append(num.ToString("X2"));
+            byte highByte = (byte)((MSR.Length >> 8) & 0xff);
+            byte lowByte = (byte)(MSR.Length & 0xff);
+            builder.Append(lowByte.ToString("X2"));
+            builder.Append(highByte.ToString("X2"));
             builder.Append(Common.getHexStringFromBytes(MSR));
             buffer = Common.getByteArray("DFEE1D00" + builder.ToString());
             if (buffer.Length < 4)
