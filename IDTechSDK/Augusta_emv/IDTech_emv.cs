@@ -551,16 +551,16 @@ namespace Augusta_emv
             {
                 return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
             }
-            byte[] buffer3 = new byte[receiveBuffer.Length - (0x3c + num)];
-            Array.Copy(receiveBuffer, 0x40 + num, buffer3, 0x44, buffer3.Length);
-            Dictionary<string, Dictionary<string, string>>[] sourceArray = Common.processTLVByFFE4(buffer3);
-            if (sourceArray.Count<Dictionary<string, Dictionary<string, string>>>() <= 0)
+            byte[] payload = new byte[receiveBuffer.Length - (0x3c + num)];
+            Array.Copy(receiveBuffer, 0x40 + num, payload, 0x44, payload.Length);
+            Dictionary<string, Dictionary<string, string>>[] groups = Common.processTLVByFFE4(payload);
+            if (groups.Count() <= 0)
             {
                 return rt;
             }
-            response = new byte[sourceArray.Count<Dictionary<string, Dictionary<string, string>>>()][];
+            response = new byte[groups.Count()][];
             int index = 0;
-            foreach (Dictionary<string, Dictionary<string, string>> dictionary in sourceArray)
+            foreach (Dictionary<string, Dictionary<string, string>> dictionary in groups)
             {
                 Dictionary<string, string> dictionary2 = null;
                 if (dictionary.TryGetValue("E1", out dictionary2))
@@ -578,23 +578,23 @@ namespace Augusta_emv
                             if (dictionary2.TryGetValue("DF01", out str2))
                             {
                                 dictionary2.TryGetValue("4F", out str);
-                                byte[] buffer5 = Common.getByteArray("010101" + str + ":" + str2);
-                                buffer5[3] = (byte)(str2.Length / 2);
-                                response[index++] = buffer5;
+                                byte[] entry = Common.getByteArray("010101" + str + ":" + str2);
+                                entry[3] = (byte)(str2.Length / 2);
+                                response[index++] = entry;
                             }
                         }
                     }
                 }
             }
-            byte[][] buffer6 = new byte[index][];
+            byte[][] trimmed = new byte[index][];
             for (int i = 0; i < index; i++)
             {
-                buffer6[i] = response[i];
+                trimmed[i] = response[i];
             }
             response = new byte[index][];
             for (int j = 0; j < index; j++)
             {
-                response[j] = buffer6[j];
+                response[j] = trimmed[j];
             }
             return rt;
         }
