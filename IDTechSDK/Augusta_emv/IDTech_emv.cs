@@ -1937,21 +1937,21 @@ namespace Augusta_emv
             IDTechComm.setListenTimeout((timeout + 3) * 0x3e8, "");
             IDT_Device._forceOnline = forceOnline;
             IDT_Device._timeout = timeout;
-            string str = IDT_Device._allowFallback ? "01" : "";
+            string fallback = IDT_Device._allowFallback ? "01" : "";
             IDTechComm comm2 = Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), "");
             if (comm2 != null)
             {
                 comm2.processingEMV = true;
             }
-            string timeout2 = Common.getTimeout(timeout);
+            string timeoutTag = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
             }
             Dictionary<string, string> dictionary = Common.processTLVUnencrypted(tags, true);
-            string str4 = null;
+            string value = null;
             char[] separator = new char[] { '.' };
-            if (!dictionary.TryGetValue("9F02", out str4))
+            if (!dictionary.TryGetValue("9F02", out value))
             {
                 string[] parts = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
                 char[] fraction = new char[0];
@@ -1993,7 +1993,7 @@ namespace Augusta_emv
                 }
                 dictionary.Add("9F02", new string(digits));
             }
-            if (!dictionary.TryGetValue("9F03", out str4))
+            if (!dictionary.TryGetValue("9F03", out value))
             {
                 string[] parts = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
                 char[] fraction = new char[0];
@@ -2035,7 +2035,7 @@ namespace Augusta_emv
                 }
                 dictionary.Add("9F03", new string(digits));
             }
-            if (!dictionary.TryGetValue("9C", out str4))
+            if (!dictionary.TryGetValue("9C", out value))
             {
                 dictionary.Add("9C", type.ToString("X2"));
             }
@@ -2096,7 +2096,7 @@ namespace Augusta_emv
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", fallback, timeoutTag, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
@@ -2177,13 +2177,13 @@ namespace Augusta_emv
             IDTechComm.setListenTimeout((timeout + 3) * 0x3e8, "");
             IDT_Device._forceOnline = forceOnline;
             IDT_Device._timeout = timeout;
-            string str = IDT_Device._allowFallback ? "01" : "";
+            string fallback = IDT_Device._allowFallback ? "01" : "";
             IDTechComm comm2 = Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), "");
             if (comm2 != null)
             {
                 comm2.processingEMV = true;
             }
-            string timeout2 = Common.getTimeout(timeout);
+            string timeoutTag = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
@@ -2246,7 +2246,7 @@ namespace Augusta_emv
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", fallback, timeoutTag, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
