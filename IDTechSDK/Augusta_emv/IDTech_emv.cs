@@ -551,16 +551,16 @@ namespace Augusta_emv
             {
                 return Common.getIDGError(receiveBuffer[0x2c], receiveBuffer[0x2c + num]);
             }
-            byte[] buffer3 = new byte[receiveBuffer.Length - (0x3c + num)];
-            Array.Copy(receiveBuffer, 0x40 + num, buffer3, 0x44, buffer3.Length);
-            Dictionary<string, Dictionary<string, string>>[] sourceArray = Common.processTLVByFFE4(buffer3);
-            if (sourceArray.Count<Dictionary<string, Dictionary<string, string>>>() <= 0)
+            byte[] payload = new byte[receiveBuffer.Length - (0x3c + num)];
+            Array.Copy(receiveBuffer, 0x40 + num, payload, 0x44, payload.Length);
+            Dictionary<string, Dictionary<string, string>>[] groups = Common.processTLVByFFE4(payload);
+            if (groups.Count() <= 0)
             {
                 return rt;
             }
-            response = new byte[sourceArray.Count<Dictionary<string, Dictionary<string, string>>>()][];
+            response = new byte[groups.Count()][];
             int index = 0;
-            foreach (Dictionary<string, Dictionary<string, string>> dictionary in sourceArray)
+            foreach (Dictionary<string, Dictionary<string, string>> dictionary in groups)
             {
                 Dictionary<string, string> dictionary2 = null;
                 if (dictionary.TryGetValue("E1", out dictionary2))
@@ -578,23 +578,23 @@ namespace Augusta_emv
                             if (dictionary2.TryGetValue("DF01", out str2))
                             {
                                 dictionary2.TryGetValue("4F", out str);
-                                byte[] buffer5 = Common.getByteArray("010101" + str + ":" + str2);
-                                buffer5[3] = (byte)(str2.Length / 2);
-                                response[index++] = buffer5;
+                                byte[] entry = Common.getByteArray("010101" + str + ":" + str2);
+                                entry[3] = (byte)(str2.Length / 2);
+                                response[index++] = entry;
                             }
                         }
                     }
                 }
             }
-            byte[][] buffer6 = new byte[index][];
+            byte[][] trimmed = new byte[index][];
             for (int i = 0; i < index; i++)
             {
-                buffer6[i] = response[i];
+                trimmed[i] = response[i];
             }
             response = new byte[index][];
             for (int j = 0; j < index; j++)
             {
-                response[j] = buffer6[j];
+                response[j] = trimmed[j];
             }
             return rt;
         }
@@ -665,7 +665,7 @@ namespace Augusta_emv
             {
                 return rt;
             }
-            byte[] buffer3 = null;
+            byte[] tlvData = null;
             if ((receiveBuffer[6] != 0) || (receiveBuffer.Length < 7))
             {
                 if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
@@ -678,23 +678,23 @@ namespace Augusta_emv
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
             }
             int length = 13;
-            buffer3 = new byte[(receiveBuffer.Length - 14) - length];
-            Array.Copy(receiveBuffer, 14 + length, buffer3, 0, buffer3.Length);
+            tlvData = new byte[(receiveBuffer.Length - 14) - length];
+            Array.Copy(receiveBuffer, 14 + length, tlvData, 0, tlvData.Length);
             tlv = new IDTTransactionData(null);
-            if (buffer3 == null)
+            if (tlvData == null)
             {
                 return rt;
             }
             if (IDT_Device.allowEncrypt)
             {
-                for (int i = 0; i < buffer3.Length; i += 4)
+                for (int i = 0; i < tlvData.Length; i += 4)
                 {
-                    buffer3[i] = (byte)(buffer3[i] ^ 0xff);
+                    tlvData[i] = (byte)(tlvData[i] ^ 0xff);
                 }
             }
-            Common.processTLVStream(buffer3, ref tlv, true);
+            Common.processTLVStream(tlvData, ref tlv, true);
             Array.Clear(receiveBuffer, 0, receiveBuffer.Length);
-            Array.Clear(buffer3, 0, buffer3.Length);
+            Array.Clear(tlvData, 0, tlvData.Length);
             return rt;
         }
 
@@ -813,25 +813,25 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
             }
-            byte[] buffer = new byte[] { (byte) configuration };
-            byte[] buffer2 = new byte[0x30];
-            buffer2 = Common.getByteArray("DF9183" + configuration.ToString());
-            if (buffer2.Length < 4)
+            byte[] receiveBuffer = new byte[] { (byte) configuration };
+            byte[] buffer = new byte[0x30];
+            buffer = Common.getByteArray("DF9183" + configuration.ToString());
+            if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            RETURN_CODE rt = IDTechComm.sendCommand(buffer2, ref buffer, false);
+            RETURN_CODE rt = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return rt;
             }
-            if (buffer[6] != 0)
+            if (receiveBuffer[6] != 0)
             {
-                if ((buffer.Length == 8) || (buffer.Length == 9) || (buffer.Length == 10))
+                if ((receiveBuffer.Length == 8) || (receiveBuffer.Length == 9) || (receiveBuffer.Length == 10))
                 {
-                    if (buffer[11] == 2)
+                    if (receiveBuffer[11] == 2)
                     {
-                        return (RETURN_CODE) ((buffer[13] << 8) + buffer[15]);
+                        return (RETURN_CODE) ((receiveBuffer[13] << 8) + receiveBuffer[15]);
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_INVALID;
@@ -1446,9 +1446,9 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[40];
             byte[] buffer = new byte[0x30];
             int length = list.Length;
-            int num2 = length & 0xff;
-            int num3 = (length >> 8) & 0xff;
-            buffer = Common.getByteArray("DF907980" + num2.ToString("X2") + num3.ToString("X2") + Common.getHexStringFromBytes(list) + ":");
+            int lowByte = length & 0xff;
+            int highByte = (length >> 8) & 0xff;
+            buffer = Common.getByteArray("DF907980" + lowByte.ToString("X2") + highByte.ToString("X2") + Common.getHexStringFromBytes(list) + ":");
             if (buffer.Length < 4)
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
@@ -1937,105 +1937,105 @@ namespace Augusta_emv
             IDTechComm.setListenTimeout((timeout + 3) * 0x3e8, "");
             IDT_Device._forceOnline = forceOnline;
             IDT_Device._timeout = timeout;
-            string str = IDT_Device._allowFallback ? "01" : "";
+            string fallback = IDT_Device._allowFallback ? "01" : "";
             IDTechComm comm2 = Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), "");
             if (comm2 != null)
             {
                 comm2.processingEMV = true;
             }
-            string timeout2 = Common.getTimeout(timeout);
+            string timeoutTag = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
             }
             Dictionary<string, string> dictionary = Common.processTLVUnencrypted(tags, true);
-            string str4 = null;
+            string value = null;
             char[] separator = new char[] { '.' };
-            if (!dictionary.TryGetValue("9F02", out str4))
+            if (!dictionary.TryGetValue("9F02", out value))
             {
-                string[] strArray = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
-                char[] chArray2 = new char[0];
-                if (strArray.Length == 2)
+                string[] parts = amount.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
+                char[] fraction = new char[0];
+                if (parts.Length == 2)
                 {
-                    chArray2 = strArray[1].ToCharArray();
+                    fraction = parts[1].ToCharArray();
                 }
-                char[] chArray3 = new char[exponent];
-                char[] chArray4 = strArray[0].ToCharArray();
+                char[] minorDigits = new char[exponent];
+                char[] wholeDigits = parts[0].ToCharArray();
                 for (int j = 0; j < exponent; j++)
                 {
-                    chArray3[j] = '0';
+                    minorDigits[j] = '0';
                 }
-                int length = chArray3.Length;
-                if (chArray2.Length < length)
+                int length = minorDigits.Length;
+                if (fraction.Length < length)
                 {
-                    length = chArray2.Length;
+                    length = fraction.Length;
                 }
                 for (int k = 0; k < length; k++)
                 {
-                    chArray3[k] = chArray2[k];
+                    minorDigits[k] = fraction[k];
                 }
-                char[] chArray5 = new char[12];
-                for (int m = 0; m < chArray5.Length; m++)
+                char[] digits = new char[12];
+                for (int m = 0; m < digits.Length; m++)
                 {
-                    chArray5[m] = '0';
+                    digits[m] = '0';
                 }
-                int num5 = 0;
-                for (int n = 12 - chArray4.Length - chArray3.Length; num5 < chArray4.Length; n++)
+                int wholeIndex = 0;
+                for (int n = 12 - wholeDigits.Length - minorDigits.Length; wholeIndex < wholeDigits.Length; n++)
                 {
-                    chArray5[n] = chArray4[num5];
-                    num5++;
+                    digits[n] = wholeDigits[wholeIndex];
+                    wholeIndex++;
                 }
-                int num6 = 0;
-                for (int num7 = 12 - chArray3.Length; num6 < chArray3.Length; num7++)
+                int minorIndex = 0;
+                for (int n = 12 - minorDigits.Length; minorIndex < minorDigits.Length; n++)
                 {
-                    chArray5[num7] = chArray3[num6];
-                    num6++;
+                    digits[n] = minorDigits[minorIndex];
+                    minorIndex++;
                 }
-                dictionary.Add("9F02", new string(chArray5));
+                dictionary.Add("9F02", new string(digits));
             }
-            if (!dictionary.TryGetValue("9F03", out str4))
+            if (!dictionary.TryGetValue("9F03", out value))
             {
-                string[] strArray2 = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
-                char[] chArray6 = new char[0];
-                if (strArray2.Length == 2)
+                string[] parts = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(separator);
+                char[] fraction = new char[0];
+                if (parts.Length == 2)
                 {
-                    chArray6 = strArray2[1].ToCharArray();
+                    fraction = parts[1].ToCharArray();
                 }
-                char[] chArray7 = new char[exponent];
-                char[] chArray8 = strArray2[0].ToCharArray();
-                for (int num9 = 0; num9 < exponent; num9++)
+                char[] minorDigits = new char[exponent];
+                char[] wholeDigits = parts[0].ToCharArray();
+                for (int j = 0; j < exponent; j++)
                 {
-                    chArray7[num9] = '0';
+                    minorDigits[j] = '0';
                 }
-                int num10 = chArray7.Length;
-                if (chArray6.Length < num10)
+                int length = minorDigits.Length;
+                if (fraction.Length < length)
                 {
-                    num10 = chArray6.Length;
+                    length = fraction.Length;
                 }
-                for (int num11 = 0; num11 < num10; num11++)
+                for (int k = 0; k < length; k++)
                 {
-                    chArray7[num11] = chArray6[num11];
+                    minorDigits[k] = fraction[k];
                 }
-                char[] chArray9 = new char[12];
-                for (int num12 = 0; num12 < chArray9.Length; num12++)
+                char[] digits = new char[12];
+                for (int m = 0; m < digits.Length; m++)
                 {
-                    chArray9[num12] = '0';
+                    digits[m] = '0';
                 }
-                int num13 = 0;
-                for (int num14 = 12 - chArray8.Length - chArray7.Length; num13 < chArray8.Length; num14++)
+                int wholeIndex = 0;
+                for (int n = 12 - wholeDigits.Length - minorDigits.Length; wholeIndex < wholeDigits.Length; n++)
                 {
-                    chArray9[num14] = chArray8[num13];
-                    num13++;
+                    digits[n] = wholeDigits[wholeIndex];
+                    wholeIndex++;
                 }
-                int num15 = 0;
-                for (int num16 = 12 - chArray7.Length; num15 < chArray7.Length; num16++)
+                int minorIndex = 0;
+                for (int n = 12 - minorDigits.Length; minorIndex < minorDigits.Length; n++)
                 {
-                    chArray9[num16] = chArray7[num15];
-                    num15++;
+                    digits[n] = minorDigits[minorIndex];
+                    minorIndex++;
                 }
-                dictionary.Add("9F03", new string(chArray9));
+                dictionary.Add("9F03", new string(digits));
             }
-            if (!dictionary.TryGetValue("9C", out str4))
+            if (!dictionary.TryGetValue("9C", out value))
             {
                 dictionary.Add("9C", type.ToString("X2"));
             }
@@ -2055,15 +2055,15 @@ namespace Augusta_emv
             }
             if (IDT_Device.needCheckDataKeyExist)
             {
-                byte[] teslData = null;
-                rtr = IDT_Device.sharedController.device_getKeyStatus(ref teslData);
-                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (teslData != null))
+                byte[] keyStatus = null;
+                rtr = IDT_Device.sharedController.device_getKeyStatus(ref keyStatus);
+                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (keyStatus != null))
                 {
-                    if (teslData[1] == 2)
+                    if (keyStatus[1] == 2)
                     {
                         IDT_Device.isCheckDataKeyExist = true;
                     }
-                    else if (teslData[1] == 1)
+                    else if (keyStatus[1] == 1)
                     {
                         IDT_Device.isCheckDataKeyExist = false;
                     }
@@ -2081,7 +2081,7 @@ namespace Augusta_emv
                 IDT_Device.needCheckDataKeyExist = false;
             }
             byte mode = 0;
-            RETURN_CODE ret = IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
+            IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
             if ((mode & 4) != 0)
             {
                 IDT_Device.sharedController.device_controlLED_ICC(3, 500);
@@ -2089,14 +2089,14 @@ namespace Augusta_emv
             }
             else
             {
-                RETURN_CODE rt = IDT_Device.sharedController.device_controlLED_ICC(2, 500);
+                IDT_Device.sharedController.device_controlLED_ICC(2, 500);
                 IDT_Device._ledStatus = 2;
             }
             if (comm != null)
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", fallback, timeoutTag, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
@@ -2131,7 +2131,7 @@ namespace Augusta_emv
                 }
                 if (IDT_Device._ledStatus > 0)
                 {
-                    RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
+                    IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
                 if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
@@ -2177,13 +2177,13 @@ namespace Augusta_emv
             IDTechComm.setListenTimeout((timeout + 3) * 0x3e8, "");
             IDT_Device._forceOnline = forceOnline;
             IDT_Device._timeout = timeout;
-            string str = IDT_Device._allowFallback ? "01" : "";
+            string fallback = IDT_Device._allowFallback ? "01" : "";
             IDTechComm comm2 = Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), "");
             if (comm2 != null)
             {
                 comm2.processingEMV = true;
             }
-            string timeout2 = Common.getTimeout(timeout);
+            string timeoutTag = Common.getTimeout(timeout);
             if (tags == null)
             {
                 tags = new byte[0];
@@ -2205,15 +2205,15 @@ namespace Augusta_emv
             }
             if (IDT_Device.needCheckDataKeyExist)
             {
-                byte[] teslData = null;
-                rtr = IDT_Device.sharedController.device_getKeyStatus(ref teslData);
-                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (teslData != null))
+                byte[] keyStatus = null;
+                rtr = IDT_Device.sharedController.device_getKeyStatus(ref keyStatus);
+                if ((rtr == RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (keyStatus != null))
                 {
-                    if (teslData[1] == 2)
+                    if (keyStatus[1] == 2)
                     {
                         IDT_Device.isCheckDataKeyExist = true;
                     }
-                    else if (teslData[1] == 1)
+                    else if (keyStatus[1] == 1)
                     {
                         IDT_Device.isCheckDataKeyExist = false;
                     }
@@ -2231,7 +2231,7 @@ namespace Augusta_emv
                 IDT_Device.needCheckDataKeyExist = false;
             }
             byte mode = 0;
-            RETURN_CODE ret = IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
+            IDT_Device.sharedController.icc_getICCReaderStatus(ref mode);
             if ((mode & 4) != 0)
             {
                 IDT_Device.sharedController.device_controlLED_ICC(3, 500);
@@ -2239,14 +2239,14 @@ namespace Augusta_emv
             }
             else
             {
-                RETURN_CODE rt = IDT_Device.sharedController.device_controlLED_ICC(2, 500);
+                IDT_Device.sharedController.device_controlLED_ICC(2, 500);
                 IDT_Device._ledStatus = 2;
             }
             if (comm != null)
             {
                 comm.emvEvent = false;
             }
-            string[] strArray3 = new string[] { "DFEE2201", str, timeout2, Common.getHexStringFromBytes(outputBuffer) };
+            string[] strArray3 = new string[] { "DFEE2201", fallback, timeoutTag, Common.getHexStringFromBytes(outputBuffer) };
             outputBuffer = Common.getByteArray(string.Concat(strArray3));
             if (outputBuffer.Length < 4)
             {
@@ -2281,7 +2281,7 @@ namespace Augusta_emv
                 }
                 if (IDT_Device._ledStatus > 0)
                 {
-                    RETURN_CODE rtTmp = IDT_Device.sharedController.device_controlLED_ICC(0, 0);
+                    IDT_Device.sharedController.device_controlLED_ICC(0, 0);
                     IDT_Device._ledStatus = 0;
                 }
                 if ((receiveBuffer.Length == 12) || (receiveBuffer.Length == 13) || (receiveBuffer.Length == 15))
@@ -2325,15 +2325,15 @@ namespace Augusta_emv
             }
             byte[] buffer = new byte[0x30];
             StringBuilder builder = new StringBuilder();
-            string str = selection.ToString("X");
-            string str2 = ((int)type).ToString("X");
+            string selectionHex = selection.ToString("X");
+            string modeHex = ((int)type).ToString("X");
             if (type == EMV_LCD_DISPLAY_MODE.LCD_MSG)
             {
-                builder.Append("W 45 " + str2);
+                builder.Append("W 45 " + modeHex);
             }
             else
             {
-                builder.Append("W 45 " + str2 + " " + str);
+                builder.Append("W 45 " + modeHex + " " + selectionHex);
             }
             buffer = Common.makeCommand(Common.getByteArray(@"AA00E0FF820001FFFFFF04" + builder.ToString()));
             if (buffer.Length < 4)
@@ -2344,8 +2344,8 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            bool flag = comm.pauseEMVListen();
-            uint length = comm.usb_com_Write(buffer);
+            comm.pauseEMVListen();
+            comm.usb_com_Write(buffer);
             IDT_Device.sendDataSentCallback(comm.getDeviceType(), buffer, comm.IP);
             comm.resumeEMVListen();
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -2366,25 +2366,25 @@ namespace Augusta_emv
                 }
             }
             StringBuilder builder = new StringBuilder();
-            int num = 0;
-            int num2 = (int)type;
+            int length = 0;
+            int mode = (int)type;
             if (type == EMV_PIN_MODE.NOPIN)
             {
                 builder.Append("FFFFFF00");
             }
             else if (((type == EMV_PIN_MODE.PLAIN) || (type == EMV_PIN_MODE.ENCRYPT_ONLINE)) || (EMV_PIN_MODE.ENCRYPT_OFFLINE == type))
             {
-                num = 2 + PIN.Length;
-                builder.Append(num.ToString("X") + ":");
-                builder.Append(num2.ToString("X"));
+                length = 2 + PIN.Length;
+                builder.Append(length.ToString("X") + ":");
+                builder.Append(mode.ToString("X"));
                 builder.Append("-");
                 builder.Append(PIN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(PIN));
             }
             else
             {
-                num = 2 + KSN.Length + 1 + PIN.Length;
-                builder.Append(num.ToString("X") + ":");
-                builder.Append(num2.ToString("X2"));
+                length = 2 + KSN.Length + 1 + PIN.Length;
+                builder.Append(length.ToString("X") + ":");
+                builder.Append(mode.ToString("X2"));
                 builder.Append(KSN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(KSN));
                 builder.Append(PIN.Length.ToString("X") + ":" + Common.getHexStringFromBytes(PIN));
             }
@@ -2410,10 +2410,10 @@ namespace Augusta_emv
             byte[] receiveBuffer = new byte[0x30];
             byte[] buffer = new byte[0x30];
             StringBuilder builder = new StringBuilder();
-            byte num = (byte)((MSR.Length >> 8) & 0xff);
-            byte num2 = (byte)(MSR.Length & 0xff);
-            builder.Append(num2.ToString("X2"));
-            builder.Append(num.ToString("X2"));
+            byte highByte = (byte)((MSR.Length >> 8) & 0xff);
+            byte lowByte = (byte)(MSR.Length & 0xff);
+            builder.Append(lowByte.ToString("X2"));
+            builder.Append(highByte.ToString("X2"));
             builder.Append(Common.getHexStringFromBytes(MSR));
             buffer = Common.getByteArray("DFEE1D00" + builder.ToString());
             if (buffer.Length < 4)
@@ -2490,7 +2490,7 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            bool flag = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
             IDTechComm.waitForAdditionalData();
             RETURN_CODE rtr = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             if (rtr != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -2515,10 +2515,10 @@ namespace Augusta_emv
                     }
                 }
                 IDT_Device.sendCallback(DeviceState.ERROR, null, null, null, RETURN_CODE.RETURN_CODE_INVALID_PARAMETER, "");
-                RETURN_CODE cancelResult = emv_cancelTransaction();
+                emv_cancelTransaction();
                 if (IDT_Device._ledStatus > 0)
                 {
-                    Task task = Task.Factory.StartNew(delegate {
+                    Task.Factory.StartNew(delegate {
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 }
@@ -2550,43 +2550,43 @@ namespace Augusta_emv
             {
                 comm.processingEMV = true;
             }
-            string str = commError ? "00" : "01";
-            string str2 = "";
-            string str3 = "";
-            string str4 = "";
-            string str5 = "";
+            string result = commError ? "00" : "01";
+            string tlvHex = "";
+            string authCodeHex = "";
+            string iadHex = "";
+            string scriptsHex = "";
             if (!commError)
             {
                 if (authCode != null)
                 {
-                    str3 = "0A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
+                    authCodeHex = "0A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
                 }
                 if (iad != null)
                 {
-                    str4 = "8C" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
+                    iadHex = "8C" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
                 }
                 if (tlvScripts != null)
                 {
-                    str5 = Common.getHexStringFromBytes(tlvScripts);
+                    scriptsHex = Common.getHexStringFromBytes(tlvScripts);
                 }
             }
             if (tlv != null)
             {
-                str2 = Common.getHexStringFromBytes(tlv).ToUpper();
+                tlvHex = Common.getHexStringFromBytes(tlv).ToUpper();
             }
-            if (str2.Contains("5F20002020481002C10048402237646F6E6F74616C6C6F77"))
+            if (tlvHex.Contains("5F20002020481002C10048402237646F6E6F74616C6C6F77"))
             {
                 IDT_Device._bypassCompletion = true;
-                str2 = str2.Replace("5F20002020481002C10048402237646F6E6F74616C6C6F77", "");
+                tlvHex = tlvHex.Replace("5F20002020481002C10048402237646F6E6F74616C6C6F77", "");
             }
-            string[] strArray = new string[] { "010D2201", str, str3, str4, str5, str2 };
+            string[] strArray = new string[] { "010D2201", result, authCodeHex, iadHex, scriptsHex, tlvHex };
             buffer = Common.getByteArray(string.Concat(strArray));
             if (Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_USB_HID, DEVICE_INTERFACE_Types.INTERFACE_USB_HID, "") != null)
             {
                 if (Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_USB_HID, DEVICE_INTERFACE_Types.INTERFACE_USB_HID, "").isAlternate == 0)
                 {
-                    str2 = str2 + ":DF790272";
-                    string[] strArray2 = new string[] { "010D2201", str, str3, str4, str5, str2 };
+                    tlvHex = tlvHex + ":DF790272";
+                    string[] strArray2 = new string[] { "010D2201", result, authCodeHex, iadHex, scriptsHex, tlvHex };
                     buffer = Common.getByteArray(string.Concat(strArray2));
                 }
             }
@@ -2594,7 +2594,7 @@ namespace Augusta_emv
             {
                 return RETURN_CODE.RETURN_CODE_PARSE_ERROR;
             }
-            bool flag = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType, "").pauseEMVListen();
             IDTechComm.waitForAdditionalData();
             RETURN_CODE rtr = IDTechComm.sendCommand(buffer, ref receiveBuffer, false);
             IDTechComm comm2 = IDTechComm.currentComm("");
@@ -2612,7 +2612,7 @@ namespace Augusta_emv
             {
                 if (IDT_Device._ledStatus > 0)
                 {
-                    Task task = Task.Factory.StartNew(delegate {
+                    Task.Factory.StartNew(delegate {
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 }
